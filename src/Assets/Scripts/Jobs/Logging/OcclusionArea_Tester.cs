@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class OcclusionArea_Tester : MonoBehaviour
+{	
+	// Use this for initialization
+	void Awake()
+	{		
+	}
+	
+}

@@ -1,0 +1,17 @@
+public class oobUIFriendsMatchRaceTheWorld : IUIRaceInfoData
+{
+	public string GetRaceAssetName()
+	{
+		return string.Empty;
+	}
+	
+	public int GetRaceUpgradeId()
+	{
+		return -1;
+	}
+	
+	public bool GetUnlocked()
+	{
+		return true;
+	}
+}

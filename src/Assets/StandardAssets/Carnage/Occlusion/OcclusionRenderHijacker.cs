@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class OcclusionRenderHijacker : MonoBehaviour
+{
+	private void Awake()
+	{
+		Destroy(this);
+	}
+}

@@ -1,0 +1,6 @@
+using System.Reflection;
+
+[Obfuscation(Exclude = true)]
+public class DailyRewardData {
+	public int[] rewardIds;
+}

@@ -1,0 +1,6 @@
+using System.Reflection;
+
+[Obfuscation(Exclude = true)]
+public class InviteRewardData {
+	public string[] joinedFriendIds;
+}

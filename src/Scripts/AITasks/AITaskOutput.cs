@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class AITaskOutput : IAITaskOutput
+{
+	public abstract void Reset();
+}
