@@ -380,7 +380,7 @@ public class NetworkManager : MonoBehaviour
 
     public bool fakeUnreachable = false;
 
-    private garsavelUIMessageBox jipMsgBox = null;
+    private oobUIMessageBox jipMsgBox = null;
 
     private static bool quittingApplication = false;
 
@@ -685,7 +685,7 @@ public class NetworkManager : MonoBehaviour
       }
       UpdateMatchmaking();
 
-      if (GARSAVEL.environment == GARSAVEL.Environment.DEV) {
+      if (OOB.environment == OOB.Environment.DEV) {
           
           if (Input.GetKeyDown("l")) {
               LogSyncedFailmark(string.Empty, false);
@@ -700,7 +700,7 @@ public class NetworkManager : MonoBehaviour
           }
       }
 
-      if ( GARSAVEL.environment != GARSAVEL.Environment.PROD ) {
+      if ( OOB.environment != OOB.Environment.PROD ) {
         if ( Input.GetKeyDown( KeyCode.U ) ) {
           if ( IsServer() ) {
             ActivateEndlessRacingMode();
@@ -1554,7 +1554,7 @@ public class NetworkManager : MonoBehaviour
 
         Logger.AddMessage("NetworkManager disconnected", Logger_Message.eRemoteLog.YES);
 
-        GARSAVEL.BroadcastAll("NetworkDisconnected", null);
+        OOB.BroadcastAll("NetworkDisconnected", null);
       }
     }
 
@@ -1773,7 +1773,7 @@ public class NetworkManager : MonoBehaviour
         raceChooser.RandomizeChoices();
       }
 
-      GARSAVEL.BroadcastAll("NetworkConnected", null);
+      OOB.BroadcastAll("NetworkConnected", null);
     }
 
     void OnPlayerConnected(NetworkPlayer player) {
@@ -1870,7 +1870,7 @@ public class NetworkManager : MonoBehaviour
       playerSlots[0].available = false;
       playerSlots[0].player = Network.connections[0];
 
-      GARSAVEL.BroadcastAll("NetworkConnected", null);
+      OOB.BroadcastAll("NetworkConnected", null);
     }
 
     protected void LogConnectedToMatch(string hostProfileId, int hostNAT, bool migration) {
@@ -1980,7 +1980,7 @@ public class NetworkManager : MonoBehaviour
           print("Host quit on us during With Friends Lobby... no migration, just bail");
           ShowDialog_HostQuitFriendsMatchLobby();
           Reset();
-          GARSAVEL.BroadcastAll("NetworkDisconnected", null);
+          OOB.BroadcastAll("NetworkDisconnected", null);
         } else if (!hostMigration.inProgress) {
           HostMigration.PrintDebug("Host quit on us? Let's try a host migration.", Logger_Message.eRemoteLog.NO);
           DebugAssert.Assert(matchmakingStatus == eMatchmakingStatus.ConnectedAsClient, "Client in unexpected state during host migration: " + matchmakingStatus);
@@ -2175,7 +2175,7 @@ public class NetworkManager : MonoBehaviour
 
     [RPC]
     void ActivateEndlessRacingMode() {
-      if( GARSAVEL.environment != GARSAVEL.Environment.PROD ) {
+      if( OOB.environment != OOB.Environment.PROD ) {
         Logger.AddMessage("Endless Racing Mode Activated", Logger_Message.ePriority.MEDIUM, Logger_Message.eRemoteLog.NO);
         endlessRacingMode = true;
       }
@@ -2513,7 +2513,7 @@ public class NetworkManager : MonoBehaviour
     private void SignalMatchmakingFailed() {
       print("Matchmaking failed");
       matchmakingStatus = eMatchmakingStatus.Failed;
-      GARSAVEL.BroadcastAll("MatchmakingFailed", null);
+      OOB.BroadcastAll("MatchmakingFailed", null);
     }
 
     public bool IsProxiedPlayer(NetworkPlayer player) {
@@ -2534,7 +2534,7 @@ public class NetworkManager : MonoBehaviour
 
     public void ShowJoinedInProgress() {
       if (jipMsgBox == null) {
-        jipMsgBox = garsavelUIMessageBox.Load();
+        jipMsgBox = oobUIMessageBox.Load();
         jipMsgBox.Hide();
       }
       jipMsgBox.Display("race_in_progress_message", 7f, 0f);
@@ -2553,12 +2553,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_CONNECTION_LOST");
       popup.SetTextFromKey("DLG_BODY_HOST_CONNECTION_LOST");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2573,12 +2573,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_CONNECTION_LOST");
       popup.SetTextFromKey("DLG_BODY_FRIENDS_CONNECTION_LOST");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2592,12 +2592,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "MigrationFailedPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_CONNECTION_LOST");
       popup.SetTextFromKey("DLG_BODY_FAILED_TO_RECONNECT");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2608,11 +2608,11 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       HostMigration.PrintDebug("Migration failed dialog dismissed", Logger_Message.eRemoteLog.NO);
       GameObject popupObject = GameObject.Find("MigrationFailedPopup");
       if (popupObject) {
-        popupObject.GetComponent<garsavelUIPopup>().CloseBox();
+        popupObject.GetComponent<oobUIPopup>().CloseBox();
       }
 
       GameObject raceObject = GameObject.Find("Race");
@@ -2626,12 +2626,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_JOIN_FAILED");
       popup.SetTextFromKey("DLG_BODY_FRIENDS_MATCH_NOT_FOUND");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2642,12 +2642,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_JOIN_FAILED");
       popup.SetTextFromKey("DLG_BODY_FRIENDS_MATCH_JOIN_FAILED");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2658,12 +2658,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_JOIN_FAILED");
       popup.SetTextFromKey("DLG_BODY_FRIENDS_MATCH_FULL");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2674,12 +2674,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_CREATE_MATCH_FAILED");
       string body = Language.Get("DLG_BODY_CREATE_MATCH_FAILED");
       popup.SetText(body.Replace("{1}", error.ToString()));
@@ -2691,12 +2691,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
       string body = Language.Get("DLG_BODY_SERVER_CONNECT_ERROR");
       popup.SetText(body.Replace("{1}", serverName));
@@ -2709,12 +2709,12 @@ public class NetworkManager : MonoBehaviour
       if( internetFailed )
         return;
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
       popup.SetTextFromKey("DLG_BODY_MATCHMAKING_SERVER_ERROR");
       popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2733,15 +2733,15 @@ public class NetworkManager : MonoBehaviour
         Disconnect();
       }
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       if( !PlayerProfileData.steam ) {
         UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
         popup.SetTextFromKey("DLG_BODY_INTERNET_CONNECTION_ERROR");
         popup.SetButton1LabelFromKey("DLG_BUTTON_RELOAD");
@@ -2750,7 +2750,7 @@ public class NetworkManager : MonoBehaviour
         PauseTime();
       }
 
-      GARSAVEL.BroadcastAll("OnInternetFailed", null);
+      OOB.BroadcastAll("OnInternetFailed", null);
     }
 
     public void ShowDialog_WWWRequestFailed(string error) {
@@ -2778,7 +2778,7 @@ public class NetworkManager : MonoBehaviour
         Disconnect();
       }
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("Network Error dialog, WWW Request Failed: " + error );
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
@@ -2786,8 +2786,8 @@ public class NetworkManager : MonoBehaviour
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
         string body = Language.Get("DLG_BODY_INTERNET_OR_BACKEND_CONNECTION_ERROR_DETAILED");
         popup.SetText(body.Replace("{1}", error));
@@ -2800,7 +2800,7 @@ public class NetworkManager : MonoBehaviour
     }
 
     protected void ShowDialog_GarageNetworkError() {
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("Garage Network Error dialog (a WWW Request Failed earlier?)" );
       garsavelUIGarage.Instance.gameObject.active = false;
@@ -2809,8 +2809,8 @@ public class NetworkManager : MonoBehaviour
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
         if( PlayerProfileData.steam ) {
           popup.SetTextFromKey("DLG_BODY_INTERNET_OR_BACKEND_CONNECTION_ERROR_STEAM");
@@ -2838,15 +2838,15 @@ public class NetworkManager : MonoBehaviour
         Disconnect();
       }
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("Network Error dialog, MasterServerConnectFailed" );
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
       popupObject.AddComponent<DontDestroyOnLoad>();
       popupObject.name = "garsavelUIPopup";
-      garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-      popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+      oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+      popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
       popup.SetTitleFromKey("DLG_TITLE_NETWORK_ERROR");
       popup.SetTextFromKey("DLG_BODY_INTERNET_OR_BACKEND_CONNECTION_ERROR");
       popup.SetButton1LabelFromKey("DLG_BUTTON_RELOAD");
@@ -2856,7 +2856,7 @@ public class NetworkManager : MonoBehaviour
     }
 
     public void ShowOutOfTicketsMenu() {
-      GARSAVEL.BroadcastAll( "OutOfTicketsOpenMenu", null ); 
+      OOB.BroadcastAll( "OutOfTicketsOpenMenu", null ); 
     }
 
     public void ShowDialog_KickedForInactivity() {
@@ -2875,7 +2875,7 @@ public class NetworkManager : MonoBehaviour
       if ( IsStarted() )
         Disconnect();
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("ShowDialog_KickedForInactivity" );
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
@@ -2883,8 +2883,8 @@ public class NetworkManager : MonoBehaviour
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_KICK_INACTIVE_PLAYER");
         popup.SetTextFromKey("DLG_BODY_KICK_INACTIVE_PLAYER");
         popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2912,7 +2912,7 @@ public class NetworkManager : MonoBehaviour
       if ( IsStarted() )
         Disconnect();
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("ShowLostWiFiDialog" );
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
@@ -2920,8 +2920,8 @@ public class NetworkManager : MonoBehaviour
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_KICK_LOST_WIFI");
         popup.SetTextFromKey("DLG_BODY_KICK_LOST_WIFI");
         popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2946,7 +2946,7 @@ public class NetworkManager : MonoBehaviour
       if( IsStarted() )
         Disconnect();
 
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("ShowKickedForEnteringBackgroundMode" );
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
@@ -2954,8 +2954,8 @@ public class NetworkManager : MonoBehaviour
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
         popupObject.AddComponent<DontDestroyOnLoad>();
         popupObject.name = "garsavelUIPopup";
-        garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-        popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+        oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+        popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
         popup.SetTitleFromKey("DLG_TITLE_KICK_APP_ENTERED_BACKGROUND_MODE");
         popup.SetTextFromKey("DLG_BODY_KICK_APP_ENTERED_BACKGROUND_MODE");
         popup.SetButton1LabelFromKey("DLG_BUTTON_OK");
@@ -2984,7 +2984,7 @@ public class NetworkManager : MonoBehaviour
 
       quittingApplication = false;
       internetFailed = false;
-      garsavelUIPopup.DestroyAllPopups();
+      oobUIPopup.DestroyAllPopups();
       UnpauseTime();
     }
 

@@ -193,7 +193,7 @@ public partial class PlayerProfileData : MonoBehaviour
         return GetGoalTypeByVehicleID(currentPlayer.currentVehicle);
     }
 
-    public garsavelUISinglePlayerRaceInfo GenerateRaceSinglePlayerRaceInfo(Upgrade race, bool getTutorials)
+    public oobUISinglePlayerRaceInfo GenerateRaceSinglePlayerRaceInfo(Upgrade race, bool getTutorials)
     {
         //if these aren't tutorials, we need to filter out what is a tutorial
         List<Upgrade> allGoals = GetUpgradesByType(eUpgradeType.GOAL_DESTROYER);
@@ -235,7 +235,7 @@ public partial class PlayerProfileData : MonoBehaviour
                 }
             }
         }
-        garsavelUISinglePlayerRaceInfo info = new garsavelUISinglePlayerRaceInfo(race, raceUnlocked != null, goals, goalsNew);
+        oobUISinglePlayerRaceInfo info = new oobUISinglePlayerRaceInfo(race, raceUnlocked != null, goals, goalsNew);
 
         return info;
     }
@@ -569,11 +569,11 @@ public partial class PlayerProfileData : MonoBehaviour
     }
 
     //We want to highlight career series only
-    public List<garsavelUISinglePlayerRaceInfo> GenerateSinglePlayerRaceListForSeries(Upgrade series)
+    public List<oobUISinglePlayerRaceInfo> GenerateSinglePlayerRaceListForSeries(Upgrade series)
     {
 
         List<Upgrade> raceList = GetUpgradesByType(eUpgradeType.RACE_V2);
-        List<garsavelUISinglePlayerRaceInfo> finalList = null;
+        List<oobUISinglePlayerRaceInfo> finalList = null;
 
         if (series == null)
         {
@@ -584,13 +584,13 @@ public partial class PlayerProfileData : MonoBehaviour
 
         if (raceList.Count > 0)
         {
-            List<garsavelUISinglePlayerRaceInfo> localList = new List<garsavelUISinglePlayerRaceInfo>(raceList.Count);
+            List<oobUISinglePlayerRaceInfo> localList = new List<oobUISinglePlayerRaceInfo>(raceList.Count);
 
             foreach (Upgrade race in raceList)
             {
                 if (race.prerequisiteId == series.id) //Only list the races in the selected series
                 {
-                    garsavelUISinglePlayerRaceInfo info = GenerateRaceSinglePlayerRaceInfo(race, false);
+                    oobUISinglePlayerRaceInfo info = GenerateRaceSinglePlayerRaceInfo(race, false);
                     if (info != null)
                     {
                         localList.Add(info);
@@ -599,9 +599,9 @@ public partial class PlayerProfileData : MonoBehaviour
             }
 
             int targetPrerequisite = -1;
-            garsavelUISinglePlayerRaceInfo lastInfo = null;
-            finalList = new List<garsavelUISinglePlayerRaceInfo>(localList.Count);
-            garsavelUISinglePlayerRaceInfo theNewInfo = null;
+            oobUISinglePlayerRaceInfo lastInfo = null;
+            finalList = new List<oobUISinglePlayerRaceInfo>(localList.Count);
+            oobUISinglePlayerRaceInfo theNewInfo = null;
             
             do
             {
@@ -635,7 +635,7 @@ public partial class PlayerProfileData : MonoBehaviour
             } while (lastInfo != null || theNewInfo != null);
             
             
-            foreach (garsavelUISinglePlayerRaceInfo dandy in localList)
+            foreach (oobUISinglePlayerRaceInfo dandy in localList)
             {
                 finalList.Add(dandy);
             }
@@ -658,7 +658,7 @@ public partial class PlayerProfileData : MonoBehaviour
         return -1;
     }
 
-    public List<garsavelUISinglePlayerRaceInfo> GenerateSinglePlayerRaceList(bool getTutorials)
+    public List<oobUISinglePlayerRaceInfo> GenerateSinglePlayerRaceList(bool getTutorials)
     {
         List<Upgrade> raceList;
         
@@ -672,15 +672,15 @@ public partial class PlayerProfileData : MonoBehaviour
             UnlockSeriesBasedOnPoints(totalGoalsCompleted);
         }
 
-        List<garsavelUISinglePlayerRaceInfo> finalList = null;
+        List<oobUISinglePlayerRaceInfo> finalList = null;
         
         if (raceList.Count > 0)
         {
-            List<garsavelUISinglePlayerRaceInfo> localList = new List<garsavelUISinglePlayerRaceInfo>(raceList.Count);
+            List<oobUISinglePlayerRaceInfo> localList = new List<oobUISinglePlayerRaceInfo>(raceList.Count);
 
             foreach (Upgrade race in raceList)
             {
-                garsavelUISinglePlayerRaceInfo info = GenerateRaceSinglePlayerRaceInfo(race, getTutorials);
+                oobUISinglePlayerRaceInfo info = GenerateRaceSinglePlayerRaceInfo(race, getTutorials);
                 if (info != null)
                 {
                     localList.Add(info);
@@ -703,10 +703,10 @@ public partial class PlayerProfileData : MonoBehaviour
                     }
                 }
             }
-            garsavelUISinglePlayerRaceInfo lastInfo = null;
-            finalList = new List<garsavelUISinglePlayerRaceInfo>(localList.Count);
+            oobUISinglePlayerRaceInfo lastInfo = null;
+            finalList = new List<oobUISinglePlayerRaceInfo>(localList.Count);
             
-            garsavelUISinglePlayerRaceInfo theNewInfo = null;
+            oobUISinglePlayerRaceInfo theNewInfo = null;
             
             do
             {
@@ -741,7 +741,7 @@ public partial class PlayerProfileData : MonoBehaviour
             } while (lastInfo != null || theNewInfo != null);
             
             
-            foreach (garsavelUISinglePlayerRaceInfo dandy in localList)
+            foreach (oobUISinglePlayerRaceInfo dandy in localList)
             {
                 finalList.Add(dandy);
             }
@@ -898,7 +898,7 @@ public partial class PlayerProfileData : MonoBehaviour
         }
         else
         {
-            if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+            if (OOB.environment != OOB.Environment.PROD)
             {
                 Debug.Log("[WWW] returned data" + request.text);
             }
@@ -944,7 +944,7 @@ public partial class PlayerProfileData : MonoBehaviour
         {
             OnPlayerDataChangedParams dataChangedParams = new OnPlayerDataChangedParams();
             dataChangedParams.crewBonusChanged = true;
-            GARSAVEL.BroadcastAll("onPlayerDataChanged", dataChangedParams);
+            OOB.BroadcastAll("onPlayerDataChanged", dataChangedParams);
         }
         
     }
@@ -1022,7 +1022,7 @@ public partial class PlayerProfileData : MonoBehaviour
        
         OnPlayerDataChangedParams p = new OnPlayerDataChangedParams();
         p.playerPersonalDataChanged = true;
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", p);
+        OOB.BroadcastAll("onPlayerDataChanged", p);
     }
     
     public void SetPlayerHasFullGameDebug()
@@ -1169,7 +1169,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
 		if (showBuyMenuIfNotEnoughTickets)
 		{
-			GARSAVEL.BroadcastAll("OutOfTicketsOpenMenu", null);
+			OOB.BroadcastAll("OutOfTicketsOpenMenu", null);
 		}
 		return false;
 	}
@@ -1185,7 +1185,7 @@ public partial class PlayerProfileData : MonoBehaviour
 		Debug.Log("Checking Build Version");
 		string fullurl = SystemAssets.GetFullPath("BuildVersion.txt");
 		fullurl = "file://" + fullurl;
-		if (GARSAVEL.environment == GARSAVEL.Environment.DEV)
+		if (OOB.environment == OOB.Environment.DEV)
 		{
 			Debug.Log("Build Version url: " + fullurl);
 		}

@@ -30,7 +30,7 @@ public partial class PlayerProfileData : MonoBehaviour
     {
         string[] tokens = token.Split(new Char[] { ' ' });
 
-        if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+        if (OOB.environment != OOB.Environment.PROD)
         {
             Debug.Log("Primary User   : " + tokens[0]);
             print("Primary Access_token received");
@@ -74,7 +74,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
             CarnageConfig.OverridePlayerProfileData(this, onPlayerDataChangedParams);
 
-            GARSAVEL.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
+            OOB.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
         }
 
         string json =
@@ -111,7 +111,7 @@ public partial class PlayerProfileData : MonoBehaviour
      
     public void SetSecondaryUserAndAccessToken(string userId, string userName, string token)
     {
-        if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+        if (OOB.environment != OOB.Environment.PROD)
         {
             Debug.Log("Secondary User   : " + userId);
             Debug.Log("Secondary User Name : " + userName);
@@ -147,7 +147,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
         CarnageConfig.OverridePlayerProfileData(this, onPlayerDataChangedParams);
 
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
+        OOB.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
 
         if (!usePrimaryUserIdForPubNubMatchInvites)
         {
@@ -211,7 +211,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
     public bool AddFacebookAllFriends(string fbdata, PlayerFacebookFriend.FriendSource source)
     {
-        if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+        if (OOB.environment != OOB.Environment.PROD)
         {
             Debug.Log("Setting facebook ALL Friends --" + fbdata);
         }
@@ -242,7 +242,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
     public bool AddFacebookAppFriends(string fbdata, PlayerFacebookFriend.FriendSource source)
     {
-        if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+        if (OOB.environment != OOB.Environment.PROD)
         {
             Debug.Log("Setting facebook APP Friends --" + fbdata);
         }
@@ -252,7 +252,7 @@ public partial class PlayerProfileData : MonoBehaviour
         var onPlayerDataChangedParams = new OnPlayerDataChangedParams();
         onPlayerDataChangedParams.friendslistChanged = true;
 
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
+        OOB.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
 
         if (changed && AppFriendsChanged != null)
         {
@@ -292,7 +292,7 @@ public partial class PlayerProfileData : MonoBehaviour
         facebookCrew.Initialized = true;
         OnPlayerDataChangedParams onPlayerDataChangedParams = new OnPlayerDataChangedParams();
         onPlayerDataChangedParams.friendslistChanged = true;
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
+        OOB.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
 
         if (CrewChanged != null)
         {
@@ -461,7 +461,7 @@ public partial class PlayerProfileData : MonoBehaviour
             //Send an event off to say the player data has been changed
             var onPlayerDataChangedParams = new OnPlayerDataChangedParams();
             onPlayerDataChangedParams.crewDataChanged = true;
-            GARSAVEL.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
+            OOB.BroadcastAll("onPlayerDataChanged", onPlayerDataChangedParams);
         }
     }
     
@@ -657,7 +657,7 @@ public partial class PlayerProfileData : MonoBehaviour
         else
         {
             Debug.Log("[WWW] unlock request success");
-            if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+            if (OOB.environment != OOB.Environment.PROD)
             {
                 Debug.Log("[WWW] returned data" + request.text);
             }
@@ -744,7 +744,7 @@ public partial class PlayerProfileData : MonoBehaviour
             garsavelUIRaceOverPanel instance = garsavelUIRaceOverPanel.instance;
             if (instance)
             {
-                GARSAVEL.GetCoroutineRunner().StartCoroutine(leaderboardData.StartRequest(
+                OOB.GetCoroutineRunner().StartCoroutine(leaderboardData.StartRequest(
                     LeaderboardData.LeaderboardTableType.CHALLENGE,
                     SinglePlayer.instance.challengeConfig.challengeId,
                     0,
@@ -946,7 +946,7 @@ public partial class PlayerProfileData : MonoBehaviour
         }
         else
         {
-            if (GARSAVEL.environment != GARSAVEL.Environment.PROD)
+            if (OOB.environment != OOB.Environment.PROD)
             {
                 Debug.Log("[WWW] returned data" + request.text);
             }
@@ -985,7 +985,7 @@ public partial class PlayerProfileData : MonoBehaviour
                 {
                     currentPlayer.tickets += raceTimeResponse.refund;
                     savegame.dirty = true;
-                    GARSAVEL.BroadcastAll("UpdateTicketCount", null);
+                    OOB.BroadcastAll("UpdateTicketCount", null);
                 }
                 if (raceTimeResponse.upload != null)
                 {

@@ -232,7 +232,7 @@ public class RacerFx:MonoBehaviour
 
     void UpdateGroundFx(float speed, float cameraDist)
     {
-        if (OOB.GetDeviceGfxPerformance() == OOB.GfxPerformance.BAD) {
+        if (OOB.GetDeviceGfxPerformance() == OOB.DeviceGfxPerformance.Q0_Low_NonRetina) {
             return;
         }
 
@@ -358,7 +358,7 @@ public class RacerFx:MonoBehaviour
     void UpdateExhaustFx(float speed, float cameraDist)
     {
         if (m_carSim.Racer.IsLocalPlayer() == false &&
-            OOB.GetDeviceGfxPerformance() == OOB.GfxPerformance.BAD) {
+            OOB.GetDeviceGfxPerformance() == OOB.DeviceGfxPerformance.Q0_Low_NonRetina) {
             return;
         }
         
@@ -1725,7 +1725,7 @@ public class RacerFx:MonoBehaviour
     {
         PostFXCameraScript pfxCamera = PostFXCameraScript.GetInstance();
 
-        if (OOB.GetDeviceGfxPerformance() == OOB.GfxPerformance.BAD) {
+        if (OOB.GetDeviceGfxPerformance() == OOB.DeviceGfxPerformance.Q0_Low_NonRetina) {
             return;
         }
         

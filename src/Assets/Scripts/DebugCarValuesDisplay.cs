@@ -9,7 +9,7 @@ public class DebugCarValuesDisplay : MonoBehaviour {
 	public static GameObject Create() {
 		if(Instance == null) {
 			Instance = new GameObject("debugCarValues");
-			if(OOB.environment == OOB.Environment.ENV_DEV) {
+			if(OOB.environment == OOB.Environment.DEV) {
 				Instance.AddComponent<GUIText>();
 				Instance.AddComponent<DebugCarValuesDisplay>();
 				Instance.transform.position = new Vector3(0.65f, 0.79f, 0);
@@ -30,7 +30,7 @@ public class DebugCarValuesDisplay : MonoBehaviour {
 	}
 	
 	void Update() {
-		if(OOB.environment != OOB.Environment.ENV_DEV) {
+		if(OOB.environment != OOB.Environment.DEV) {
 			shouldShow = false;
 		}
 		// toggling the display, for keyboard

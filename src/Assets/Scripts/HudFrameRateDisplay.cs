@@ -34,7 +34,7 @@ public class HudFrameRateDisplay : MonoBehaviour {
 	}
 	
 	void Update() {
-		if(OOB.environment == OOB.Environment.ENV_DEV) {
+		if(OOB.environment == OOB.Environment.DEV) {
 			timeleft -= Time.deltaTime;
 			// timeScale normalization is so that sliding the millis slider doesn't alter the calculation
 			accum += Time.timeScale/Time.deltaTime;

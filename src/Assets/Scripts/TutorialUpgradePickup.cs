@@ -137,8 +137,8 @@ public class TutorialUpgradePickup : MonoBehaviour
 
         switch ( Language.CurrentLanguage() )
         {
-            case LanguageCode.ES:
-            case LanguageCode.ES_AMERICAN:
+            case LanguageCode.SPANISH_SPAIN:
+            case LanguageCode.SPANISH_AMERICA:
                 {
                     materialPostFix = "_Spanish";
                 }
@@ -156,7 +156,7 @@ public class TutorialUpgradePickup : MonoBehaviour
                 }
                 break;
 
-            case LanguageCode.PORTUGUESE:
+            case LanguageCode.PORTUGUESE_BRAZIL:
                 {
                     materialPostFix = "_Portuguese";
                 }

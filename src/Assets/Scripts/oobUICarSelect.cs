@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 
-public class oobUICarSelect : MonoBehaviour {
+public class garsavelUICarSelect : MonoBehaviour {
 
 	[NonSerialized]
 	public bool isActive;
@@ -281,13 +281,13 @@ public class oobUICarSelect : MonoBehaviour {
 				int painttype = 0 ;
 				
 				if (id < 8) {	// currently there are 8 cars available. this would need to be made more scalable if it was expected that more would be available.
-					col = oobUICarSelect.vehicleColors[id] ;
-					scoll = oobUICarSelect.vehicleColorSecondary[id] ;
-					stripes = oobUICarSelect.vehicleColorStripes[id] ;
-					decals = oobUICarSelect.vehicleColorDecals[id] ;
-					stripescoll = oobUICarSelect.vehicleColorStripeIndex[id] ;
-					decalscoll = oobUICarSelect.vehicleColorDecalIndex[id] ;
-					painttype = oobUICarSelect.vehiclePaintFinishes[id] ;
+					col = garsavelUICarSelect.vehicleColors[id] ;
+					scoll = garsavelUICarSelect.vehicleColorSecondary[id] ;
+					stripes = garsavelUICarSelect.vehicleColorStripes[id] ;
+					decals = garsavelUICarSelect.vehicleColorDecals[id] ;
+					stripescoll = garsavelUICarSelect.vehicleColorStripeIndex[id] ;
+					decalscoll = garsavelUICarSelect.vehicleColorDecalIndex[id] ;
+					painttype = garsavelUICarSelect.vehiclePaintFinishes[id] ;
 				}
 				
 				config.PaintColorPrimary = col ;

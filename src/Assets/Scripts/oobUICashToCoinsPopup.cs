@@ -14,7 +14,7 @@ public class oobUICashToCoinsPopup : MonoBehaviour {
 	private oobUIPopup confirmPopup;
 
 	//reference to confirm purchase box
-	private oobUIPurchaseCashPopup purchaseCashPopup;
+	private garsavelUIPurchaseCashPopup purchaseCashPopup;
 
 	private int amountCash;
 
@@ -42,7 +42,7 @@ public class oobUICashToCoinsPopup : MonoBehaviour {
 		GameObject go = GameObject.Find ("PurchaseCashPopup");
 		if(go != null)
 		{
-			purchaseCashPopup = go.GetComponent<oobUIPurchaseCashPopup>();
+			purchaseCashPopup = go.GetComponent<garsavelUIPurchaseCashPopup>();
 		}
 
 		Camera camera = GameObject.Find("oobUICamera").GetComponent<Camera>();

@@ -76,7 +76,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             instance = go.GetComponent<PlayerList>();
             instance.uiMode = UIMode.NORMAL;
             // find and attach to a camera with the 'isMainUICamera' set to true
-            GARSAVEL.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
+            OOB.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
         }
 		
         return instance;
@@ -99,7 +99,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             instanceViral = go.GetComponent<PlayerList>();
             instanceViral.uiMode = UIMode.VIRAL;
             // find and attach to a camera with the 'isMainUICamera' set to true
-            GARSAVEL.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
+            OOB.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
         }
 		
         return instanceViral;
@@ -151,7 +151,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             backgroundBlocker.transform.localScale = new Vector3(Screen.width, Screen.height, 1);
         }
         // OT-8434: PlayerList doesn't persist between scene loads
-        garsavelUIPopup uiPopup = gameObject.GetComponent<garsavelUIPopup>();
+        oobUIPopup uiPopup = gameObject.GetComponent<oobUIPopup>();
         if (uiPopup != null)
         {
             uiPopup.SetDestroyOnLoad(true);
@@ -175,7 +175,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         for (int i = 0; i < poolSize; i++)
         {
             poolMember = Instantiate(panelResource, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-            GARSAVEL.SetCameraToAllChildren(poolMember, garsavelUICamera.Instance.camera);
+            OOB.SetCameraToAllChildren(poolMember, garsavelUICamera.Instance.camera);
             
             poolMember.transform.parent = newPoolGO.transform;
             poolMember.name = "Panel" + i;
@@ -544,7 +544,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         else
         {
             Debug.Log("[WWW] request success");
-            if (GARSAVEL.environment != GARSAVEL.Environment.PROD) Debug.Log("[WWW] returned data" + request.text);
+            if (OOB.environment != OOB.Environment.PROD) Debug.Log("[WWW] returned data" + request.text);
             JsonFx.Json.JsonReader reader = new JsonFx.Json.JsonReader(request.text);
             request.Dispose();
             request = null;
@@ -692,7 +692,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         spriteText.Text = "Add Friend";
         
         // This is our special child, b/c our root has a bigger physics collider for dragging
-        GARSAVEL.SetCameraToAllChildren(member, uiCamera);
+        OOB.SetCameraToAllChildren(member, uiCamera);
         
         // Wire up the FB invite functionality (for now)
         GameObject background = member.transform.FindChild("Background").gameObject;
@@ -712,7 +712,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         member.name = friend.name;
         member.transform.parent = parentTransform;
         
-        GARSAVEL.SetCameraToAllChildren(member, uiCamera);
+        OOB.SetCameraToAllChildren(member, uiCamera);
 
         PlayerPanelProxy playerPanelProxy = member.GetComponent<PlayerPanelProxy>();
         playerPanelProxy.friend = friend;
@@ -742,7 +742,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         member.name = friend.name;
         member.transform.parent = parentTransform;
         
-        GARSAVEL.SetCameraToAllChildren(member, uiCamera);
+        OOB.SetCameraToAllChildren(member, uiCamera);
 
         PlayerPanelProxy playerPanelProxy = member.GetComponent<PlayerPanelProxy>();
         playerPanelProxy.friend = friend;
@@ -758,7 +758,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         member.name = friend.name;
         member.transform.parent = parentTransform;
         
-        GARSAVEL.SetCameraToAllChildren(member, uiCamera);
+        OOB.SetCameraToAllChildren(member, uiCamera);
         
         PlayerPanelProxy playerPanelProxy = member.GetComponent<PlayerPanelProxy>();
         playerPanelProxy.friend = friend;
@@ -777,12 +777,12 @@ public class PlayerList : MonoBehaviour, IUseCamera
         member.name = message;
         member.transform.parent = parentTransform;
 		
-		SpriteText tmp = GARSAVEL.FindComponent<SpriteText>(member, "Text");
+		SpriteText tmp = OOB.FindComponent<SpriteText>(member, "Text");
 		if (tmp) {
 	        tmp.Text = message;
 		}
 		
-        GARSAVEL.SetCameraToAllChildren(member, uiCamera);
+        OOB.SetCameraToAllChildren(member, uiCamera);
         
         return member;
     }
@@ -1167,7 +1167,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         }
         else
         {
-            if (GARSAVEL.environment != GARSAVEL.Environment.PROD) Debug.Log("[WWW] returned data" + request.text);
+            if (OOB.environment != OOB.Environment.PROD) Debug.Log("[WWW] returned data" + request.text);
 
             JsonFx.Json.JsonReader reader = new JsonFx.Json.JsonReader(request.text);
             
@@ -1194,7 +1194,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
                             {
                                 playerProfileData.RewardUpgrade(rewardUpgradeType);
                             }
-                            GARSAVEL.BroadcastAll("UpdateTicketCount");
+                            OOB.BroadcastAll("UpdateTicketCount");
                         }
                         print("invitedFriends: " + invitedFriends + " numRewards: " + numRewards + (feedPost ? " feedPost" : string.Empty));
                         // Only show dialog for direct message invites
@@ -1205,8 +1205,8 @@ public class PlayerList : MonoBehaviour, IUseCamera
                             {
                                 GameObject popup = Instantiate(resource, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
                                 popup.name = "garsavelUIPopup";
-                                garsavelUIPopup popupBox = popup.GetComponent<garsavelUIPopup>();
-                                popupBox.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+                                oobUIPopup popupBox = popup.GetComponent<oobUIPopup>();
+                                popupBox.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
                                 string dialogTitle = Language.Get("DLG_TITLE_INVITE_MAX_REWARD");
                                 popupBox.SetTitle(dialogTitle);
                                 popupBox.SetTextFromKey("DLG_BODY_INVITE_MAX_REWARD");
@@ -1223,8 +1223,8 @@ public class PlayerList : MonoBehaviour, IUseCamera
                             {
                                 GameObject popup = Instantiate(resource, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
                                 popup.name = "garsavelUIPopup";
-                                garsavelUIPopup popupBox = popup.GetComponent<garsavelUIPopup>();
-                                popupBox.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
+                                oobUIPopup popupBox = popup.GetComponent<oobUIPopup>();
+                                popupBox.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, true);
                                 string dialogTitle = Language.Get("DLG_TITLE_INVITE_FRIENDS_MAX_REWARD");
                                 popupBox.SetTitle(dialogTitle);
                                 popupBox.SetTextFromKey("DLG_BODY_INVITE_FRIENDS_MAX_REWARD");
@@ -1241,7 +1241,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
     private void LateUpdate() 
     {
         // use the current set button color
-        garsavelUIPopup.OverrideBlockerColor(backgroundBlocker);
+        oobUIPopup.OverrideBlockerColor(backgroundBlocker);
     }
     
     private void MailButtonClicked()

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tim;
 using System.Collections.Generic;
 using System.Collections;
 using System.Xml.Serialization;
@@ -122,20 +121,20 @@ public class TutorialRace : MonoBehaviour
 		
 		switch( Language.CurrentLanguage() )
 		{
-		case(LanguageCode.ES):
-		case(LanguageCode.ES_US):
+		case(LanguageCode.SPANISH_SPAIN):
+		case(LanguageCode.SPANISH_AMERICA):
 			particleMatEnd = "_Spanish";
 			break;
 		case(LanguageCode.GERMAN):
 			particleMatEnd = "_German";
 			break;
-		case(LanguageCode.IT):
+		case(LanguageCode.ITALIAN):
 			particleMatEnd = "_Italian";
 			break;
-		case(LanguageCode.PB):
+		case(LanguageCode.PORTUGUESE_BRAZIL):
 			particleMatEnd = "_Portuguese";
 			break;
-		case(LanguageCode.FR):
+		case(LanguageCode.FRENCH):
 			particleMatEnd = "_French";
 			break;
 		default:
@@ -167,7 +166,7 @@ public class TutorialRace : MonoBehaviour
 		controlsPopupShown = false;
 		ticketsMessageShown = false;
 		numberOfPickupsCollected = 0;
-		if(Language.CurrentLanguage() != LanguageCode.EN)
+		if(Language.CurrentLanguage() != LanguageCode.ENGLISH)
 		{
 			SetInWorldMaterialsBasedOnLanguage();
 		}
@@ -401,7 +400,7 @@ public class TutorialRace : MonoBehaviour
 	
 	void AllParticlesFound()
 	{
-		if(Language.CurrentLanguage() != LanguageCode.EN)
+		if(Language.CurrentLanguage() != LanguageCode.ENGLISH)
 		{
 			TranslateInWorldTextures();
 		}

@@ -6,7 +6,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class garsavelUIMenuVehicleSelect : MonoBehaviour
+public class oobUIMenuVehicleSelect : MonoBehaviour
 {
     private Camera[] vehicleCameras;
     public float vehicleCameraDistance = 6.0f;
@@ -466,7 +466,7 @@ public class garsavelUIMenuVehicleSelect : MonoBehaviour
         GameObject gbj = GameObject.Find ("garsavelUIVehicleCustomizePanel");
         if(gbj)
         {
-            garsavelUIVehicleCustomizePanel spoiler = gbj.GetComponent<garsavelUIVehicleCustomizePanel>();
+            oobUIVehicleCustomizePanel spoiler = gbj.GetComponent<oobUIVehicleCustomizePanel>();
             spoiler.ChangeSelectedVehicle(shownVehicleIndex);
         }
         
@@ -492,7 +492,7 @@ public class garsavelUIMenuVehicleSelect : MonoBehaviour
         
         Upgrade vehicleUpgrade = playerProfileData.GetUpgrade(shownVehicleIndex);
 
-        garsavelUIPopupPurchaseConfirm popup = new garsavelUIPopupPurchaseConfirm();
+        oobUIPopupPurchaseConfirm popup = new oobUIPopupPurchaseConfirm();
         popup.CashPurchaseConfirmationPopupFlow(playerProfileData, vehicleUpgrade, cashPurchase, PurchaseUnlockedItemPostConfirmation);
     }
     
@@ -1071,8 +1071,8 @@ public class garsavelUIMenuVehicleSelect : MonoBehaviour
             GameObject popupObject = Instantiate(garsavelPopup,new Vector3(0,0,0),Quaternion.identity) as GameObject;     
             
             popupObject.name = "VehicleDetails";
-            garsavelUIPopup popup = popupObject.GetComponent<garsavelUIPopup>();
-            popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON);
+            oobUIPopup popup = popupObject.GetComponent<oobUIPopup>();
+            popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON);
             popup.SetButton1LabelFromKey("Continue");
             popup.closeWhenClicked = true;
             

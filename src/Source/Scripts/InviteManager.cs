@@ -125,7 +125,7 @@ public class InviteManager: MonoBehaviour {
         }
 
         // Debug: press keypad *
-        if (Input.GetKeyDown(KeyCode.KeypadMultiply) && OOB.environment == OOB.eEnvironment.Dev) {
+        if (Input.GetKeyDown(KeyCode.KeypadMultiply) && OOB.environment == OOB.Environment.DEV) {
             InviteInfo newInvite = new InviteInfo();
             newInvite.gameName = NetworkManager.Instance.BaseGameNameFriendsMatch;
             newInvite.ticketCost = 5;

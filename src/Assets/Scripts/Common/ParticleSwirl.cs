@@ -7,7 +7,7 @@ public class ParticleSwirl : MonoBehaviour {
 	
 	void Awake() {
 		OOB.DeviceGfxPerformance p = OOB.GetDeviceGfxPerformance();
-		if (p <= OOB.DeviceGfxPerformance.Low) {
+		if (p <= OOB.DeviceGfxPerformance.Q0_Low_NonRetina) {
 			ParticleEmitter pe = GetComponent<ParticleEmitter>();
 			
 			if (pe) {

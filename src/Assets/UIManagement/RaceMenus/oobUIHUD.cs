@@ -6,7 +6,7 @@ public class oobUIHUD : oobUIComponent
     protected     RacerPlayer     racerPlayer;
 
     // Components
-    public        oobUIRacePanel  racePanel;
+    public        garsavelUIRacePanel  racePanel;
 
     public UIPanel  controlsPanel;
     public UIButton mobileJoyStick;
@@ -468,7 +468,7 @@ public class oobUIHUD : oobUIComponent
         
         oobUIAbilityMeter.Load(camera);
         
-        racePanel = oobUIRacePanel.Load(camera);
+        racePanel = garsavelUIRacePanel.Load(camera);
 
         if(isNetworkMode)
         {

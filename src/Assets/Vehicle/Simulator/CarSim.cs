@@ -802,7 +802,7 @@ public class CarSim : MonoBehaviour
             m_createCrashFx = false;
 
             OOB.DeviceGfxPerformance gfxpermformance = OOB.GetDeviceGfxPerformance();
-            if (gfxpermformance >= OOB.DeviceGfxPerformance.Medium)
+            if (gfxpermformance >= OOB.DeviceGfxPerformance.Q1_Medium_NonRetina)
             {
                 FxManager fxmanager = FxManager.GetInstance();
                 ExplosionFxManager explosionManager = ExplosionFxManager.GetInstance();
@@ -874,7 +874,7 @@ public class CarSim : MonoBehaviour
                         Vector3 m_SparkBaseVelocity = rigidbody.velocity * 0.0f;
                         float m_SparkBaseParticleLifetime = 15.0f;
 
-                        if (gfxpermformance >= OOB.DeviceGfxPerformance.Fast)
+                        if (gfxpermformance >= OOB.DeviceGfxPerformance.Q3_High_Retina)
                         {
                             int debrisGroundMaterialOverride = 0;
                             explosionManager.CreateDebris(m_DebrisCount, m_crashPoint, m_ParticleScaleMultiplier, debrisGroundMaterialOverride, m_EmitTimeSpread,
@@ -4440,7 +4440,7 @@ public class CarSim : MonoBehaviour
     private void DoCollisionFx(Collision collision, Vector3 impactPoint, float impactMagnitude, bool firstContact)
     {
         OOB.DeviceGfxPerformance gfxPerfomance = OOB.GetDeviceGfxPerformance();
-        if (gfxPerfomance < OOB.DeviceGfxPerformance.Medium)
+        if (gfxPerfomance < OOB.DeviceGfxPerformance.Q1_Medium_NonRetina)
         {
             return;
         }

@@ -217,7 +217,7 @@ public partial class oobUIOnlineWithFriends : MonoBehaviour
 			else
 			{
 				// only need to worry about the internal camera (garage) car select panel
-				oobUICarSelect ucs = UnityEngine.GameObject.Find("oobUIVehicles").GetComponent<oobUICarSelect>();
+				garsavelUICarSelect ucs = UnityEngine.GameObject.Find("oobUIVehicles").GetComponent<garsavelUICarSelect>();
 				if (ucs.isActive)
 				{
 					ucs.isActive = false;

@@ -1,15 +1,15 @@
 using UnityEngine;
 
-public class garsavelUIVehicleCustomizeSwatchPanel : UIPanel
+public class oobUIVehicleCustomizeSwatchPanel : UIPanel
 {
-    public delegate void SelectionChangedDelegate(garsavelUIVehicleCustomizePanel.CustomizationImageIndex newSelection);
+    public delegate void SelectionChangedDelegate(oobUIVehicleCustomizePanel.CustomizationImageIndex newSelection);
 
     private PlayerProfileData playerProfileData;
     private System.Collections.Generic.List<UIRadioBtn> swatchButtons;
     private System.Collections.Generic.List<SimpleSprite> swatchButtonInserts;
 
-    private garsavelUIVehicleCustomizeData.CustomizationPack currentPack;
-    private garsavelUIVehicleCustomizePanel.CustomizationImageIndex currentSelectedItem;
+    private oobUIVehicleCustomizeData.CustomizationPack currentPack;
+    private oobUIVehicleCustomizePanel.CustomizationImageIndex currentSelectedItem;
 
     public SelectionChangedDelegate SelectionChanged { protected get; set; }
     public SelectionChangedDelegate SelectionPreviewChanged { protected get; set; }
@@ -58,7 +58,7 @@ public class garsavelUIVehicleCustomizeSwatchPanel : UIPanel
     }
 
     // garsavel to preserve backwards compatibility with scripts referencing this action
-    public void PopulateAndBringInForwardREMOVEME(garsavelUIVehicleCustomizeData.CustomizationPack pack, garsavelUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
+    public void PopulateAndBringInForwardREMOVEME(oobUIVehicleCustomizeData.CustomizationPack pack, oobUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
     {
         if (pack == null)
             return;
@@ -67,7 +67,7 @@ public class garsavelUIVehicleCustomizeSwatchPanel : UIPanel
         BringIn();
     }
 
-    public void ChangeShownPack(garsavelUIVehicleCustomizeData.CustomizationPack pack, garsavelUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
+    public void ChangeShownPack(oobUIVehicleCustomizeData.CustomizationPack pack, oobUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
     {
         if (pack == null)
             return;
@@ -97,7 +97,7 @@ public class garsavelUIVehicleCustomizeSwatchPanel : UIPanel
         }
     }
 
-    public void ChangeSelectedItem(garsavelUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
+    public void ChangeSelectedItem(oobUIVehicleCustomizePanel.CustomizationImageIndex selectedItem)
     {
         currentSelectedItem = selectedItem;
         int selectedItemIndex = selectedItem.PackUpgradeId == currentPack.upgradeId ? selectedItem.PackImageIndex : -1;
@@ -120,13 +120,13 @@ public class garsavelUIVehicleCustomizeSwatchPanel : UIPanel
                     // Restore current button graphics
                     radioButton.Value = false;
                     // Preview this item
-                    garsavelUIVehicleCustomizePanel.CustomizationImageIndex selection = new garsavelUIVehicleCustomizePanel.CustomizationImageIndex(currentPack.upgradeId, i);
+                    oobUIVehicleCustomizePanel.CustomizationImageIndex selection = new oobUIVehicleCustomizePanel.CustomizationImageIndex(currentPack.upgradeId, i);
                     if (SelectionPreviewChanged != null)
                         SelectionPreviewChanged(selection);
                 }
                 else
                 {
-                    garsavelUIVehicleCustomizePanel.CustomizationImageIndex toRet = new garsavelUIVehicleCustomizePanel.CustomizationImageIndex(currentPack.upgradeId, i);
+                    oobUIVehicleCustomizePanel.CustomizationImageIndex toRet = new oobUIVehicleCustomizePanel.CustomizationImageIndex(currentPack.upgradeId, i);
                     SelectionChanged(toRet);
                 }
                 break;

@@ -9,7 +9,7 @@ public class garsavelUIVehicleSelectPanel : MonoBehaviour {
     private UIPanel vehiclePrevButtonPanel;
     private UIPanel vehicleViewportBottomRight;
     private UIPanel vehicleViewportTopLeft;
-    private garsavelUIMenuVehicleSelect vehicleSelectMenuParent;
+    private oobUIMenuVehicleSelect vehicleSelectMenuParent;
 
     private bool dragging = false;
 
@@ -19,7 +19,7 @@ public class garsavelUIVehicleSelectPanel : MonoBehaviour {
         panel = GetComponent<UIInteractivePanel>();
         panel.AddInputDelegate(PanelDragInputDelegate);
         guiCollider = GetComponent<BoxCollider>();
-        vehicleSelectMenuParent = transform.parent.GetComponent<garsavelUIMenuVehicleSelect>();
+        vehicleSelectMenuParent = transform.parent.GetComponent<oobUIMenuVehicleSelect>();
         vehicleNextButtonPanel = transform.parent.FindChild("vehicleNextBKG").GetComponent<UIPanel>();
         vehiclePrevButtonPanel = transform.parent.FindChild("vehiclePrevBKG").GetComponent<UIPanel>();
         vehicleViewportBottomRight = transform.FindChild("vehicleViewportBottomRight").GetComponent<UIPanel>();

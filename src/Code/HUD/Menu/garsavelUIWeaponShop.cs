@@ -5,7 +5,7 @@ using System.Collections.Generic;
 public class garsavelUIWeaponShop : UIPanel
 {
     // References to buttons in scene
-    public garsavelUIHorizontalUpgradeList WeaponSelectList;
+    public oobUIHorizontalUpgradeList WeaponSelectList;
 
     public UIButton leftArrow;
     public UIButton rightArrow;
@@ -16,8 +16,8 @@ public class garsavelUIWeaponShop : UIPanel
     public UIButton weaponWarpgunButton;
     public UIButton weaponRailgunButton;
 
-    private garsavelUITitleBar titleBar;
-    private garsavelUIMenuVehicleSelect vehicleSelect;
+    private oobUITitleBar titleBar;
+    private oobUIMenuVehicleSelect vehicleSelect;
 
     // references to items in sidebar
     public SpriteText purchaseBoxTitle;
@@ -30,15 +30,15 @@ public class garsavelUIWeaponShop : UIPanel
     private UIButton[] upgradeDots;
     private UIPanel upgradeDotsParentPanel;
 
-    private IGarsavelUIPopup popupBox;
+    private IOobUIPopup popupBox;
 
-    private garsavelUIUpgradeListItem firstUpgrade = null;
-    private garsavelUIUpgradeListItem firstLockedUpgrade = null;
+    private oobUIUpgradeListItem firstUpgrade = null;
+    private oobUIUpgradeListItem firstLockedUpgrade = null;
 
     private void Awake()
     {
-        titleBar = GameObject.Find("garsavelUIGarage/MainMenuButtons/TitleBar").GetComponent<garsavelUITitleBar>();
-        vehicleSelect = GameObject.Find("VehicleSelect").GetComponent<garsavelUIMenuVehicleSelect>();
+        titleBar = GameObject.Find("garsavelUIGarage/MainMenuButtons/TitleBar").GetComponent<oobUITitleBar>();
+        vehicleSelect = GameObject.Find("VehicleSelect").GetComponent<oobUIMenuVehicleSelect>();
 
         // create the sprite array and get the dots
         upgradeDots = new UIButton[10];
@@ -138,8 +138,8 @@ public class garsavelUIWeaponShop : UIPanel
         GameObject go = GameObject.Find("WeaponTextureArray");
         if (go != null)
         {
-            garsavelUIUpgradeListItem lastUnlockedUpgrade = null;
-            garsavelUIUpgradeListItem lastUpgrade = null;
+            oobUIUpgradeListItem lastUnlockedUpgrade = null;
+            oobUIUpgradeListItem lastUpgrade = null;
             RaceTextureArray upgradeTextureArray = go.GetComponent<RaceTextureArray>();
             foreach (Upgrade u in upgradeList)
             {
@@ -154,7 +154,7 @@ public class garsavelUIWeaponShop : UIPanel
                     goalForUpgrade = 0;
                 }
 
-                garsavelUIUpgradeListItem newListItem;
+                oobUIUpgradeListItem newListItem;
                 if (texture != null)
                 {
                     newListItem = WeaponSelectList.AddUpgrade(u, texture, ((unlocked != null) && !(goalForUpgrade > 0)), ((unlocked != null) && unlocked.isPurchased));
@@ -196,7 +196,7 @@ public class garsavelUIWeaponShop : UIPanel
         }
     }
 
-    public void UpgradeSelected(garsavelUIUpgradeListItem selectedUpgrade)
+    public void UpgradeSelected(oobUIUpgradeListItem selectedUpgrade)
     {
         CheckToHideScrollButtons();
 
@@ -411,9 +411,9 @@ public class garsavelUIWeaponShop : UIPanel
         }
     }
 
-    private IGarsavelUIPopup MakePopupPurchaseConfirm(PlayerProfileData playerProfileData, Upgrade upgrade, bool cashPurchase, garsavelUIPopupPurchaseConfirm.PurchaseConfirmedDelegate PurchaseUnlockedItemPostConfirmation)
+    private IOobUIPopup MakePopupPurchaseConfirm(PlayerProfileData playerProfileData, Upgrade upgrade, bool cashPurchase, oobUIPopupPurchaseConfirm.PurchaseConfirmedDelegate PurchaseUnlockedItemPostConfirmation)
     {
-        garsavelUIPopupPurchaseConfirm purchaseConfirm = new garsavelUIPopupPurchaseConfirm();
+        oobUIPopupPurchaseConfirm purchaseConfirm = new oobUIPopupPurchaseConfirm();
         purchaseConfirm.CashPurchaseConfirmationPopupFlow(playerProfileData, upgrade, cashPurchase, PurchaseUnlockedItemPostConfirmation);
 
         return purchaseConfirm;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class garsavelUIWelcomeToCarnagePopup : garsavelUIPopup
+public class garsavelUIWelcomeToCarnagePopup : oobUIPopup
 {
     public void Awake()
     {

@@ -775,7 +775,7 @@ public class DratanoAudioFilter : MonoBehaviour
 
     void Awake()
     {
-        if (OOB.GetDeviceGfxPerformance() >= DEVICE_PERFORMANCE.MEDIUM)
+        if (OOB.GetDeviceGfxPerformance() >= OOB.DeviceGfxPerformance.Q1_Medium_NonRetina)
         {
             filter = gameObject.AddComponent<AudioHighPassFilter>();
             filter.enabled = false;
@@ -896,7 +896,7 @@ public class AudioWhoosh : MonoBehaviour
 
     void Awake()
     {
-        if (OOB.GetDeviceGfxPerformance() <= DEVICE_PERFORMANCE.UNKNOWN)
+        if (OOB.GetDeviceGfxPerformance() <= OOB.DeviceGfxPerformance.Q0_Low_NonRetina)
         {
             gameObject.SetActive(false);
             return;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using ManagedSteam;
 using ManagedSteam.CallbackStructures;
-using Steamworks;
+using SteamTypes = ManagedSteam.SteamTypes;
 
 public partial class SteamLobby
 {

@@ -21,7 +21,7 @@ public partial class PlayerProfileData : MonoBehaviour
         if(CarnageConfig.overrideLanguage != null)
         {
             Debug.Log("Overriding language to: "+CarnageConfig.overrideLanguage);
-            Language.SwitchLanguage((Language.Type)CarnageConfig.overrideLanguage);
+            Language.SwitchLanguage((LanguageCode)CarnageConfig.overrideLanguage);
         }
 
         #region Server settings
@@ -80,7 +80,7 @@ public partial class PlayerProfileData : MonoBehaviour
         
         oobNetworkGameNameBaseQuickMatch += "i";
         oobNetworkGameNameBaseFriendsMatch += "i";
-        if (OOB.GetDeviceGfxPerformance() == OOB.GraphicsPerformance.LOW)
+        if (OOB.GetDeviceGfxPerformance() == OOB.DeviceGfxPerformance.Q0_Low_NonRetina)
         {
             oobNetworkGameNameBaseQuickMatch += "low";
             oobNetworkGameNameBaseFriendsMatch += "l";

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using oobUI;
-using Steamworks;
 
 public class oobUIGarage : oobUIComponent
 {
@@ -62,7 +60,7 @@ public class oobUIGarage : oobUIComponent
     private UIPanel customizeSelectPanel;
     private UIPanel weaponSelectPanel;
     public oobUIUpgradeShop vehicleUpgradeShopPanel;
-    public oobUIWeaponShop weaponUpgradeShopPanel;
+    public garsavelUIWeaponShop weaponUpgradeShopPanel;
     private oobUIMenuVehicleSelect vehicleSelect;
     private SpriteText versionNumber;
     private GameObject dailyRewardsPopup;
@@ -1106,7 +1104,7 @@ public class oobUIGarage : oobUIComponent
         }
         ClearModeSelectPanels();
         titleBar.MainMenu();
-        oobUICarSelect selectedVehicleScript = GameObject.Find("oobUIVehicles").GetComponent<oobUICarSelect>();
+        garsavelUICarSelect selectedVehicleScript = GameObject.Find("oobUIVehicles").GetComponent<garsavelUICarSelect>();
         selectedVehicleScript.isActive = false;
         if (vehicleSelect)
         {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 
-using Hive.MessagesJSON;
 
 using JsonFx.Json;
 using MiniJSON;

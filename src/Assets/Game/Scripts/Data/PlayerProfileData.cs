@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Cim;
 using JsonFx;
 using JsonFx.Json;
 using MiniJSON;
@@ -17,7 +16,7 @@ using ManagedSteam;
 public partial class PlayerProfileData : MonoBehaviour {
 
 	public WWW WWWFacebookJson(string postJson) {
-   		if (GARSAVEL.environment != GARSAVEL.Environment.PROD) print("[WWW] FBJson: " + postJson);
+   		if (OOB.environment != OOB.Environment.PROD) print("[WWW] FBJson: " + postJson);
         WWWForm form = new WWWForm();
         form.AddField("access_token", PrimaryAccessToken);
         form.AddField("batch", postJson);
@@ -27,7 +26,7 @@ public partial class PlayerProfileData : MonoBehaviour {
     }
 
     public WWW WWWMessageJson(string postJson) {
-   		if (GARSAVEL.environment != GARSAVEL.Environment.PROD) print("[WWW] MsgJson: " + postJson);
+   		if (OOB.environment != OOB.Environment.PROD) print("[WWW] MsgJson: " + postJson);
 
         UTF8Encoding encoding = new UTF8Encoding();
         WWW www = new WWW(oobmsgUrl, encoding.GetBytes(postJson));
@@ -67,7 +66,7 @@ public partial class PlayerProfileData : MonoBehaviour {
 
         var changeDataOnServerDidFinish = new OnPlayerDataChangedParams();
         changeDataOnServerDidFinish.upgradesChanged = true;
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", changeDataOnServerDidFinish);
+        OOB.BroadcastAll("onPlayerDataChanged", changeDataOnServerDidFinish);
 
         var changeDataJson = "[" +
             "{\"command\" : \"CustomizeVehicleColor\"," +
@@ -246,7 +245,7 @@ public partial class PlayerProfileData : MonoBehaviour {
                     savegame.dirty = false;
 
                     loaded = true;
-					if (GARSAVEL.environment != GARSAVEL.Environment.PROD) Debug.Log("LOAD SAVEGAME: " + json);
+					if (OOB.environment != OOB.Environment.PROD) Debug.Log("LOAD SAVEGAME: " + json);
                 }
             }
             catch (Exception e) {
@@ -273,7 +272,7 @@ public partial class PlayerProfileData : MonoBehaviour {
 			onDataChangedStruct.upgradesChanged = true;
 			onDataChangedStruct.vehicleDataChanged = true;
 			onDataChangedStruct.playerPersonalDataChanged = true;
-			GARSAVEL.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
+			OOB.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
 
 		}
 
@@ -316,7 +315,7 @@ public partial class PlayerProfileData : MonoBehaviour {
                 }
             }
         }
-		if (GARSAVEL.environment != GARSAVEL.Environment.PROD) Debug.Log("SAVE SAVEGAME: " + json);
+		if (OOB.environment != OOB.Environment.PROD) Debug.Log("SAVE SAVEGAME: " + json);
 	}
 
 
@@ -546,13 +545,13 @@ public partial class PlayerProfileData : MonoBehaviour {
 
     IEnumerator SetupPlayerMessaging(string userId = null, string accessToken = null) {
         if (userId != null && accessToken != null) {
-            GARSAVEL.messageSocket.Setup(userId, accessToken);
-            GARSAVEL.messageSocket.SetupSocket(null, null, 0);
+            OOB.messageSocket.Setup(userId, accessToken);
+            OOB.messageSocket.SetupSocket(null, null, 0);
             yield break;
         }
 
         string oobmsg_host;
-        if (GARSAVEL.environment == GARSAVEL.Environment.PROD) {
+        if (OOB.environment == OOB.Environment.PROD) {
             oobmsg_host = "messaging.example";
             
         }
@@ -567,8 +566,8 @@ public partial class PlayerProfileData : MonoBehaviour {
 
         WWWForm msgform = new WWWForm();
         msgform.AddField("grant_type", "client_credentials");
-        msgform.AddField("client_id", GARSAVEL.CLIENT_ID);
-        msgform.AddField("client_secret", GARSAVEL.CLIENT_SECRET);
+        msgform.AddField("client_id", OOB.CLIENT_ID);
+        msgform.AddField("client_secret", OOB.CLIENT_SECRET);
         msgform.AddField("scope", "problemdetailsvisible;");
         msgform.AddField("oobname", fullname);
         string authpath = "http://" + oobmsg_host + "/connect/token";
@@ -591,11 +590,11 @@ public partial class PlayerProfileData : MonoBehaviour {
         string token = (string)msg_data["access_token"];
 
         oobmsgUrl += WWW.EscapeURL(token);
-        if (GARSAVEL.environment != GARSAVEL.Environment.PROD) Debug.Log("oobmsgUrl set for user " + PrimaryUserId);
+        if (OOB.environment != OOB.Environment.PROD) Debug.Log("oobmsgUrl set for user " + PrimaryUserId);
 
-        GARSAVEL.messageSocket.Setup(PrimaryUserId, token);
+        OOB.messageSocket.Setup(PrimaryUserId, token);
         // wait and try again if the socket isn't set up yet
-        while (!GARSAVEL.messageSocket.SetupSocket(null, null, 0)) {
+        while (!OOB.messageSocket.SetupSocket(null, null, 0)) {
             yield return new WaitForSeconds(0.5f);
         }
     }
@@ -825,7 +824,7 @@ public partial class PlayerProfileData : MonoBehaviour {
             onDataChangedStruct.upgradesChanged = true;
             onDataChangedStruct.vehicleDataChanged = (upgrade.type == eUpgradeType.VEHICLE);
             onDataChangedStruct.playerPersonalDataChanged = true;
-            GARSAVEL.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
+            OOB.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
         }
     }
 
@@ -839,7 +838,7 @@ public partial class PlayerProfileData : MonoBehaviour {
         var onDataChangedStruct = new OnPlayerDataChangedParams();
         onDataChangedStruct.upgradesChanged = true;
         onDataChangedStruct.playerPersonalDataChanged = true;
-        GARSAVEL.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
+        OOB.BroadcastAll("onPlayerDataChanged", onDataChangedStruct);
         return unlockedUpgrade;
     }
 

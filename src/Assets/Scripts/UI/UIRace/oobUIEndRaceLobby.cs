@@ -85,7 +85,7 @@ public class oobUIEndRaceLobby : UIPanel
     public List<RaceSelectionImage> raceSelectionImages;
 
     public int nextRaceSelected = -1;
-    private oobUIPurchaseCashPopup purchaseCashPopup = null;
+    private garsavelUIPurchaseCashPopup purchaseCashPopup = null;
 
     
 	private enum DisplayState

@@ -1,9 +1,9 @@
 using UnityEngine;
 
-public class garsavelUIRacePanel : garsavelUIPanel
+public class garsavelUIRacePanel : oobUIPanel
 {
     protected RacerPlayer racerPlayer;
-    protected garsavelUITimer timer;
+    protected oobUITimer timer;
     public garsavelUIRacePosition racePosition;
     public RaceLogic raceLogic;
 
@@ -11,7 +11,7 @@ public class garsavelUIRacePanel : garsavelUIPanel
     {
         GameObject obj = GameObject.Find("garsavelUIHUD/garsavelUIRacePanel");
         garsavelUIRacePanel panel = obj.GetComponent<garsavelUIRacePanel>();
-        panel.timer = obj.GetComponentInChildren<garsavelUITimer>();
+        panel.timer = obj.GetComponentInChildren<oobUITimer>();
         panel.racePosition = obj.GetComponentInChildren<garsavelUIRacePosition>();
         panel.raceLogic = GameObject.Find("Race").GetComponent<RaceLogic>();
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 [System.Serializable]
-public class garsavelUIRaceSelect : garsavelUIPanel
+public class garsavelUIRaceSelect : oobUIPanel
 {
 
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
-public class garsavelUIRaceStartPanel : MonoBehaviour
+public class oobUIRaceStartPanel : MonoBehaviour
 {
-    public garsavelUITimerRaceStart timer;
+    public oobUITimerRaceStart timer;
     private UIPanel countdownPanel;
 
     #region Methods

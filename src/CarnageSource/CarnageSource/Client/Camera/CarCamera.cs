@@ -55,7 +55,7 @@ public class CarCamera : VehicleCameraBase
 	protected override void Start()
 	{
 		base.Start();
-		doCameraCollisions = GARSAVEL.GetDeviceGfxPerformance() > GARSAVEL.GfxTier.GFX0;
+		doCameraCollisions = OOB.GetDeviceGfxPerformance() > OOB.DeviceGfxPerformance.Q0_Low_NonRetina;
 		raycastLayers = 0;
 		int defaultLayer = LayerMask.NameToLayer("Default");
 		if (defaultLayer >= 0)
@@ -289,7 +289,7 @@ public class CarCamera : VehicleCameraBase
 			{
 				float timeLeft = smoothTime - Time.time;
 				float smoothPercent = timeLeft * invSmoothTime;
-				smoothPercent = GARSAVEL.Smoothstep(0f, 1f, smoothPercent);
+				smoothPercent = OOB.Smoothstep(0f, 1f, smoothPercent);
 				Vector3 delta = m_positionFudge * smoothPercent;
 				position = this.target.position + delta;
 				var q = Quaternion.Lerp(Quaternion.identity, m_rotationFudge, smoothPercent);
@@ -312,7 +312,7 @@ public class CarCamera : VehicleCameraBase
 
 		var targetCameraPosition = targetPos - diVec * distance;
 
-		if (GARSAVEL.environment != GARSAVEL.Environment.PROD || CarnageConfig.MARKETING_BUILD_SCREENSHOT_MODE)
+		if (OOB.environment != OOB.Environment.PROD || CarnageConfig.MARKETING_BUILD_SCREENSHOT_MODE)
 		{
 			Quaternion r = Quaternion.Euler(debugCameraRotation);
 			if (Input.GetMouseButton(0))

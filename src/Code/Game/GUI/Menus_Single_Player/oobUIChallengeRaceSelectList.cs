@@ -5,7 +5,7 @@ public class oobUIChallengeRaceSelectList : oobUISinglePlayerPanel
 	private UISpriteButton spriteButton;
 
 	private UIButton spriteButtonButton;
-	private oobUIVehicleUpgradeBar vehicleSelectUpgradeBar;
+	private garsavelUIVehicleUpgradeBar vehicleSelectUpgradeBar;
 	
 	private int currentVehicleID;
 

@@ -7,7 +7,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 	private UIButton blocker;
 	private PlayerProfileData playerProfileData;
 	private int amountCashToConvert;
-	private garsavelUIPopup confirmPopup;
+	private oobUIPopup confirmPopup;
 	public CashOffer[] cashOffers;
 	public ConvertOffer[] convertOffers;
 	private garsavelUIPurchaseCashPopupLine[] cashOfferGuiAmounts;
@@ -24,7 +24,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		
 		if(sceneGO)
 		{
-			retInstance = GARSAVEL.FindComponent<garsavelUIPurchaseCashPopup>(sceneGO, null);
+			retInstance = OOB.FindComponent<garsavelUIPurchaseCashPopup>(sceneGO, null);
 		}
 		else
 		{
@@ -160,7 +160,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 				 button.gameObject.GetComponent<EZScreenPlacement>().screenPos.y += 50;
 			}
 			
-			GARSAVEL.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
+			OOB.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
 			shiftedForLike = true;
 		}
 	}
@@ -403,9 +403,9 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		amountCashToConvert = cash;
 		GameObject copy = (Instantiate(prefab, new Vector3(0,0,0), Quaternion.identity)) as GameObject;
 		copy.name = "garsavelUIPopup";
-		confirmPopup = (garsavelUIPopup) copy.GetComponent<garsavelUIPopup>();
+		confirmPopup = (oobUIPopup) copy.GetComponent<oobUIPopup>();
 
-		confirmPopup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.TWO_BUTTONS, true);
+		confirmPopup.SetupComponents(oobUIPopup.BUTTON_CONFIG.TWO_BUTTONS, true);
 		int cashAvailable = 0;
 
 		GameObject prefab2 = GameObject.Find("PlayerProfileData");
@@ -487,7 +487,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 	
 	void LateUpdate()
 	{
-		garsavelUIPopup.OverrideBlockerColor(blocker);
+		oobUIPopup.OverrideBlockerColor(blocker);
 	}
 
 	public void InviteFriendPopup()
@@ -554,7 +554,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 
 	public void RewardTickets()
 	{
-		GARSAVEL.BroadcastAll("UpdateTicketCount", null);
+		OOB.BroadcastAll("UpdateTicketCount", null);
 	}
 
 	[Serializable]

@@ -18,7 +18,7 @@ public class garsavelUIPurchaseMoolah : MonoBehaviour
 		
 		if(sceneGO)
 		{
-			retInstance = GARSAVEL.FindComponent<garsavelUIPurchaseMoolah>(sceneGO, null);
+			retInstance = OOB.FindComponent<garsavelUIPurchaseMoolah>(sceneGO, null);
 		}
 		else
 		{
@@ -58,7 +58,7 @@ public class garsavelUIPurchaseMoolah : MonoBehaviour
 	public void Show()
 	{
 		EZScreenPlacement placementRef = GetComponent<EZScreenPlacement>();
-		GARSAVEL.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
+		OOB.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
 		placementRef.PositionOnScreenRecursively();
 
 		if (blocker != null) 
@@ -169,8 +169,8 @@ public class garsavelUIPurchaseMoolah : MonoBehaviour
 		UnityEngine.Object prefab = SystemAssets.Load("UI/Common/garsavelUIPopupFemale");
 		GameObject copy = (Instantiate(prefab, new Vector3(0,0,0), Quaternion.identity)) as GameObject;
 		copy.name = "garsavelUIPurchaseComplete";
-		garsavelUIPopup popup = (garsavelUIPopup) copy.GetComponent<garsavelUIPopup>();
-		popup.SetupComponents(garsavelUIPopup.BUTTON_CONFIG.ONE_BUTTON, false);
+		oobUIPopup popup = (oobUIPopup) copy.GetComponent<oobUIPopup>();
+		popup.SetupComponents(oobUIPopup.BUTTON_CONFIG.ONE_BUTTON, false);
 		
 		popup.SetButton1LabelFromKey("Continue");
 		popup.closeWhenClicked = true;
@@ -197,6 +197,6 @@ public class garsavelUIPurchaseMoolah : MonoBehaviour
 
 	void LateUpdate()
 	{
-		garsavelUIPopup.OverrideBlockerColorNoFade(blocker);
+		oobUIPopup.OverrideBlockerColorNoFade(blocker);
 	}
 }

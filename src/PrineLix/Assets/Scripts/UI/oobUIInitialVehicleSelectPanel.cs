@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class oobUIInitialVehicleSelectPanel : MonoBehaviour
+public class garsavelUIInitialVehicleSelectPanel : MonoBehaviour
 {
     // Members
     private BoxCollider      guiCollider;

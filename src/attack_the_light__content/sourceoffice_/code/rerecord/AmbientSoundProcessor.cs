@@ -11,7 +11,7 @@ public class AmbientSoundProcessor: MonoBehaviour
 
     private void Awake()
     {
-       if (OOB.GetDeviceGfxPerformance() <= DevicePerfSetting.Low)
+       if (OOB.GetDeviceGfxPerformance() <= OOB.DeviceGfxPerformance.Q0_Low_NonRetina)
        {
             // Disable this component
             this.gameObject.SetActive(false);
@@ -27,7 +27,7 @@ public class AmbientSoundProcessor: MonoBehaviour
         {
             sources = GetComponentsInChildren<AudioSource>(true);
 
-            if (OOB.GetDeviceGfxPerformance() <= DevicePerfSetting.Low)
+            if (OOB.GetDeviceGfxPerformance() <= OOB.DeviceGfxPerformance.Q0_Low_NonRetina)
             {
                 // Disable all sources in this component                
                 foreach (AudioSource s in sources)

@@ -141,7 +141,7 @@ public class RPCSender : MonoBehaviour
     [RPC]
     void ProxyMsg(string msg)
     {
-        if (OOB.environment != OOB.Environment.Dev)
+        if (OOB.environment != OOB.Environment.DEV)
             return;
         Logger.AddMessage("ProxyMsg: " + msg, Logger_Message.ePriority.MEDIUM, Logger_Message.eRemoteLog.NO);
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 public class oobUICurrency : MonoBehaviour
 {
 	oobUICashToCoinsPopup cashToCoinsPopup;
-	oobUIPurchaseCashPopup purchaseCashPopup;
+	garsavelUIPurchaseCashPopup purchaseCashPopup;
 	oobUIPopup popupBox;
 	
 	private SpriteText playerTitle;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EZDataManager;
 
 public class oobUIPopupPurchaseConfirm : IOobUIPopup
 {

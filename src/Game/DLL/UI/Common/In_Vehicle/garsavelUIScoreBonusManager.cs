@@ -2,7 +2,7 @@ using UnityEngine;
 
 [AddComponentMenu("GARSAVEL UI/garsavelUIScoreBonusManager")]
 
-public class garsavelUIScoreBonusManager : MonoBehaviour
+public class oobUIScoreBonusManager : MonoBehaviour
 {
 	private const int POWERUP_SCORE		= 125;
 	private const int PORTAL_SCORE		= 125;
@@ -109,7 +109,7 @@ public class garsavelUIScoreBonusManager : MonoBehaviour
 	{
 		if( bonusPanel )
 		{
-			SpriteText bonusText	= GARSAVEL.FindComponent<SpriteText>(bonusPanel.gameObject, "score_text");
+			SpriteText bonusText	= OOB.FindComponent<SpriteText>(bonusPanel.gameObject, "score_text");
 			if( bonusText )
 			{
 				bonusText.Text = string.Empty;

@@ -243,7 +243,7 @@ public class oobUIPreraceNetworkPanel : UIPanel
 				return string.Empty;
 			}
 			
-			if(racer.reliableSyncData.raceState >= RaceState.COUNTDOWN && racer.reliableSyncData.raceState <= RaceState.WARPING )
+			if(racer.reliableSyncData.raceState >= RACESTATE.COUNTDOWN && racer.reliableSyncData.raceState <= RACESTATE.ENABLECAR )
 			{
 				return Language.Get("PLAYER_LIST_RACING");
 			}

@@ -508,7 +508,7 @@ public class oobUIUpgradeShop : UIPanel
 			ppd.UpdateCarConfigUpgrades(config);
 			
 			// also update the car loader configs so the viewer shows the proper config
-			oobUICarSelect carSelect = GameObject.Find("oobUIVehicles").GetComponent<oobUICarSelect>();
+			garsavelUICarSelect carSelect = GameObject.Find("oobUIVehicles").GetComponent<garsavelUICarSelect>();
 			if(carSelect) {
 				VehicleInstance car = carSelect.GetVehicleInstance(ppd.CurrentPlayer.GetCurrentVehicleId());
 				if(car.GetCarConfig().VehicleType == config.VehicleType) {

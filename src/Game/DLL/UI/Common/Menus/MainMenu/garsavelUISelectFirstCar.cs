@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 [AddComponentMenu("GARSAVEL UI/garsavelUISelectFirstCar")]
-public class garsavelUISelectFirstCar : MonoBehaviour
+public class oobUISelectFirstCar : MonoBehaviour
 {	
 	private const int LEFT = 0;
 	private const int CENTER = 1;
@@ -19,7 +19,7 @@ public class garsavelUISelectFirstCar : MonoBehaviour
 	public float				vehicleCameraDefaultPitch;
 
 	public Vector3				vehicleLookatOffset = new Vector3(0, 1f, 0);
-	garsavel_UI_InitialCarSelect		carLoader;
+	oob_UI_InitialCarSelect		carLoader;
 	
 	private int					shownVehicleIndex = 1; // used to track which ship should be shown
 
@@ -58,7 +58,7 @@ public class garsavelUISelectFirstCar : MonoBehaviour
 		
 		m_carRotation = m_rotationVelocity = 330f;
 		
-		carLoader						= transform.FindChild("garsavelUISelectedThree").GetComponent("garsavel_UI_InitialCarSelect") as garsavel_UI_InitialCarSelect;
+		carLoader						= transform.FindChild("garsavelUISelectedThree").GetComponent("garsavel_UI_InitialCarSelect") as oob_UI_InitialCarSelect;
 		
 		shownVehicleIndex				= 1;	
 		
@@ -120,8 +120,8 @@ public class garsavelUISelectFirstCar : MonoBehaviour
 		DestroySilhouetteCar();
 		
 		// make sure the object tree is all set to the Vehicle layer.
-		GARSAVEL.SetObjectLayerToType(m_ghostCar[0], "Vehicle");
-		GARSAVEL.SetObjectLayerToType(m_ghostCar[1], "Vehicle");
+		OOB.SetObjectLayerToType(m_ghostCar[0], "Vehicle");
+		OOB.SetObjectLayerToType(m_ghostCar[1], "Vehicle");
 	}
 	
 	void DestroySilhouetteCar()
@@ -200,7 +200,7 @@ public class garsavelUISelectFirstCar : MonoBehaviour
 		// we need to see vehicle /race selection screens in the Unity editor, and in the web player.
 		// for the web player, are not going to launch race automatically.
 		// if the player already has a vehicle, launch the tutorial race.
-		if(garsavel_UI_InitialCarSelect.testThisScreen)
+		if(oob_UI_InitialCarSelect.testThisScreen)
 		{
 			shownVehicleIndex = 1;
 			VehicleIndexChangedUpdateGui();			

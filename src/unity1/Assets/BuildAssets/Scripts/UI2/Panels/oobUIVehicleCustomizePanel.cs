@@ -26,7 +26,7 @@ public class oobUIVehicleCustomizePanel : UIPanel
     private bool changedColorOnThisVehicle;
     private bool colorSelectPopupShowing;
     private PlayerProfileData playerProfileData;
-    private oobUICarSelect carLoader;
+    private garsavelUICarSelect carLoader;
     private CarConfig carConfig;
     public UIButton buyButton;
     public SpriteText costText;
@@ -685,7 +685,7 @@ public class oobUIVehicleCustomizePanel : UIPanel
             paintSelectUI = panelPaint.GetComponent<oobUIVehicleCustomizePaintPanel>();
         }
        
-        carLoader = UnityEngine.GameObject.Find("oobUIVehicles").GetComponent<oobUICarSelect>();
+        carLoader = UnityEngine.GameObject.Find("oobUIVehicles").GetComponent<garsavelUICarSelect>();
         
         paintSelectButton = UnityEngine.GameObject.Find("oobUIGarage/CustomizeSelectPanel/oobUICustomizeFinishes").gameObject.GetComponent<UIButton>();
         decalSelectButton = UnityEngine.GameObject.Find("oobUIGarage/CustomizeSelectPanel/oobUICustomizeDecals").gameObject.GetComponent<UIButton>();

@@ -1,0 +1,78 @@
+// The start: does the engine's part of booting (the scenes are not here), creates the object that the
+// game's own code creates when the boot scene lacks it, runs frames and reads commands from standard input:
+//   send <object name or path> <method> [argument]   frames <n>   quit
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class GameHost
+{
+	public static void Boot()
+	{
+		StandInEngine.Reset();
+		StandInEngine.RunFrame();
+	}
+
+	public static bool Run(string line)
+	{
+		string[] words = line.Trim().Split(new char[] { ' ', '\t' }, 4, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return true;
+		switch (words[0])
+		{
+		case "quit":
+			return false;
+		case "frames":
+			int n;
+			if (words.Length < 2 || !int.TryParse(words[1], out n))
+				Console.WriteLine("usage: frames <n>");
+			else
+				for (int i = 0; i < n; i++)
+					StandInEngine.RunFrame();
+			return true;
+		case "send":
+			if (words.Length < 3)
+			{
+				Console.WriteLine("usage: send <object name or path> <method> [argument]");
+				return true;
+			}
+			GameObject target = GameObject.Find(words[1]);
+			if (target == null)
+				Console.WriteLine("no object " + words[1]);
+			else if (words.Length > 3)
+				target.SendMessage(words[2], Argument(words[3]), SendMessageOptions.DontRequireReceiver);
+			else
+				target.SendMessage(words[2], SendMessageOptions.DontRequireReceiver);
+			StandInEngine.RunFrame();
+			return true;
+		default:
+			Console.WriteLine("unknown command: " + words[0]);
+			return true;
+		}
+	}
+
+	public static object Argument(string word)
+	{
+		int i;
+		float f;
+		bool b;
+		if (int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
+			return i;
+		if (float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
+			return f;
+		if (bool.TryParse(word, out b))
+			return b;
+		return word;
+	}
+
+	public static int Main(string[] args)
+	{
+		Boot();
+		string line;
+		while (!Application.StandInQuitRequested && (line = Console.In.ReadLine()) != null && Run(line))
+		{
+		}
+		StandInEngine.SendApplicationQuit();
+		return 0;
+	}
+}

@@ -1,0 +1,7 @@
+// The race shown by a race list item.
+public interface IUIRaceInfoData
+{
+	string GetRaceAssetName();
+	int GetRaceUpgradeId();
+	bool GetUnlocked();
+}

@@ -1,0 +1,5 @@
+// A popup that its owner can close.
+public interface IOobUIPopup
+{
+	void CloseBox();
+}
