@@ -175,6 +175,9 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
 public class UIButton : AutoSpriteControlBase
 {
+	public AudioSource soundOnOver;
+	public AudioSource soundOnClick;
+
 	public enum CONTROL_STATE
 	{
 		NORMAL,

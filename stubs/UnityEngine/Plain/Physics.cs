@@ -82,6 +82,11 @@ namespace UnityEngine
         public PhysicMaterial(string name) { this.name = name; }
     }
 
+    public class Cloth : Component
+    {
+        public bool enabled = true;
+    }
+
     public class Rigidbody : Component
     {
         private Vector3 m_CenterOfMass;
