@@ -7,9 +7,28 @@ using UnityEngine;
 
 public static class GameHost
 {
+	// The hosts the game names, answered by the game-server stand-in on this machine unless GAME_HOST_MAP says otherwise.
+	static readonly string[] ServerHosts = { "game-server.example", "files.example", "game-storage.example", "game-upload.example", "messaging.example", "messaging-dev.example" };
+
+	public static void StartServer()
+	{
+		string setting = System.Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
+		int port = GameServerStandIn.Start(string.IsNullOrEmpty(setting) ? 0 : int.Parse(setting));
+		if (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("GAME_HOST_MAP")))
+			foreach (string host in ServerHosts)
+				StandInSettings.HostMap[host] = "127.0.0.1:" + port;
+	}
+
 	public static void Boot()
 	{
 		StandInEngine.Reset();
+		StartServer();
+		GameObject temp = GameObject.Find("PlayerProfileData");
+		if (temp == null)
+		{
+			temp = new GameObject("PlayerProfileData");
+			temp.AddComponent<PlayerProfileData>();
+		}
 		StandInEngine.RunFrame();
 	}
 

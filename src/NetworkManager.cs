@@ -43,6 +43,7 @@ public class NetworkManager : MonoBehaviour
     public string password = "changeme";
     public int serverPort = 25000;
     protected int defaultProxyPort = 10746;
+    public static string backendServerIP = "127.0.0.1"; // master server, NAT facilitator and internet check host: this machine
     // matchmaking options
     public int minQuickMatchPlayers = 2; // min human players total
     // For debug info
@@ -98,10 +99,10 @@ public class NetworkManager : MonoBehaviour
     private bool runInBackgroundSaved;
 
     public string BaseGameNameQuickMatch {
-      get { return PlayerProfileData.garsavelNetworkGameNameQuickMatch; }
+      get { return PlayerProfileData.oobNetworkGameNameQuickMatch; }
     }
     public string BaseGameNameFriendsMatch {
-      get { return PlayerProfileData.garsavelNetworkGameNameFriendsMatch; }
+      get { return PlayerProfileData.oobNetworkGameNameFriendsMatch; }
     }
 
     public bool IsCompatibleQuickMatch(string gameName) {
@@ -179,6 +180,8 @@ public class NetworkManager : MonoBehaviour
     public eMatchType matchType = eMatchType.None;
 
     public enum eConnectionType { None, Direct, Proxy };
+    public enum ViewSyncChannels { VEHICLE = 1 }; // network view group of the racers' vehicle sync
+    public enum ePlatform { Steam };
     public eConnectionType connectionTypeToHost = eConnectionType.None;
 
     private bool connectionToHostOverloaded = false;
@@ -451,11 +454,11 @@ public class NetworkManager : MonoBehaviour
       initializedBackendServerIps = true;
 
       Logger.AddMessage("Setting MasterServer ip address", Logger_Message.eRemoteLog.YES);
-      MasterServer.ipAddress = "203.0.113.10";
+      MasterServer.ipAddress = backendServerIP;
       MasterServer.port = 23466;
 
       Logger.AddMessage("Setting Facilitator ip address", Logger_Message.eRemoteLog.YES);
-      Network.natFacilitatorIP = "203.0.113.10";
+      Network.natFacilitatorIP = backendServerIP;
       Network.natFacilitatorPort = 50005;
       
       Logger.AddMessage("MasterServer and Facilitator ip addresses have been set", Logger_Message.eRemoteLog.YES);
@@ -508,6 +511,9 @@ public class NetworkManager : MonoBehaviour
       invManObj.transform.parent = transform;
 
       hostMigration = gameObject.AddComponent<HostMigration>();
+
+      if( PlayerProfileData.steam )
+        SteamLobby.Init();
 
       Logger.Instance.RegisterLogHandler(new Application.LogCallback(LogHandler));
 
@@ -639,7 +645,7 @@ public class NetworkManager : MonoBehaviour
 
     static private bool IsInternetAvailable() {
       try {
-        IPHostEntry ipHostInfo = Dns.GetHostByName("www.google.com");
+        IPHostEntry ipHostInfo = Dns.GetHostByName(backendServerIP);
         if (ipHostInfo == null || ipHostInfo.AddressList.Length < 1) {
           print("Failed to get google's Dns entry. This is a bad sign.");
           return false;
@@ -1111,7 +1117,7 @@ public class NetworkManager : MonoBehaviour
 
       if (Application.internetReachability == NetworkReachability.NotReachable || fakeUnreachable) {
         Logger.AddMessage("Network start aborted -- not reachable!", Logger_Message.eRemoteLog.YES);
-        garsavelUIGarage.ShowWifiOrCableRequiredDialog();
+        oobUIGarage.ShowWifiOrCableRequiredDialog();
         return false;
       }
 
@@ -1258,8 +1264,8 @@ public class NetworkManager : MonoBehaviour
         RacerManager.GetInstance().racerPlayer.GetComponent<AFKDetector>().enabled = false;
 
       // Show the friends lobby page
-      if ( garsavelUIOnlineWithFriends.Instance )
-        garsavelUIOnlineWithFriends.Instance.ShowWithFriendsLobby();
+      if ( oobUIOnlineWithFriends.Instance )
+        oobUIOnlineWithFriends.Instance.ShowWithFriendsLobby();
 
       if (!connectionTester.doneTesting) {
         connectionTester.UpdateNetworkReachability();
@@ -1976,7 +1982,7 @@ public class NetworkManager : MonoBehaviour
         SteamLobby.Leave();
 
       if (!disconnecting && Network.isClient) {
-        if (garsavelUIOnlineWithFriends.Instance != null && garsavelUIOnlineWithFriends.Instance.Status == garsavelUIOnlineWithFriends.eStatus.Matchmaking) {
+        if (oobUIOnlineWithFriends.Instance != null && oobUIOnlineWithFriends.Instance.Status == oobUIOnlineWithFriends.eStatus.Matchmaking) {
           print("Host quit on us during With Friends Lobby... no migration, just bail");
           ShowDialog_HostQuitFriendsMatchLobby();
           Reset();
@@ -2341,8 +2347,8 @@ public class NetworkManager : MonoBehaviour
     private void SetRaceForceEndTime(string rpcAckId, float secondsToWait, NetworkMessageInfo msgInfo) {
       raceForceEndTime = IsPaused() ? ((double)pausedNetworkTime + secondsToWait) : (ClampTimestamp(msgInfo.timestamp, IsConnectedViaProxy()) + secondsToWait);
       print("SetRaceForceEndTime: raceForceEndTime = " + raceForceEndTime + " (" + SecondsUntilForceRaceEnd() + " seconds from now)");
-      if (garsavelUIHUD.Instance) {
-        garsavelUIHUD.Instance.racePanel.showRaceOverTimer();
+      if (oobUIHUD.Instance) {
+        oobUIHUD.Instance.racePanel.showRaceOverTimer();
       }
       rpcSender.SendAck(rpcAckId);
     }
@@ -2394,16 +2400,16 @@ public class NetworkManager : MonoBehaviour
 
         RaceLogic raceLogic = race.GetComponent<RaceLogic>();
         if (raceLogic.currentState == RACESTATE.RACEOVERSCREEN) {
-          garsavelUIRaceOverPanel.HideUI();
-          garsavelUIRaceOverPanel.HideAllNavigationButtons();
+          oobUIRaceOverPanel.HideUI();
+          oobUIRaceOverPanel.HideAllNavigationButtons();
         } else if (raceLogic.currentState == RACESTATE.NET_WAITINGFORPOSTRACELOBBY || raceLogic.currentState == RACESTATE.NET_LOADNEXTRACE) {
-          garsavelUIEndRaceLobby.HideUI();
+          oobUIEndRaceLobby.HideUI();
         }
 
-        GameObject endRaceLobby = GameObject.Find("garsavelUIEndRaceLobby");
+        GameObject endRaceLobby = GameObject.Find("oobUIEndRaceLobby");
         if (endRaceLobby) {
-          endRaceLobby.GetComponent<garsavelUIEndRaceLobby>().ResetRaceSelection();
-          endRaceLobby.GetComponent<garsavelUIEndRaceLobby>().RemoveAllRacers();
+          endRaceLobby.GetComponent<oobUIEndRaceLobby>().ResetRaceSelection();
+          endRaceLobby.GetComponent<oobUIEndRaceLobby>().RemoveAllRacers();
         }
 
         raceLogic.currentState = RACESTATE.RACECLEANUP;
@@ -2765,11 +2771,11 @@ public class NetworkManager : MonoBehaviour
       }
       internetFailed = true;
 
-      if( garsavelUIGarage.Instance == null && RaceLogic.Instance == null ) {
+      if( oobUIGarage.Instance == null && RaceLogic.Instance == null ) {
         // We don't yet have a UI!
         Debug.Log( "WWW Network Error during startup? Show an error when garage finishes loading." );
 
-        garsavelUIGarage.firstFrameAction = ShowDialog_GarageNetworkError;
+        oobUIGarage.firstFrameAction = ShowDialog_GarageNetworkError;
         return;
       }
 
@@ -2803,7 +2809,7 @@ public class NetworkManager : MonoBehaviour
       oobUIPopup.DestroyAllPopups();
 
       Debug.LogError("Garage Network Error dialog (a WWW Request Failed earlier?)" );
-      garsavelUIGarage.Instance.gameObject.active = false;
+      oobUIGarage.Instance.gameObject.active = false;
       UnityEngine.Object popupResource = SystemAssets.Load("UI/Common/garsavelUIPopup");
       if (popupResource) {
         GameObject popupObject = (GameObject)GameObject.Instantiate(popupResource, new Vector3(0, 0, 0), Quaternion.identity);
@@ -2963,7 +2969,7 @@ public class NetworkManager : MonoBehaviour
         popup.SetButton1Colors_Cancel();
 
         // In the garage this is just to let them know; otherwise reload
-        if (garsavelUIGarage.Instance == null  || RaceLogic.Instance != null) {
+        if (oobUIGarage.Instance == null  || RaceLogic.Instance != null) {
             popup.SetButton1Action( ReloadWebPage );
             PauseTime();
         }
@@ -3074,11 +3080,11 @@ public class NetworkManager : MonoBehaviour
     [RPC]
     public void UpdateTicketsNeeded( string racerGuid ) {
       // Refresh the end of race lobby gui
-      GameObject lobby = GameObject.Find("garsavelUIEndRaceLobby");
+      GameObject lobby = GameObject.Find("oobUIEndRaceLobby");
       if( lobby ) {
         Racer r = RacerManager.GetInstance().GetRacerByNetworkGuid(racerGuid);
         if( r != null )
-          lobby.GetComponent<garsavelUIEndRaceLobby>().UpdatePlayerBoughtTickets(r.networkId);
+          lobby.GetComponent<oobUIEndRaceLobby>().UpdatePlayerBoughtTickets(r.networkId);
       }
     } 
 

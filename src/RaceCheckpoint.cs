@@ -44,10 +44,10 @@ public class RaceCheckpoint : MonoBehaviour {
 		// portals need to be owned by the host
 		if (gameObject.GetComponent<PortalStatic>() == null)
 		{
-			OOB.SetObjectLayerToType(gameObject, ObjLayerType.Checkpoint);
+			OOB.SetObjectLayerToType(gameObject, "Checkpoint");
 	
 			Collider c = gameObject.GetComponent<Collider>();
-			c.enabled = Common.ours.Manager.IsHost;
+			c.enabled = !NetworkManager.IsClient();
 		}
 		
 		GameObject raceObj = GameObject.Find("Race");

@@ -14,6 +14,10 @@ public class WeaponColorizer : MonoBehaviour
         POWERUP_WARPGUN_SHADER,
 
         NUM_POWERUP_SHADERS,
+        COUNT = NUM_POWERUP_SHADERS,
+        CLAY_SHADER = POWERUP_SHADER,
+        RAILGUN_SHADER = POWERUP_RAILGUN_SHADER,
+        WARPGUN_SHADER = POWERUP_WARPGUN_SHADER,
     }
     public struct MaterialInfo
     {

@@ -1232,9 +1232,9 @@ public partial class PlayerProfileData : MonoBehaviour
 		
 		Debug.Log("versionNumberString == " + versionNumberString + ", netVersionNumberString == " + netVersionNumberString);
 		
-		garsavelNetworkGameNameQuickMatch = garsavelNetworkGameNameBaseQuickMatch + "_" + netVersionNumberString;
+		oobNetworkGameNameQuickMatch = oobNetworkGameNameBaseQuickMatch + "_" + netVersionNumberString;
 
-		garsavelNetworkGameNameFriendsMatch = garsavelNetworkGameNameBaseFriendsMatch + netVersionNumberString;
+		oobNetworkGameNameFriendsMatch = oobNetworkGameNameBaseFriendsMatch + netVersionNumberString;
 	}
 
     public int CountOnlineFriends()

@@ -1,4 +1,5 @@
-// The "error" part of a game server reply; callers only test it against null.
+// The "error" part of a game server reply.
 public class ResponseError
 {
+	public bool authError; // the signed request was refused
 }

@@ -443,7 +443,7 @@ public partial class PlayerProfileData : MonoBehaviour
         }
 
         // delete all the crew accept requests
-        GarsavelFacebookManager fbm = GetComponent<GarsavelFacebookManager>();
+        OobFacebookManager fbm = GetComponent<OobFacebookManager>();
         if (fbm)
         {
             foreach (FacebookAppRequest appRequest in requestsToDelete)
@@ -640,7 +640,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
     private IEnumerator DoUnlockRequest(string postJson, Upgrade upgrade)
     {
-        WWW request = WWWPostSignedJson(postJson, secureRequest: true);
+        WWW request = WWWPostSignedJson(postJson, ignoreErrors: true);
 
         yield return request;
 
@@ -741,7 +741,7 @@ public partial class PlayerProfileData : MonoBehaviour
     {
         if (leaderboardData)
         {
-            garsavelUIRaceOverPanel instance = garsavelUIRaceOverPanel.instance;
+            oobUIRaceOverPanel instance = oobUIRaceOverPanel.instance;
             if (instance)
             {
                 OOB.GetCoroutineRunner().StartCoroutine(leaderboardData.StartRequest(
@@ -771,12 +771,12 @@ public partial class PlayerProfileData : MonoBehaviour
         UnlockedUpgrade doubleExperience = FindInUnlockedUpgradesByAssetName("rentxp");
         if ((doubleExperience != null) && doubleExperience.isPurchased)
         {
-            garsavelUIRaceOverPanel.SetDoubleExperience(true);
+            oobUIRaceOverPanel.SetDoubleExperience(true);
             experienceEarnt += experienceEarnt / 2;
         }
         else
         {
-            garsavelUIRaceOverPanel.SetDoubleExperience(false);
+            oobUIRaceOverPanel.SetDoubleExperience(false);
         }
 
         if (!results.IsTutorial())
@@ -818,12 +818,12 @@ public partial class PlayerProfileData : MonoBehaviour
         UnlockedUpgrade doubleCoins = FindInUnlockedUpgradesByAssetName("rentcoin");
         if ((doubleCoins != null) && doubleCoins.isPurchased)
         {
-            garsavelUIRaceOverPanel.SetDoubleCoin(true);
+            oobUIRaceOverPanel.SetDoubleCoin(true);
             coinsEarnt += coinsEarnt / 2;
         }
         else
         {
-            garsavelUIRaceOverPanel.SetDoubleCoin(false);
+            oobUIRaceOverPanel.SetDoubleCoin(false);
         }
 
         // giv em their money
@@ -926,7 +926,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
     private IEnumerator PostRaceResults(string raceFinishData, RaceResults results, NetworkManager.RaceFinishedDelegate raceOverDelegate)
     {
-        WWW request = WWWPostSignedJson(raceFinishData, secureRequest: true);
+        WWW request = WWWPostSignedJson(raceFinishData, ignoreErrors: true);
 
         yield return request;
 
@@ -978,7 +978,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
                 if (raceTimeResponse.oldRank > raceTimeResponse.newRank)
                 {
-                    garsavelUIRaceOverPanel.challengeRankUp = true;
+                    oobUIRaceOverPanel.challengeRankUp = true;
                 }
 
                 if (raceTimeResponse.refund > 0)

@@ -9,6 +9,7 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public string methodToInvoke = "";
 	public POINTER_INFO.INPUT_EVENT whenToInvoke = POINTER_INFO.INPUT_EVENT.TAP;
 	public float delay;
+	public bool customCollider;
 
 	protected bool m_controlIsEnabled = true;
 	protected object m_data;
@@ -62,6 +63,11 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		base.SetCamera(c);
 		if (spriteText != null)
 			spriteText.SetCamera(c);
+	}
+
+	public void OverrideCustomColliderFlag(bool tf)
+	{
+		customCollider = tf;
 	}
 
 	public void SetInputDelegate(EZInputDelegate del)

@@ -1,4 +1,4 @@
-// Stand-in for EZ GUI's EZScreenPlacement (and the game's EZScreenPlacementParticles variant): keeps the screen position and alignment; positions the transform in a plain pixel space (1 world unit = 1 pixel, origin at the bottom left of the screen).
+// Stand-in for EZ GUI's EZScreenPlacement: keeps the screen position and alignment; positions the transform in a plain pixel space (1 world unit = 1 pixel, origin at the bottom left of the screen).
 using UnityEngine;
 
 public class EZScreenPlacement : MonoBehaviour
@@ -107,8 +107,4 @@ public class EZScreenPlacement : MonoBehaviour
 		foreach (EZScreenPlacement p in GetComponentsInChildren<EZScreenPlacement>())
 			p.PositionOnScreen();
 	}
-}
-
-public class EZScreenPlacementParticles : EZScreenPlacement
-{
 }

@@ -19,6 +19,7 @@ public class RaceLogic : MonoBehaviour
 	// - RaceLogic -----------------------------------------------------------------
 
 	public static RaceLogic Instance;
+	public static class eRaceState { public const RACESTATE BEGIN_PRERACE = RACESTATE.INIT, POST_PRERACE_SIMULATE_START = RACESTATE.COUNTDOWN, READY = RACESTATE.MAINRACELOOP; }
 
 	public int numRacers = 1;
 	public int maxLaps = 1;
@@ -452,7 +453,7 @@ public class RaceLogic : MonoBehaviour
 		return Vector3.zero;
 	}
 
-	public void ClearCheckpointsUpSpline(GameObject owner, float pointOnSpline, Spline transferSpline, bool isShortcut, int targetLap, int targetCheckpoint)
+	public void ClearCheckpointsUpSpline(GameObject owner, float pointOnSpline, Spline transferSpline, bool isShortcut, int targetLap = 0, int targetCheckpoint = 0)
 	{
 		for (int i = 0; i < numRacers; ++i)
 		{

@@ -401,7 +401,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
     #region Messaging
 
-    private IEnumerator SetupPlayerMessaging(string userId, string accessToken)
+    private IEnumerator SetupPlayerMessaging(string userId = null, string accessToken = null)
     {
         if (messaging == null)
         {

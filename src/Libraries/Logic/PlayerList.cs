@@ -76,7 +76,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             instance = go.GetComponent<PlayerList>();
             instance.uiMode = UIMode.NORMAL;
             // find and attach to a camera with the 'isMainUICamera' set to true
-            OOB.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
+            OOB.SetCameraToAllChildren(go, oobUICamera.Instance.camera);            
         }
 		
         return instance;
@@ -99,7 +99,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             instanceViral = go.GetComponent<PlayerList>();
             instanceViral.uiMode = UIMode.VIRAL;
             // find and attach to a camera with the 'isMainUICamera' set to true
-            OOB.SetCameraToAllChildren(go, garsavelUICamera.Instance.camera);            
+            OOB.SetCameraToAllChildren(go, oobUICamera.Instance.camera);            
         }
 		
         return instanceViral;
@@ -175,7 +175,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
         for (int i = 0; i < poolSize; i++)
         {
             poolMember = Instantiate(panelResource, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-            OOB.SetCameraToAllChildren(poolMember, garsavelUICamera.Instance.camera);
+            OOB.SetCameraToAllChildren(poolMember, oobUICamera.Instance.camera);
             
             poolMember.transform.parent = newPoolGO.transform;
             poolMember.name = "Panel" + i;
@@ -239,7 +239,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
     public void ShowUI(string titleText = null)
     {
         if (Application.internetReachability == NetworkReachability.NotReachable) {
-            garsavelUIGarage.ShowWifiOrCableRequiredDialog();
+            oobUIGarage.ShowWifiOrCableRequiredDialog();
             HideUI();
             return;
         }
@@ -320,7 +320,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             playerPanelResource = SystemAssets.Load("UI/Common/VerticalPlayerPanel");
         }
 
-        Camera uiCamera = garsavelUICamera.Instance.camera;
+        Camera uiCamera = oobUICamera.Instance.camera;
         Transform parentTransform = scrollList.transform.FindChild("Mover").transform;  
 				
         // Only go through this section once
@@ -468,7 +468,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
     {
         print("RefreshAddMeSection");
         
-        Camera uiCamera = garsavelUICamera.Instance.camera;
+        Camera uiCamera = oobUICamera.Instance.camera;
         Transform parentTransform = scrollList.transform.FindChild("Mover").transform;
         if (playerProfileData.facebookAllFriends != null && 
             playerProfileData.facebookAllFriends.Count > playerProfileData.facebookAppFriends.Count)
@@ -1252,7 +1252,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
     
     private void FacebookButtonClicked()
     {
-        GarsavelFacebookManager facebookManager = playerProfileData.GetComponent<GarsavelFacebookManager>();
+        OobFacebookManager facebookManager = playerProfileData.GetComponent<OobFacebookManager>();
         if (facebookManager != null) {
             if (!facebookManager.IsSessionValid()) {
                 facebookManager.StartLogin();

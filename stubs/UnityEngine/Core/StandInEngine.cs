@@ -110,6 +110,7 @@ namespace UnityEngine
             s_FixedSteps = 0;
             s_InEndOfFrame = false;
             Time.StandInReset();
+            Resources.StandInClearRegistered();
             loadedLevelName = "";
             loadedLevel = 0;
         }
@@ -202,6 +203,23 @@ namespace UnityEngine
         // ---------------------------------------------------------------- registry and lookups
 
         internal static void RegisterGameObject(GameObject go) { s_GameObjects.Add(go); }
+
+        // A prefab asset: out of the scene (not found, updated or unloaded), active, its scripts not awoken; Instantiate clones it.
+        internal static void MakeAsset(GameObject go)
+        {
+            List<GameObject> tree = new List<GameObject>();
+            CollectTree(go.m_Transform, tree);
+            foreach (GameObject g in tree)
+            {
+                s_GameObjects.Remove(g);
+                foreach (Component c in g.m_Components)
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb != null) { s_Behaviours.Remove(mb); s_StartQueue.Remove(mb); StopCoroutines(mb, null, null, null); }
+                }
+            }
+            go.m_ActiveSelf = true;
+        }
 
         internal static IEnumerable<GameObject> LiveGameObjects()
         {

@@ -50,7 +50,7 @@ namespace UnityEngine
         {
             s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast"; s_Names[4] = "Water"; s_Names[5] = "UI";
             string[] user = { "Vehicle", "Wheel", "DrivableSurface", "Projectile", "SeekingProjectile", "Pickup-Racebooster", "Portal",
-                "PortalProjectile", "OnlyCollideWithGround", "OnlyCollideWithVehicle", "VehicleJustPortaled", "VehicleOutOfBounds", "Particles" };
+                "PortalProjectile", "OnlyCollideWithGround", "OnlyCollideWithVehicle", "VehicleJustPortaled", "VehicleOutOfBounds", "Particles", "Checkpoint" };
             for (int i = 0; i < user.Length; i++) s_Names[8 + i] = user[i];
         }
 

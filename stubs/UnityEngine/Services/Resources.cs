@@ -87,15 +87,33 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
+        // Prefabs and other assets that a scene or a test hands in under a Resources path (scenes are not here).
+        static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        public static void StandInRegister(string path, Object asset)
+        {
+            GameObject go = asset as GameObject;
+            if ((object)go != null) StandInEngine.MakeAsset(go);
+            s_Registered[path.Replace('\\', '/').Trim('/')] = asset;
+        }
+
+        internal static void StandInClearRegistered() { s_Registered.Clear(); }
+
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
             Type type = systemTypeInstance ?? typeof(Object);
+            Object registered;
+            if (s_Registered.TryGetValue(path.Replace('\\', '/').Trim('/'), out registered))
+            {
+                if (type.IsInstanceOfType(registered)) return registered;
+                if (registered is GameObject && typeof(Component).IsAssignableFrom(type)) return ((GameObject)registered).GetComponent(type);
+            }
             if (type == typeof(Object) || type == typeof(TextAsset))
             {
                 string file = FindDataFile(path);
                 if (file != null) return new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
-                return null;
+                if (type == typeof(TextAsset)) return null;
             }
             return Placeholder(path, type);
         }
@@ -122,7 +140,7 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
         public static void UnloadAsset(Object assetToUnload) { }
 
-        // Missing art is a blank placeholder named after the path; prefabs and other types are not made up.
+        // Missing art is a blank placeholder named after the path; a missing prefab is an empty GameObject asset.
         static Object Placeholder(string path, Type type)
         {
             string assetName = path.Replace('\\', '/');
@@ -132,6 +150,12 @@ namespace UnityEngine
             if (type == typeof(Texture2D) || type == typeof(Texture)) made = new Texture2D(2, 2, TextureFormat.ARGB32, false);
             else if (type == typeof(AudioClip)) made = new AudioClip();
             else if (type == typeof(Material)) made = new Material(new Shader());
+            else if (type == typeof(GameObject) || type == typeof(Object))
+            {
+                GameObject prefab = new GameObject(assetName);
+                StandInEngine.MakeAsset(prefab);
+                made = prefab;
+            }
             if (made != null) made.name = assetName;
             return made;
         }

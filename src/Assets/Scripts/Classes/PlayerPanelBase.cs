@@ -19,6 +19,7 @@ public abstract class PlayerPanelBase : MonoBehaviour
         FACEBOOK_FRIEND_UNSELECTED,   //specific friend that is not selected
         FACEBOOK_FRIEND_SELECTED,     //specific friend that is selected
         FACEBOOK_CREW_INVITE_SENT,   //specific friend that has been invited
+        FACEBOOK_CREW_INVITABLE,     //specific friend that can be invited to the crew
     };
 
     public double timeInviteWasSent=-1;
@@ -48,7 +49,8 @@ public abstract class PlayerPanelBase : MonoBehaviour
 			playerState == PlayerState.ADD_FACEBOOK_FRIEND_SPECIFIC ||
 			playerState == PlayerState.FACEBOOK_FRIEND_SELECTED || 
 			playerState == PlayerState.FACEBOOK_FRIEND_UNSELECTED ||
-            playerState == PlayerState.FACEBOOK_CREW_INVITE_SENT) { 
+            playerState == PlayerState.FACEBOOK_CREW_INVITE_SENT ||
+            playerState == PlayerState.FACEBOOK_CREW_INVITABLE) { 
 			//nothing;
 		} else if (friend == null) {
 			playerState = PlayerState.UNDEFINED;
@@ -57,7 +59,7 @@ public abstract class PlayerPanelBase : MonoBehaviour
 				if ( !NetworkManager.IsConnected() || NetworkManager.Instance.matchType != NetworkManager.eMatchType.FriendsMatch ) {
 					playerState = PlayerState.ONLINE_NOT_INVITABLE;
 				} else {
-					RacePlayerData raceData = RacerManager.GetInstance().GetRacerByFacebookId(friend.facebookId);
+					Racer raceData = RacerManager.GetInstance().GetRacerByFacebookId(friend.facebookId);
 					if (raceData != null) {
 						playerState = PlayerState.ONLINE_IN_MATCH;
 					} else {
@@ -76,7 +78,7 @@ public abstract class PlayerPanelBase : MonoBehaviour
 			}
 
 		} else { //friend can be invited!
-			RacePlayerData racePlayerData = RacerManager.GetInstance().GetRacerByFacebookId(friend.facebookId);
+			Racer racePlayerData = RacerManager.GetInstance().GetRacerByFacebookId(friend.facebookId);
 			if( racePlayerData != null ) // player is in the race and has already derez'd
 			{
 				playerState = PlayerState.ONLINE_IN_MATCH;

@@ -390,4 +390,9 @@ public static class OOB
 	{
 		return haystack != null && needle != null && haystack.IndexOf(needle, System.StringComparison.Ordinal) >= 0;
 	}
+
+	public static bool strstr2(this string haystack, string needle)
+	{
+		return strstr(haystack, needle);
+	}
 }

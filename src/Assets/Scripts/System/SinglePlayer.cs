@@ -328,7 +328,7 @@ public class SinglePlayer : MonoBehaviour
         return "Unknown Goal";
     }
  
-    public void SetUpRaceGoals(int raceId, int goal1Id, int goal2Id, int goal3Id, int goal4Id, int goal5Id)
+    public void SetUpRaceGoals(int raceId, int goal1Id = -1, int goal2Id = -1, int goal3Id = -1, int goal4Id = -1, int goal5Id = -1)
     {
         currentRaceId = raceId;
         currentRaceGoalId[0] = goal1Id;

@@ -2235,7 +2235,7 @@ public class CarSim : MonoBehaviour
             
             carAudio.StopAirTrickSound();
 
-            if(racer.airborneState == AIRBORNE_STATE.LANDED)
+            if(racer.airborneState == Racer.AIRBORNE_STATE.LANDED)
                 racer.comboSystem.ClearComboMarkers();
 
 

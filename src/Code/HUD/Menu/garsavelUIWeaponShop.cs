@@ -349,7 +349,7 @@ public class garsavelUIWeaponShop : UIPanel
         }
         else
         {
-            garsavelUIPaywall.CreatePaywallPopup();
+            oobUIPaywall.CreatePaywallPopup();
         }
     }
 

@@ -683,6 +683,7 @@ public partial class PlayerProfileData : MonoBehaviour
         {
             currentPlayer.hasFullGame |= unlockAll;
             currentPlayer.controlTypeIndex = 4;
+            SetSteamUser();
         }
     }
 

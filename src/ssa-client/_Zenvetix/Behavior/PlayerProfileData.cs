@@ -183,7 +183,6 @@ public partial class PlayerProfileData: MonoBehaviour
         }
     }
     
-    public delegate void RaceStartedDelegate(RaceStartedResult _raceStartResult);
 	public void RaceStartedSendToServer(string racename, int[] currentRaceGoalId, int raceWithFriendsTicketCost = -1, string session = null, RaceStartedDelegate startDelegate = null, bool isRestart = false, string challengeId = null, string donorId = null, int numPlayers = 1)
     {
         string postData = "[ {\"command\":\"SetRaceStart\",\"id\":\"" + PrimaryUserId + "\",\"race\":\"" + racename + "\"";
@@ -308,7 +307,6 @@ public partial class PlayerProfileData: MonoBehaviour
         request = null;
     }
 
-    public delegate void ReturnRequestTicket();
     public void RequestTicketReplenish(ReturnRequestTicket ticketRequest)
     {
         string postData = "[{\"command\":\"ReplenishTicketsFirstTime\",\"id\":\"" + PrimaryUserId + "\"}]";
@@ -478,7 +476,6 @@ public partial class PlayerProfileData: MonoBehaviour
         }
     }
 
-    public delegate void RequestFriendsWhoPlayGameResponseDelegate(FriendsWhoPlayArray friendsWhoPlayResponse, string error);
     public void RequestFriendsWhoPlayGame(string friends, RequestFriendsWhoPlayGameResponseDelegate gotFriendWhoOwnGame)
     {
         StartCoroutine(_RequestFriendsWhoPlayGame(friends, gotFriendWhoOwnGame));

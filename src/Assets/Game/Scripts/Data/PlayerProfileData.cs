@@ -543,6 +543,7 @@ public partial class PlayerProfileData : MonoBehaviour {
         }
     }
 
+#if OOB_SOCKET_MESSAGING // also declared in Assets/ZooLaunch (the PubNub messaging, which the game uses)
     IEnumerator SetupPlayerMessaging(string userId = null, string accessToken = null) {
         if (userId != null && accessToken != null) {
             OOB.messageSocket.Setup(userId, accessToken);
@@ -598,6 +599,7 @@ public partial class PlayerProfileData : MonoBehaviour {
             yield return new WaitForSeconds(0.5f);
         }
     }
+#endif
 
     public RacerPlayer LoadPlayerVehicle() {
         RacerPlayer result = null;

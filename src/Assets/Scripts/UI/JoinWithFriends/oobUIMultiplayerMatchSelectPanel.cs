@@ -182,7 +182,7 @@ public class oobUIMultiplayerMatchSelectPanel : UIPanel
 		
 		if(playerProfileData && selectedRaceItem != null)
 		{
-			if(playerProfileData.CheckTicketsForNextEvent(CheckTicketData.eTicketCheckType.JOIN_FRIENDS_MATCH, true))
+			if(playerProfileData.CheckTicketsForNextEvent((int)CheckTicketData.eTicketCheckType.JOIN_FRIENDS_MATCH, true))
 			{
 				if(selectedRaceItem is oobUIFriendsMatchHostRaceInfo)
 				{

@@ -962,7 +962,7 @@ public class oobUIEndRaceLobby : UIPanel
                 }
 
                 entry.playerImage = t.GetComponent<PlatformProfileImage>();
-                entry.playerImage.Init(t.GetComponent<UISpriteButton>());
+                entry.playerImage.Init(t.GetComponent<UISpriteButton>(), null);
 
                 entry.playerImage.SetDefaultImages(defaultFacebookProfileImage, defaultSteamProfileImage, defaultGameCenterProfileImage);
                 entry.playerImage.Load(racerNetworkId.PlatformUid, FacebookProfileImage.CachePolicy.CacheTemporary);
@@ -1072,6 +1072,11 @@ public class oobUIEndRaceLobby : UIPanel
     public void AddRacer(string name, Racer.NetworkId racerNetworkId, int currentPosition)
     {
 		AddRacer(name, racerNetworkId, MAX_TIME_TO_DISPLAY + currentPosition);
+    }
+    public void AddRacer(string name, Racer.NetworkId racerNetworkId, NetworkManager.ePlatform platform)
+    {
+        // the player image picks its platform from the racer's user id
+        AddRacer(name, racerNetworkId);
     }
 
     public void SetRacerResults(RaceResults results)

@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-public class garsavelUIRaceOverTutorialPanel : UIPanel
+public class oobUIRaceOverTutorialPanel : UIPanel
 {
-    public static garsavelUIRaceOverTutorialPanel instance;
+    public static oobUIRaceOverTutorialPanel instance;
 
     protected GameObject optionsButton;
     public RaceLogic raceLogic;
@@ -40,7 +40,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
             UnityEngine.Object _prefab = SystemAssets.Load("UI/UIRace/garsavelUIRaceOverTutorialPanelNew");
             GameObject clone = Instantiate(_prefab, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
             clone.name = "garsavelUIRaceOverTutorialPanelNew";
-            instance = clone.transform.FindChild("RewardsPanel").GetComponent<garsavelUIRaceOverTutorialPanel>();
+            instance = clone.transform.FindChild("RewardsPanel").GetComponent<oobUIRaceOverTutorialPanel>();
         }
         instance.raceLogic = GameObject.Find("Race").GetComponent<RaceLogic>();
     }
@@ -93,7 +93,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
 
     private void RaceOverUpgradesClicked()
     {
-        garsavelUIGarage.startInUpgradeScreen = true;
+        oobUIGarage.startInUpgradeScreen = true;
         RaceOverGarageButtonClicked();
     }
 
@@ -135,7 +135,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
         }
 
         //hide the racing HUD elements
-        garsavelUIHUD hud = GameObject.Find("garsavelUIHUD").GetComponent<garsavelUIHUD>();
+        oobUIHUD hud = GameObject.Find("oobUIHUD").GetComponent<oobUIHUD>();
         if (hud)
         {
             hud.HideRaceUI();
@@ -169,7 +169,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
         this.StartTransition("Bring In Forward");
         topPanel.StartTransition("Bring In Forward");
         bottomPanel.StartTransition("Bring In Forward");
-        garsavelUICurrency currency = GameObject.Find("garsavelUIRaceOverTutorialPanelNew/BringIn_Top/NewsTicker/CurrencyPanel").GetComponent<garsavelUICurrency>();
+        oobUICurrency currency = GameObject.Find("garsavelUIRaceOverTutorialPanelNew/BringIn_Top/NewsTicker/CurrencyPanel").GetComponent<oobUICurrency>();
 
         if (currency != null)
         {
@@ -197,7 +197,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
 
     private void SettingsButtonClicked()
     {
-        garsavelUISettingsMenu.GetInstance().OpenSettingsMenu(null);
+        oobUISettingsMenu.GetInstance().OpenSettingsMenu(null);
     }
 
     private void OpenFriendsList()
@@ -224,7 +224,7 @@ public class garsavelUIRaceOverTutorialPanel : UIPanel
 
             if (playerProfileData != null)
             {
-                GarsavelFacebookManager facebookManager = playerProfileData.GetComponent<GarsavelFacebookManager>();
+                OobFacebookManager facebookManager = playerProfileData.GetComponent<OobFacebookManager>();
 
                 if (facebookManager != null)
                 {

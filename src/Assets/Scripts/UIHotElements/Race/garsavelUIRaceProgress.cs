@@ -1,7 +1,7 @@
 using UnityEngine;
 
 //progress bar, but showing percents of checkpoints instead of race.
-public class garsavelUIRaceProgress : MonoBehaviour
+public class oobUIRaceProgress : MonoBehaviour
 {
     private RaceLogic raceScript;
     private UIButton playerMarker;

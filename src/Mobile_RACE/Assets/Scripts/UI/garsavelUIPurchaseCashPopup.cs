@@ -12,7 +12,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 	public ConvertOffer[] convertOffers;
 	private garsavelUIPurchaseCashPopupLine[] cashOfferGuiAmounts;
 	private garsavelUIPurchaseCashPopupLine[] convertOfferGuiAmounts;
-	private garsavelUIRaceTicketCounter ticketCounter;
+	private oobUIRaceTicketCounter ticketCounter;
 	public GameObject cancelGO;
 	private bool shownSecondMessage = false;
 	private bool shiftedForLike = false;
@@ -108,9 +108,9 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		
 		HandleOptionsBarOpen();
 
-		if(garsavelUIHUD.Instance)
+		if(oobUIHUD.Instance)
 		{
-			garsavelUIHUD.Instance.HideRaceUI();
+			oobUIHUD.Instance.HideRaceUI();
 		}
 		
 		if(playerProfileData == null) 
@@ -125,7 +125,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		desc = gameObject.transform.Find("RaceTickets").gameObject;
 		if (desc != null)
 		{
-			ticketCounter = desc.GetComponent<garsavelUIRaceTicketCounter>();
+			ticketCounter = desc.GetComponent<oobUIRaceTicketCounter>();
 			if (ticketCounter)
 			{
 				ticketCounter.SetTicketValueImmediate(playerProfileData.CurrentPlayer.GetTickets());
@@ -160,7 +160,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 				 button.gameObject.GetComponent<EZScreenPlacement>().screenPos.y += 50;
 			}
 			
-			OOB.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
+			OOB.SetCameraToAllChildren(gameObject, oobUICamera.Instance.camera);
 			shiftedForLike = true;
 		}
 	}
@@ -367,7 +367,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		bool subSale = offerItemName.StartsWith("subscription");
 		if(subSale)
 		{
-			Application.ExternalCall("purchaseSubscription", PlayerProfileData.garsavelGraphUrl + offerItemName + ".html");
+			Application.ExternalCall("purchaseSubscription", PlayerProfileData.oobGraphUrl + offerItemName + ".html");
 		}
 		else 
 		{
@@ -470,9 +470,9 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 				raceRef.GetComponent<PauseGame>().Unpause(true);
 			}
 			
-			if( garsavelUIHUD.Instance && (raceRef.currentState == RACESTATE.MAINRACELOOP))
+			if( oobUIHUD.Instance && (raceRef.currentState == RACESTATE.MAINRACELOOP))
 			{
-				garsavelUIHUD.Instance.ShowRaceUI();
+				oobUIHUD.Instance.ShowRaceUI();
 			}	
 		}
 		

@@ -58,7 +58,7 @@ public class garsavelUIPurchaseMoolah : MonoBehaviour
 	public void Show()
 	{
 		EZScreenPlacement placementRef = GetComponent<EZScreenPlacement>();
-		OOB.SetCameraToAllChildren(gameObject, garsavelUICamera.Instance.camera);
+		OOB.SetCameraToAllChildren(gameObject, oobUICamera.Instance.camera);
 		placementRef.PositionOnScreenRecursively();
 
 		if (blocker != null) 

@@ -13,7 +13,8 @@ public enum GROUND_MATERIAL
 	ROAD,
 	METAL,
 	WOOD,
-	MAX_GROUND_MATERIALS
+	MAX_GROUND_MATERIALS,
+	NONE, OOB_GMAT_AIRBORNE	// not ground: no surface yet, and in the air
 }
 
 

@@ -287,7 +287,7 @@ public class RPCSender : MonoBehaviour
     {
         PlayerProfileData profileData = GameObject.Find("PlayerProfileData").GetComponent<PlayerProfileData>();
         RacerPlayer thePlayer = RacerManager.GetInstance().racerPlayer;
-        List<Racer> remoteRacers = RacerManager.GetInstance().GetRemoteRacers();
+        List<Racer> remoteRacers = new List<Racer>(RacerManager.GetInstance().GetRemoteRacers());
         foreach (Racer r in remoteRacers)
         {
             if (r.networkView != null && r.networkView.owner == playerInfo.player)

@@ -47,7 +47,7 @@ public class oobUICrewResponsePanel : MonoBehaviour
 
     void Start () 
     {
-        OOB.SetCameraToAllChildren(gameObject, oobUICamera.Instance.camera);
+        OOB.SetCameraToAllChildren(this.gameObject, oobUICamera.Instance.camera);
 
         GetComponent<EZScreenPlacement>().PositionOnScreenRecursively();
 

@@ -197,6 +197,27 @@ public partial class NetworkSerialization
         return packedQuat;
     }
 
+    public static void UnpackUnitQuaternion(uint packedQuat, out Quaternion q)
+    {
+        int numBits = 0;
+
+        q.x = UnpackFloatNeg1ToPos1_From_Char((char)(packedQuat & masks[10]), 10);
+        numBits += 10;
+
+        q.y = UnpackFloatNeg1ToPos1_From_Char((char)((packedQuat >> numBits) & masks[11]), 11);
+        numBits += 11;
+
+        q.z = UnpackFloatNeg1ToPos1_From_Char((char)((packedQuat >> numBits) & masks[10]), 10);
+        numBits += 10;
+
+        // w is rebuilt from x*x + y*y + z*z + w*w == 1, the sign comes from the last bit
+        q.w = Mathf.Sqrt(Mathf.Max(0f, 1f - (q.x * q.x + q.y * q.y + q.z * q.z)));
+        if (((packedQuat >> numBits) & masks[1]) != 0)
+        {
+            q.w = -q.w;
+        }
+    }
+
     /// <summary>
     /// The short looses resolution above 200 which isn't enough for top speeds (300).  There's no function
     /// to convert speed from meters/mile to cm per sec once (since Floats lose their resolution anyway) so

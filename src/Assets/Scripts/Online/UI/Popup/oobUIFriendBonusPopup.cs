@@ -41,7 +41,7 @@ public class oobUIFriendBonusPopup : oobUIPopup
 		int fxcoins = Mathf.Clamp(crewCount * 20, 0, 100);
 		if ( fxcoins > 0 && facebookMoolahCounter != null )
 		{
-			onscreenScoreFx.PrizeWheelWinCoins(facebookMoolahCounter.gameObject, fxcoins);	
+			onscreenScoreFx.PrizeWheelWinCoins(facebookMoolahCounter.gameObject, fxcoins, 0);	
 		}
 	}
 }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+// A debug box drawn on screen by PostFXCameraScript
+public struct DebugBox
+{
+    public Rect screenRect;
+    public Color boxColor;
+}

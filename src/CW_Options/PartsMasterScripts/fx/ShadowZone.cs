@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// A sphere in the level that is in shadow
+public struct ShadowZone
+{
+	public Transform transform;
+}

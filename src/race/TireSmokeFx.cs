@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Smoke behind one tire
+public struct TireSmokeFx
+{
+    public BlendableParticle tireSmoke;
+}
