@@ -23,6 +23,13 @@ public static class GameHost
 	{
 		StandInEngine.Reset();
 		StartServer();
+		RunFrame();
+	}
+
+	// One frame; as the boot scene and oobUIGarage.Awake do, a missing PlayerProfileData is created first
+	// (after DeleteSavegame the boot level loads again, and the scene would bring it).
+	public static void RunFrame()
+	{
 		GameObject temp = GameObject.Find("PlayerProfileData");
 		if (temp == null)
 		{
@@ -47,7 +54,7 @@ public static class GameHost
 				Console.WriteLine("usage: frames <n>");
 			else
 				for (int i = 0; i < n; i++)
-					StandInEngine.RunFrame();
+					RunFrame();
 			return true;
 		case "send":
 			if (words.Length < 3)
@@ -62,7 +69,7 @@ public static class GameHost
 				target.SendMessage(words[2], Argument(words[3]), SendMessageOptions.DontRequireReceiver);
 			else
 				target.SendMessage(words[2], SendMessageOptions.DontRequireReceiver);
-			StandInEngine.RunFrame();
+			RunFrame();
 			return true;
 		default:
 			Console.WriteLine("unknown command: " + words[0]);

@@ -217,7 +217,7 @@ public class ProfileTests : IDisposable
 	}
 
 	[Fact]
-	public void ARespraysIsRefusedWithoutEnoughCoins()
+	public void AResprayIsRefusedWithoutEnoughCoins()
 	{
 		PlayerProfileData ppd = Boot();
 		ppd.GiveInitialCar("oob_Van01_resource");
@@ -235,19 +235,21 @@ public class ProfileTests : IDisposable
 	public void TheNextSeriesUnlocksAtItsGoalCount()
 	{
 		PlayerProfileData ppd = Boot();
-		List<Upgrade> goals = ppd.GetUpgradesByType(eUpgradeType.GOAL_DESTROYER);
-		int done = 0;
-		foreach (Upgrade goal in goals)
+		List<UnlockedUpgrade> goals = new List<UnlockedUpgrade>();
+		foreach (Upgrade goal in ppd.GetUpgradesByType(eUpgradeType.GOAL_DESTROYER))
 		{
-			UnlockedUpgrade unlocked = ppd.FindInUnlockedUpgrades(goal);
-			if (unlocked != null && done < 7)
+			if (ppd.FindInUnlockedUpgrades(goal) != null)
 			{
-				unlocked.isPurchased = true;
-				done++;
+				goals.Add(ppd.FindInUnlockedUpgrades(goal));
 			}
 		}
+		Assert.Equal(15, goals.Count);   // five goals in each race of the first series
+		for (int i = 0; i < 7; i++)
+		{
+			goals[i].isPurchased = true;
+		}
 		Assert.Equal(-1, ppd.DidUnlockNewSeries());   // "career=8"
-		ppd.FindInUnlockedUpgrades(goals.Find(g => ppd.FindInUnlockedUpgrades(g) != null && !ppd.FindInUnlockedUpgrades(g).isPurchased)).isPurchased = true;
+		goals[7].isPurchased = true;
 		Assert.Equal(15141, ppd.DidUnlockNewSeries());
 		Assert.True(ppd.FindInUnlockedUpgradesByAssetName("race_docks").isPurchased);
 		Assert.False(ppd.FindInUnlockedUpgrades(3030).isPurchased);   // its goals are there to complete

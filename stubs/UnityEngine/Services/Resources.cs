@@ -109,6 +109,11 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(registered)) return registered;
                 if (registered is GameObject && typeof(Component).IsAssignableFrom(type)) return ((GameObject)registered).GetComponent(type);
             }
+            if (type == typeof(Object) || type == typeof(GameObject))
+            {
+                string prefabFile = FindPath(path + ".prefab", false);
+                if (prefabFile != null) return LoadPrefab(path, prefabFile);
+            }
             if (type == typeof(Object) || type == typeof(TextAsset))
             {
                 string file = FindDataFile(path);
@@ -158,6 +163,39 @@ namespace UnityEngine
             }
             if (made != null) made.name = assetName;
             return made;
+        }
+
+        // A prefab data file: one component type name a line for the root object, or "child/path: Type" for a child.
+        static Object LoadPrefab(string path, string file)
+        {
+            GameObject root = new GameObject(Path.GetFileNameWithoutExtension(file));
+            root.SetActive(false);
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) continue;
+                GameObject target = root;
+                int colon = line.IndexOf(':');
+                if (colon >= 0)
+                {
+                    foreach (string part in line.Substring(0, colon).Trim().Split('/'))
+                    {
+                        Transform child = target.transform.Find(part);
+                        if (child == null)
+                        {
+                            child = new GameObject(part).transform;
+                            child.parent = target.transform;
+                        }
+                        target = child.gameObject;
+                    }
+                    line = line.Substring(colon + 1).Trim();
+                }
+                Type componentType = StandInEngine.FindTypeByName(line, typeof(Component));
+                if (componentType == null) Debug.LogError("Prefab " + path + ": no component type " + line);
+                else target.AddComponent(componentType);
+            }
+            StandInRegister(path, root);
+            return root;
         }
 
         static string FindDataFile(string path)
