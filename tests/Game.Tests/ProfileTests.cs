@@ -33,6 +33,10 @@ public class ProfileTests : IDisposable
 		StandInEngine.Reset();
 		GameServerStandIn.Stop();
 		StandInSettings.IsDebugBuild = debugBuild;
+		StandInSettings.DataPath = null;
+		StandInSettings.ResourcesPath = null;
+		StandInSettings.PersistentDataPath = null;
+		StandInSettings.HostMap = null;
 		PlayerProfileData.requireTickets = false;
 		try { Directory.Delete(dir, true); } catch (IOException) { }
 	}

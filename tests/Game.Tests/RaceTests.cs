@@ -22,16 +22,111 @@ public class RaceTests
 		}
 	}
 
-	private static GameObject CarPrefab()
+	// A prefab as the project holds it: built inactive from the game's components, then handed to Resources.
+	private static GameObject Node(string name, GameObject parent, params Type[] components)
 	{
-		GameObject car = new GameObject("TestCar");
-		car.AddComponent<Rigidbody>();
-		car.AddComponent<BoxCollider>();
-		car.AddComponent<CarSimData>();
-		car.AddComponent<VehicleAnimManager>();
-		CarSim sim = car.AddComponent<CarSim>();
+		GameObject go = new GameObject(name);
+		if (parent == null)
+		{
+			go.SetActive(false);
+		}
+		else
+		{
+			go.transform.parent = parent.transform;
+		}
+		foreach (Type t in components)
+		{
+			go.AddComponent(t);
+		}
+		return go;
+	}
+
+	private static Transform Wheel(string name, GameObject car)
+	{
+		GameObject wheel = Node(name, car);
+		Node("tire", wheel);
+		return wheel.transform;
+	}
+
+	private static void CarPrefab(string path)
+	{
+		GameObject car = Node(path, null, typeof(Rigidbody), typeof(BoxCollider), typeof(CarSimData), typeof(VehicleAnimManager), typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim));
+		CarSim sim = car.GetComponent<CarSim>();
 		sim.centerOfMass = car.transform;
-		return car;
+		sim.frontWheels = new Transform[] { Wheel("FL", car), Wheel("FR", car) };
+		sim.rearWheels = new Transform[] { Wheel("RL", car), Wheel("RR", car) };
+		Resources.StandInRegister(path, car);
+	}
+
+	private static void HudPrefabs()
+	{
+		Resources.StandInRegister("UI/Common/oobUICamera", Node("oobUICamera", null, typeof(Camera), typeof(oobUICamera)));
+		GameObject hud = Node("oobUIHUD", null, typeof(oobUIHUD));
+		GameObject panel = Node("oobUIRacePanel", hud, typeof(garsavelUIRacePanel));
+		Node("timer", panel, typeof(oobUITimer));
+		Node("LapCounter", panel, typeof(SpriteText));
+		GameObject position = Node("RacePosition", panel);
+		Node("numberOfRacers", position, typeof(SpriteText));
+		Node("racerPositionSuperScript", Node("racerPosition", position, typeof(SpriteText), typeof(UIPanel)), typeof(SpriteText));
+		position.AddComponent<garsavelUIRacePosition>();
+		GameObject progress = Node("raceProgress", panel, typeof(UIProgressBar));
+		Node("playerArrow", progress, typeof(UIButton));
+		for (int i = 0; i < 7; i++)
+		{
+			Node("enemyArrow" + i, progress, typeof(UIButton));
+		}
+		progress.AddComponent<oobUIRaceProgress>().pBar = progress.GetComponent<UIProgressBar>();
+		oobUIAbilityMeter meter = Node("oobUIAbilityMeter", hud, typeof(EZScreenPlacement), typeof(AudioSource), typeof(oobUIAbilityMeter)).GetComponent<oobUIAbilityMeter>();
+		meter.psChargeMeter = Node("charge", meter.gameObject, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+		meter.psTrickMeter = Node("trick", meter.gameObject, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+		meter.psDrainMeter = Node("drain", meter.gameObject, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+		Resources.StandInRegister("UI/Common/oobUIManager", Node("oobUIManager", null, typeof(oobUIManager)));
+		Resources.StandInRegister("UI/UIRace/oobUIHUD", hud);
+	}
+
+	// The race scene: cameras, checkpoints on the race spline, and "Race" with RaceLogic.
+	private static RaceLogic RaceScene(int checkpointCount)
+	{
+		new GameObject("NetManager").AddComponent<NetworkManager>();
+		new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
+		Resources.StandInRegister("Textures/Microflakes", new Texture2D(2, 2));
+		Resources.StandInRegister("Textures/CharredDissolve", new Texture2D(2, 2));
+		Resources.StandInRegister("Audio/windloop", new AudioClip());
+		for (int i = 1; i <= 7; i++)
+		{
+			Resources.StandInRegister("CarAudio/skidtype_0" + i, new AudioClip());
+		}
+		CarPrefab("TestCar");
+		HudPrefabs();
+		CarConfig config = new CarConfig();
+		config.VehicleType = "TestCar";
+		RacerManager.GetInstance().CreateRacerPlayer(config);
+
+		GameObject mainCamera = new GameObject("Main Camera");
+		mainCamera.tag = "MainCamera";
+		mainCamera.AddComponent<CameraManager>();
+		new GameObject("VehicleCamera").AddComponent<VehicleCameraBase>();
+		GameObject race = new GameObject("Race");
+		Spline spline = Node("RaceSpline", race).AddComponent<Spline>();
+		for (int i = 0; i <= checkpointCount; i++)
+		{
+			Node("node" + i, spline.gameObject).transform.position = new Vector3(0, 0, 50 * i);
+		}
+		new GameObject("startPosition_0");
+		GameObject checkpoints = new GameObject("Checkpoints");
+		for (int i = 0; i < checkpointCount; i++)
+		{
+			GameObject cp = Node("cp" + i, checkpoints, typeof(BoxCollider));
+			cp.transform.position = new Vector3(0, 0, 50 * (i + 1));
+			RaceCheckpoint rc = cp.AddComponent<RaceCheckpoint>();
+			rc.index = i;
+			rc.checkpointSpline = spline;
+			rc.finalCheckpoint = i == checkpointCount - 1;
+		}
+		RaceLogic logic = race.AddComponent<RaceLogic>();
+		logic.preRaceFlybyCamera = new GameObject("flyby").transform;
+		logic.preRaceCountdownCameras = new List<Transform>();
+		return logic;
 	}
 
 	[Fact]
@@ -39,33 +134,7 @@ public class RaceTests
 	{
 		log.Clear();
 		Application.RegisterLogCallbackThreaded((c, s, t) => { if (t != LogType.Log) { string k = t + ": " + c + "\n  " + string.Join("\n  ", (s ?? "").Split('\n'), 0, Math.Min(6, (s ?? "").Split('\n').Length)); if (!log.Contains(k)) log.Add(k); } else if (!log.Contains(c)) log.Add(c); });
-		Resources.StandInRegister("TestCar", CarPrefab());
-		new GameObject("NetManager").AddComponent<NetworkManager>();
-		new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
-		CarConfig config = new CarConfig();
-		config.VehicleType = "TestCar";
-		RacerManager.GetInstance().CreateRacerPlayer(config);
-
-		new GameObject("Main Camera").AddComponent<CameraManager>();
-		new GameObject("VehicleCamera").AddComponent<VehicleCameraBase>();
-		GameObject hud = new GameObject("oobUIHUD");
-		hud.AddComponent<oobUIHUD>();
-		GameObject racePanel = new GameObject("oobUIRacePanel");
-		racePanel.transform.parent = hud.transform;
-		GameObject progress = new GameObject("raceProgress");
-		progress.transform.parent = racePanel.transform;
-		progress.AddComponent<oobUIRaceProgress>();
-		GameObject checkpoints = new GameObject("Checkpoints");
-		GameObject cp = new GameObject("cp0");
-		cp.transform.parent = checkpoints.transform;
-		cp.AddComponent<BoxCollider>();
-		RaceCheckpoint rc = cp.AddComponent<RaceCheckpoint>();
-		rc.finalCheckpoint = true;
-
-		GameObject race = new GameObject("Race");
-		RaceLogic logic = race.AddComponent<RaceLogic>();
-		logic.preRaceFlybyCamera = new GameObject("flyby").transform;
-		logic.preRaceCountdownCameras = new List<Transform>();
+		RaceLogic logic = RaceScene(2);
 		var states = new List<string>();
 		for (int i = 0; i < 400; i++)
 		{

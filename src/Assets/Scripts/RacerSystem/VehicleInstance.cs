@@ -97,6 +97,7 @@ public class VehicleInstance : MonoBehaviour
 		CarSim carSim = m_vehicle.GetComponent<CarSim>();
 		if (carSim)
 		{
+			carSim.SetVehicle(m_vehicle);
 			if (startDisabled || garageCar)
 			{
 				carSim.enabled = false;
@@ -116,6 +117,7 @@ public class VehicleInstance : MonoBehaviour
 	public void setRacer(Racer racer)
 	{
 		m_racer = racer;
+		racer.VehicleInstance = this;
 		if (m_vehicle)
 		{
 			CarSim carSim = m_vehicle.GetComponent<CarSim>();

@@ -9,7 +9,7 @@ public class garsavelUIRacePanel : oobUIPanel
 
     public static garsavelUIRacePanel Load(Camera camera)
     {
-        GameObject obj = GameObject.Find("garsavelUIHUD/garsavelUIRacePanel");
+        GameObject obj = GameObject.Find("oobUIHUD/oobUIRacePanel");
         garsavelUIRacePanel panel = obj.GetComponent<garsavelUIRacePanel>();
         panel.timer = obj.GetComponentInChildren<oobUITimer>();
         panel.racePosition = obj.GetComponentInChildren<garsavelUIRacePosition>();
