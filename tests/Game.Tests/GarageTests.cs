@@ -93,7 +93,8 @@ public class GarageTests : IDisposable
 		{
 			string[] parts = spec.Split('=');
 			string leaf = Path.GetFileName(parts[0]);
-			bool text = leaf == "title" || leaf == "message" || leaf == "header" || leaf.Contains("Label") || leaf.Contains("Text");
+			bool text = leaf == "title" || leaf == "message" || leaf == "header" || leaf.Contains("Label") || leaf.Contains("Text") || leaf.Contains("Name")
+				|| leaf.Contains("Title");
 			GameObject child = Node(go, parts[0], text ? typeof(SpriteText) : typeof(UIButton));
 			if (parts.Length > 1)
 			{

@@ -123,8 +123,11 @@ public class RaceTests
 			rc.checkpointSpline = spline;
 			rc.finalCheckpoint = i == checkpointCount - 1;
 		}
+		SystemAssetBundleTree.lastLoadedLevelName = "race_islandintro";
 		RaceLogic logic = race.AddComponent<RaceLogic>();
-		logic.preRaceFlybyCamera = new GameObject("flyby").transform;
+		SplineAnimatorCamera flyby = new GameObject("flyby").AddComponent<SplineAnimatorCamera>();
+		flyby.spline = spline;
+		logic.preRaceFlybyCamera = flyby.transform;
 		logic.preRaceCountdownCameras = new List<Transform>();
 		return logic;
 	}
@@ -136,8 +139,14 @@ public class RaceTests
 		Application.RegisterLogCallbackThreaded((c, s, t) => { if (t != LogType.Log) { string k = t + ": " + c + "\n  " + string.Join("\n  ", (s ?? "").Split('\n'), 0, Math.Min(6, (s ?? "").Split('\n').Length)); if (!log.Contains(k)) log.Add(k); } else if (!log.Contains(c)) log.Add(c); });
 		RaceLogic logic = RaceScene(2);
 		var states = new List<string>();
-		for (int i = 0; i < 400; i++)
+		for (int i = 0; i < 600; i++)
 		{
+			if (i == 300 || i == 310)
+			{
+				Collider car = logic.racerListData[0].propVehicle.collider;
+				GameObject.Find("Checkpoints/cp" + (i == 300 ? 0 : 1)).SendMessage("OnTriggerEnter", car);
+				log.Add("HIT " + i);
+			}
 			Frames(1);
 			string s = logic.currentState.ToString();
 			if (states.Count == 0 || !states[states.Count - 1].EndsWith(":" + s)) { states.Add(i + ":" + s); log.Add("STATE " + i + ":" + s); }
