@@ -15,7 +15,6 @@ public class GarageTests : IDisposable
 	public GarageTests()
 	{
 		StandInEngine.Reset();
-		Application.RegisterLogCallbackThreaded((c, st, t) => { if (t == LogType.Exception) Console.WriteLine("EXC " + c + "\n" + st); });//DEBUG
 		dir = Path.Combine(Path.GetTempPath(), "garage-tests-" + Guid.NewGuid().ToString("N"));
 		StandInSettings.PersistentDataPath = dir;
 		StandInSettings.ResourcesPath = Path.Combine(AssetsPath(), "Resources");
@@ -39,7 +38,7 @@ public class GarageTests : IDisposable
 	// the boot scene's objects, the profile the start creates and the UI camera every screen draws with
 	private static PlayerProfileData Boot()
 	{
-		new GameObject("NetManager").AddComponent<NetworkManager>();
+		Assert.NotNull(NetworkManager.Instance);
 		PlayerProfileData ppd = new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
 		Node(null, "oobUICamera", typeof(Camera), typeof(oobUICamera)).SetActive(true);
 		Frames(3);
@@ -93,9 +92,9 @@ public class GarageTests : IDisposable
 		{
 			string[] parts = spec.Split('=');
 			string leaf = Path.GetFileName(parts[0]);
-			bool text = leaf == "title" || leaf == "message" || leaf == "header" || leaf.Contains("Label") || leaf.Contains("Text") || leaf.Contains("Name")
-				|| leaf.Contains("Title");
-			GameObject child = Node(go, parts[0], text ? typeof(SpriteText) : typeof(UIButton));
+			bool text = leaf == "title" || leaf == "message" || leaf == "header" || leaf == "description" || leaf.Contains("Label") || leaf.Contains("Text")
+				|| leaf.Contains("text") || leaf.Contains("Name") || leaf.Contains("Title");
+			GameObject child = Node(go, parts[0], text ? typeof(SpriteText) : typeof(UIButton), typeof(UIPanel), typeof(EZScreenPlacement));
 			if (parts.Length > 1)
 			{
 				child.GetComponent<UIButton>().scriptWithMethodToInvoke = script;
@@ -108,6 +107,122 @@ public class GarageTests : IDisposable
 			}
 		}
 		return go;
+	}
+
+	// the script's other unset public EZ GUI fields and objects, each on a child of the field's name
+	private static void Wire(MonoBehaviour script)
+	{
+		foreach (FieldInfo field in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			bool control = field.FieldType.Assembly == typeof(UIButton).Assembly && field.FieldType.Namespace == null && typeof(Component).IsAssignableFrom(field.FieldType);
+			if ((control || field.FieldType == typeof(GameObject)) && field.GetValue(script) == null)
+			{
+				GameObject child = Node(script.gameObject, field.Name, typeof(UIPanel), typeof(EZScreenPlacement));
+				field.SetValue(script, control ? (object)(child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType)) : child);
+			}
+		}
+	}
+
+	// The garage's showroom: the car loader and the vehicle select with its cameras, panels, texts, dots and bars.
+	private static oobUIMenuVehicleSelect Showroom()
+	{
+		GameObject cars = Node(null, "oobUIVehicles", typeof(garsavelUICarSelect));
+		GameObject root = Node(null, "VehicleSelect", typeof(oobUIMenuVehicleSelect));
+		oobUIMenuVehicleSelect select = root.GetComponent<oobUIMenuVehicleSelect>();
+		Node(root, "vehicleCameraA", typeof(Camera));
+		Node(root, "vehicleCameraB", typeof(Camera));
+		Node(root, "VehicleSelectGuiParent", typeof(UIInteractivePanel), typeof(BoxCollider), typeof(garsavelUIVehicleSelectPanel));
+		Controls(root, select, "vehicleNextBKG", "vehiclePrevBKG", "VehicleSelectGuiParent/vehicleViewportBottomRight", "VehicleSelectGuiParent/vehicleViewportTopLeft",
+			"VehicleNameIcon/VehicleTypeIcon/typeName", "VehicleNameIcon/VehicleTypeIcon/DescText", "BuyInfoBox/BuyButton/control_text",
+			"BuyInfoBox/BuyInfoLockIcon/control_text", "BuyInfoBox/BuyInfoLockIcon/BuyGame", "BuyInfoBox/BuyInfoCashIcon/control_text", "BuyInfoBox/title",
+			"BuyInfoBox/description", "VehicleSelectGuiParent/CarDots/0", "VehicleSelectGuiParent/CarDots/1", "VehicleSelectGuiParent/CarDots/2",
+			"VehicleSelectGuiParent/CarDots/3", "VehicleSelectGuiParent/CarDots/4", "VehicleSelectGuiParent/CarDots/5", "VehicleSelectGuiParent/CarDots/6",
+			"VehicleSelectGuiParent/CarDots/7");
+		Node(root, "VehicleNameIcon", typeof(SimpleSprite), typeof(UIPanel));
+		Node(root, "VehicleNameIcon/vehicleSilhouetteIcon", typeof(UIButton), typeof(UISpriteButton));
+		Node(root, "VehicleNameIcon/VehicleTypeIcon", typeof(SimpleSprite), typeof(UIPanel));
+		Node(root, "BuyInfoBox/BuyButton", typeof(UIButton), typeof(UIPanel), typeof(EZScreenPlacement));
+		Node(root, "BuyInfoBox/BuyInfoLockIcon", typeof(UIButton), typeof(EZScreenPlacement));
+		Node(root, "BuyInfoBox/BuyInfoCashIcon", typeof(UIPanel));
+		Wire(select);
+		select.carLoader = cars.GetComponent<garsavelUICarSelect>();
+		select.vehicleCameraLookatOffset = new Vector3[8];
+		select.perVehicleCameraYOffset = select.perVehicleCameraDistanceOffset = new float[8];
+		select.vehicleSilhouettes = new Texture2D[8];
+		select.vehicleTypeIcons = select.vehicleTypeIconsNoDetail = new Texture2D[3];
+		select.vehicleIcons = new Material[0];
+		foreach (EZScreenPlacement placement in root.GetComponentsInChildren<EZScreenPlacement>(true))
+		{
+			placement.renderCamera = oobUICamera.Instance.camera;
+		}
+		cars.SetActive(true);
+		root.SetActive(true);
+		return select;
+	}
+
+	// A shop panel of the garage: its upgrade list with the item template, its dots, buttons and texts; beside it the
+	// garage's title bar and the shop's texture array.
+	private static T Shop<T>(string listField, int dots, string textures) where T : UIPanel
+	{
+		GameObject garage = Node(null, "oobUIGarage");
+		GameObject bar = Node(garage, "MainMenuButtons/TitleBar", typeof(UIButton), typeof(oobUITitleBar));
+		bar.GetComponent<UIButton>().spriteText = Node(bar, "text", typeof(SpriteText), typeof(EZScreenPlacement)).GetComponent<SpriteText>();
+		Wire(bar.GetComponent<oobUITitleBar>());
+		GameObject images = Node(null, textures, typeof(RaceTextureArray));
+		images.GetComponent<RaceTextureArray>().images = new Texture2D[0];
+		GameObject shop = Node(null, typeof(T).Name, typeof(EZScreenPlacement), typeof(T));
+		Node(shop, "BuyInfoLockIcon");
+		for (int i = 0; i < dots; i++)
+		{
+			Node(shop, "UpgradeSelect/UpgradeDots/" + i, typeof(UIButton), typeof(EZScreenPlacement));
+		}
+		oobUIHorizontalUpgradeList list = Node(shop, "UpgradeList", typeof(EZScreenPlacement), typeof(oobUIHorizontalUpgradeList)).GetComponent<oobUIHorizontalUpgradeList>();
+		list.scrollList = Node(list.gameObject, "ScrollList", typeof(UIScrollList)).GetComponent<UIScrollList>();
+		list.listItemTemplate = Node(list.gameObject, "Item", typeof(UIListItemContainer), typeof(oobUIUpgradeListItem));
+		oobUIUpgradeListItem item = list.listItemTemplate.GetComponent<oobUIUpgradeListItem>();
+		item.upgradeImage = Node(item.gameObject, "Image", typeof(UIButton), typeof(UISpriteButton)).GetComponent<UISpriteButton>();
+		Wire(item);
+		list.gameObjectWithMethodToInvoke = shop;
+		list.methodToInvoke = "UpgradeSelected";
+		list.deselectMethodToInvoke = "UpgradeDeselected";
+		typeof(T).GetField(listField).SetValue(shop.GetComponent<T>(), list);
+		Wire(shop.GetComponent<T>());
+		garage.SetActive(true);
+		images.SetActive(true);
+		shop.SetActive(true);
+		return shop.GetComponent<T>();
+	}
+
+	// The garage scene: the main menu with its buttons and panels, the mode panels it finds, the audio, the version text
+	// and the showroom.
+	private static oobUIGarage Garage()
+	{
+		Showroom();
+		Prefab("UI/UIRace/oobUIEndRaceLobby", typeof(oobUIEndRaceLobby));
+		Resources.StandInRegister("Textures/Microflakes", new Texture2D(2, 2));   // loaded untyped and cast to a texture
+		GameObject scene = Node(null, "Scene");
+		Node(scene, "RaceSelectPanel", typeof(oobUISinglePlayerPanel));
+		Node(scene, "TutorialSelectPanel", typeof(oobUISinglePlayerPanel));
+		Node(scene, "ChallengeSelectPanel", typeof(oobUIChallengeSelectPanel));
+		Node(scene, "ChallengeRaceSelectList", typeof(oobUIChallengeRaceSelectList));
+		Node(scene, "oobUIVehicleCustomizePanel", typeof(oobUIVehicleCustomizePanel));
+		Node(scene, "MultiplayerMatchSelectPanel", typeof(oobUIMultiplayerMatchSelectPanel));
+		Node(scene, "CurrencyPanel", typeof(UIPanel));
+		Node(scene, "VersionNumber", typeof(SpriteText));
+		Node(scene, "GarageAudio/Over", typeof(AudioSource));
+		Node(scene, "GarageAudio/Select", typeof(AudioSource));
+		GameObject root = Node(scene, "oobUIGarage", typeof(oobUIGarage));
+		oobUIGarage garage = root.GetComponent<oobUIGarage>();
+		Node(root, "MainMenuButtons", typeof(UIPanel));
+		Node(root, "MainMenuButtons/ProfilePanel", typeof(oobUIProfilePanel));
+		Controls(root, garage, "MainMenuButtons/Button_NewMain", "startRacesButtonPanel/Button_TicketCost", "CustomizeSelectPanel/oobUICustomizeFinishes",
+			"CustomizeSelectPanel/oobUICustomizeDecals", "CustomizeSelectPanel/oobUICustomizeStripes");
+		GameObject bar = Node(root, "MainMenuButtons/TitleBar", typeof(UIButton), typeof(oobUITitleBar));
+		bar.GetComponent<UIButton>().spriteText = Node(bar, "text", typeof(SpriteText), typeof(EZScreenPlacement)).GetComponent<SpriteText>();
+		Wire(bar.GetComponent<oobUITitleBar>());
+		Wire(garage);
+		scene.SetActive(true);
+		return garage;
 	}
 
 	// a prefab under its Resources path: the root with a panel, a placement and the script, and its controls
@@ -201,6 +316,35 @@ public class GarageTests : IDisposable
 		return race;
 	}
 
+	// J8: the garage opens on its main menu (home disabled, the shop buttons enabled, the version shown), runs the
+	// first-frame action, shows the first-time popup once, and after it finishes its first-run flow
+	[Fact]
+	public void J8_GarageMainMenuRunsItsFirstRunFlow()
+	{
+		PlayerProfileData ppd = Boot();
+		ppd.GiveInitialCar("oob_Van01_resource");
+		Prefab("UI/Common/oobUIPopupFemale", typeof(oobUIPopup), "title", "message", "button1", "button2");
+		bool firstFrame = false;
+		bool flowDone = false;
+		oobUIGarage.firstFrameAction = () => firstFrame = true;
+		oobUIGarage.postInitialFlowAction = () => flowDone = true;
+		oobUIGarage garage = Garage();
+		Frames(3);
+
+		Assert.True(firstFrame);
+		Assert.Equal("s" + ppd.versionNumberString, Text("Scene/VersionNumber"));
+		Assert.False(garage.homeButton.controlIsEnabled);
+		Assert.True(garage.vehicleUpgradeBarButton.controlIsEnabled);
+		Assert.Equal(Language.Get("FirstTime_Title_Garage"), Text("Popups/oobUIFirstTimePopup/title"));
+		Assert.True(ppd.hasGoneToGarage);
+		Assert.False(flowDone);
+
+		Assert.True(Press("Popups/oobUIFirstTimePopup/button1"));
+		Frames(6);
+		Assert.True(garage.isInitalFlowDone);
+		Assert.True(flowDone);
+	}
+
 	// J9: the intro popup leads to the car choice; choosing the jeep and confirming gives it as the first car
 	[Fact]
 	public void J9_FirstCarIsChosenConfirmedAndGiven()
@@ -226,6 +370,120 @@ public class GarageTests : IDisposable
 		Assert.Equal("oob_Jeep01_resource", ppd.GetPlayerVehicles()[0].VehicleType);
 		Assert.Equal(3, ppd.CurrentPlayer.GetCurrentVehicleId());
 		Assert.Null(GameObject.Find("Popups/VehicleSelectConfirm"));
+	}
+
+	// J10: the showroom shows the current car as installed, a car beyond the goals or the full game with its lock, a
+	// buyable one with its price; a bought car and an owned car shown become the current car
+	[Fact]
+	public void J10_ShowroomShowsLocksSellsACarAndMakesItCurrent()
+	{
+		PlayerProfileData ppd = BootWithoutFullGame();
+		ppd.GiveInitialCar("oob_Van01_resource");
+		oobUIMenuVehicleSelect showroom = Showroom();
+		Frames(2);
+		Assert.Equal(6, showroom.shownVehicleIndex);
+		Assert.True(showroom.shownVehicleIsOwned);
+		Assert.Equal("Pizzatron", showroom.descriptionBoxTitleText.Text);
+
+		Assert.True(showroom.vehicleNextButton.Press());
+		Assert.True(GameObject.Find("VehicleSelect/BuyInfoBox/BuyInfoLockIcon/BuyGame").activeSelf);
+		Assert.True(showroom.vehicleNextButton.Press());
+		Assert.Equal("66", Text("VehicleSelect/BuyInfoBox/BuyInfoLockIcon/control_text"));
+		Assert.True(showroom.vehicleNextButton.Press());
+		Assert.Equal(1, showroom.shownVehicleIndex);
+		Assert.False(showroom.shownVehicleIsOwned);
+		Assert.Equal("30000", Text("VehicleSelect/BuyInfoBox/BuyInfoCashIcon/control_text"));
+
+		((PlayerData)ppd.CurrentPlayer).coins = 30000;
+		Assert.True(Press("VehicleSelect/BuyInfoBox/BuyButton"));
+		Assert.Equal(0, ppd.CurrentPlayer.GetCoins());
+		Assert.Equal(2, ppd.GetPlayerVehicles().Count);
+		Assert.Equal(1, ppd.CurrentPlayer.GetCurrentVehicleId());
+		for (int i = 0; i < 3; i++)
+		{
+			Assert.True(showroom.vehiclePrevButton.Press());
+		}
+		Assert.Equal(6, ppd.CurrentPlayer.GetCurrentVehicleId());
+	}
+
+	// J11: the speed tab lists the car's upgrades; the buy button buys the selected one with enough coins (taken, the
+	// upgrade installed on the car), and without them shows the not-enough dialog and buys nothing
+	[Fact]
+	public void J11_UpgradeShopBuysTheSelectedUpgradeWithEnoughCoinsAndRefusesWithout()
+	{
+		PlayerProfileData ppd = Boot();
+		ppd.GiveInitialCar("oob_Van01_resource");
+		Showroom();
+		oobUIUpgradeShop shop = Shop<oobUIUpgradeShop>("UpgradeSelectList", 8, "UpgradeTextureArray");
+		Frames(2);
+		shop.SpeedClicked();
+		Frames(6);
+		Upgrade weight = shop.UpgradeSelectList.selectedItem.vehicleUpgrade;
+		Assert.Equal("vweight", weight.assetName);
+		Assert.Equal(3, shop.UpgradeSelectList.scrollList.Count);
+
+		Prefab("UI/Common/oobUIPopupFemale", typeof(oobUIPopup), "title", "message", "button1", "button2");
+		Assert.True(shop.buyButton.Press());
+		Assert.Equal(Language.Get("not_enough_moolah_header"), Text("Popups/oobUIPopupNotEnoughMoolah/title"));
+		Assert.Null(ppd.FindInUnlockedUpgrades(weight));
+
+		((PlayerData)ppd.CurrentPlayer).coins = 2000;
+		Assert.True(shop.buyButton.Press());
+		Assert.Equal(500, ppd.CurrentPlayer.GetCoins());
+		Assert.True(ppd.FindInUnlockedUpgrades(weight).isPurchased);
+		Assert.True(ppd.GetPlayerVehicles()[0].Upgrade_speed_Weight);
+	}
+
+	// an upgrade beyond the player's goals is shown locked with the goals still to reach, for a player without the full game
+	[Fact]
+	public void AnUpgradeBeyondTheGoalsIsShownLockedWithTheGoalsToReach()
+	{
+		PlayerProfileData ppd = BootWithoutFullGame();
+		ppd.GiveInitialCar("oob_Van01_resource");
+		Showroom();
+		oobUIUpgradeShop shop = Shop<oobUIUpgradeShop>("UpgradeSelectList", 8, "UpgradeTextureArray");
+		Frames(2);
+		shop.SpeedClicked();
+		Frames(6);
+		Assert.True(shop.rightArrow.Press());
+		Assert.True(shop.rightArrow.Press());
+		Frames(3);
+		oobUIUpgradeListItem exhaust = shop.UpgradeSelectList.selectedItem;
+		Assert.Equal("vexhaust", exhaust.vehicleUpgrade.assetName);
+		Assert.True(exhaust.locked);
+		Assert.Equal("5", exhaust.numberOfGoalToUnlock.Text);
+	}
+
+	// a race of the full game started without it opens the paywall instead
+	[Fact]
+	public void AFullGameRaceOpensThePaywallInsteadOfLoading()
+	{
+		PlayerProfileData ppd = BootWithoutFullGame();
+		Prefab("UI/Common/oobUIPayWallIphone4", typeof(oobUIPaywall), "mainScreen", "friendsScreen", "facebookButton");
+		SinglePlayer.StartSinglePlayerRaceByRaceInfo(new oobUISinglePlayerRaceInfo(ppd.GetUpgradeByAssetName("race_volcano"), true, null, null));
+		Frames(2);
+		Assert.NotNull(GameObject.Find("paywall"));
+	}
+
+	// J12: the weapon shop opens on its time bomb tab and sells the selected weapon upgrade the same way
+	[Fact]
+	public void J12_WeaponShopBuysTheSelectedWeaponUpgradeWithEnoughCoins()
+	{
+		PlayerProfileData ppd = Boot();
+		ppd.GiveInitialCar("oob_Van01_resource");
+		Showroom();
+		garsavelUIWeaponShop shop = Shop<garsavelUIWeaponShop>("WeaponSelectList", 10, "WeaponTextureArray");
+		Frames(2);
+		shop.TimeBombClicked();
+		Frames(6);
+		Upgrade bomb = shop.WeaponSelectList.selectedItem.vehicleUpgrade;
+		Assert.Equal("wbomblvl2", bomb.assetName);
+
+		((PlayerData)ppd.CurrentPlayer).coins = bomb.purchaseCost;
+		Assert.True(shop.buyButton.Press());
+		Assert.Equal(0, ppd.CurrentPlayer.GetCoins());
+		Assert.True(ppd.FindInUnlockedUpgrades(bomb).isPurchased);
+		Assert.True(GameObject.Find("VehicleSelect/installedPanel").activeSelf);
 	}
 
 	// J14: cash to coins is refused without the cash (a popup, nothing converted) and converts with it; buying cash

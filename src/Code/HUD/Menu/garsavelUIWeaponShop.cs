@@ -37,7 +37,7 @@ public class garsavelUIWeaponShop : UIPanel
 
     private void Awake()
     {
-        titleBar = GameObject.Find("garsavelUIGarage/MainMenuButtons/TitleBar").GetComponent<oobUITitleBar>();
+        titleBar = GameObject.Find("oobUIGarage/MainMenuButtons/TitleBar").GetComponent<oobUITitleBar>();
         vehicleSelect = GameObject.Find("VehicleSelect").GetComponent<oobUIMenuVehicleSelect>();
 
         // create the sprite array and get the dots
@@ -380,7 +380,7 @@ public class garsavelUIWeaponShop : UIPanel
             ppd.UpdateCarConfigUpgrades(vehicle);
 
             // update vehicle instances
-            garsavelUICarSelect carSelect = GameObject.Find("garsavelUIVehicles").GetComponent<garsavelUICarSelect>();
+            garsavelUICarSelect carSelect = GameObject.Find("oobUIVehicles").GetComponent<garsavelUICarSelect>();
 
             if (carSelect)
             {

@@ -48,7 +48,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		}
 
 		//put camera on UI components
-		Camera sceneCamera = GameObject.Find("garsavelUICamera").GetComponent<Camera>();
+		Camera sceneCamera = GameObject.Find("oobUICamera").GetComponent<Camera>();
 		Component[] colEZScreenPlacement = base.GetComponentsInChildren(typeof(EZScreenPlacement), true);
 		
 		foreach(EZScreenPlacement currScreenPlacement in colEZScreenPlacement)
@@ -375,7 +375,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 		}
 		
 		//we leave fullscreen to enable highest chances of the purchase popup window to load.
-		ResolutionWatcher rw = GameObject.Find("garsavelUICamera").GetComponent<ResolutionWatcher>();
+		ResolutionWatcher rw = GameObject.Find("oobUICamera").GetComponent<ResolutionWatcher>();
 		rw.ExitFullScreen();
 		
 		if(playerProfileData)
@@ -494,7 +494,7 @@ public class garsavelUIPurchaseCashPopup : MonoBehaviour
 	{
 		Application.ExternalCall("goToInviteFriend", "");
 		//we leave fullscreen to enable highest chances of the purchase popup window to load.
-		ResolutionWatcher rw = GameObject.Find("garsavelUICamera").GetComponent<ResolutionWatcher>();
+		ResolutionWatcher rw = GameObject.Find("oobUICamera").GetComponent<ResolutionWatcher>();
 		rw.ExitFullScreen();
 	}
 

@@ -58,7 +58,7 @@ public class oobUISelectFirstCar : MonoBehaviour
 		
 		m_carRotation = m_rotationVelocity = 330f;
 		
-		carLoader						= transform.FindChild("garsavelUISelectedThree").GetComponent("garsavel_UI_InitialCarSelect") as oob_UI_InitialCarSelect;
+		carLoader						= transform.FindChild("garsavelUISelectedThree").GetComponent("oob_UI_InitialCarSelect") as oob_UI_InitialCarSelect;
 		
 		shownVehicleIndex				= 1;	
 		
