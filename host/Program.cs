@@ -2,7 +2,9 @@
 // game's own code creates when the boot scene lacks it, runs frames and reads commands from standard input:
 //   send <object name or path> <method> [argument]   frames <n>   quit
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
+using System.Threading;
 using UnityEngine;
 
 public static class GameHost
@@ -91,12 +93,27 @@ public static class GameHost
 		return word;
 	}
 
+	// Frames run in real time while no command is waiting; commands are read on their own thread.
 	public static int Main(string[] args)
 	{
 		Boot();
-		string line;
-		while (!Application.StandInQuitRequested && (line = Console.In.ReadLine()) != null && Run(line))
+		BlockingCollection<string> commands = new BlockingCollection<string>();
+		Thread reader = new Thread(() =>
 		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+				commands.Add(line);
+			commands.CompleteAdding();
+		});
+		reader.IsBackground = true;
+		reader.Start();
+		while (!Application.StandInQuitRequested && !commands.IsCompleted)
+		{
+			string command;
+			if (!commands.TryTake(out command, (int)(StandInEngine.FrameStep * 1000f)))
+				RunFrame();
+			else if (!Run(command))
+				break;
 		}
 		StandInEngine.SendApplicationQuit();
 		return 0;
