@@ -664,7 +664,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
             else if (itemsVisableOnScreen > scrollList.Count) itemsVisableOnScreen = scrollList.Count;
             
             this.scrollList.viewableArea.x = itemsVisableOnScreen * panelPixelWidth;
-            this.scrollList.SetViewableAreaPixelDimensions(GameObject.Find("garsavelUICamera").GetComponent<Camera>(),
+            this.scrollList.SetViewableAreaPixelDimensions(GameObject.Find("oobUICamera").GetComponent<Camera>(),
                                                            itemsVisableOnScreen * panelPixelWidth,
                                                            (int)(UIManager.UIScaleFactor * this.scrollListPixelHeight));
 
@@ -790,7 +790,7 @@ public class PlayerList : MonoBehaviour, IUseCamera
     protected void FacebookInviteClicked()
     {
         Application.ExternalCall("goToInviteFriend", string.Empty /*dialogMessage*/);
-        ResolutionWatcher resolutionWatcher = GameObject.Find("garsavelUICamera").GetComponent<ResolutionWatcher>();
+        ResolutionWatcher resolutionWatcher = GameObject.Find("oobUICamera").GetComponent<ResolutionWatcher>();
         resolutionWatcher.ExitFullScreen();
     }
     
