@@ -70,19 +70,9 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		customCollider = tf;
 	}
 
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		inputDelegate += del;
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
 	}
 
 	public void SetValueChangedDelegate(EZValueChangedDelegate del)
@@ -93,11 +83,6 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
 	}
 
 	// For the host and tests: a press and release over the control (PRESS, then TAP), as a click does.

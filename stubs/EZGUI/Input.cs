@@ -46,12 +46,9 @@ public interface IUIObject
 	bool controlIsEnabled { get; set; }
 	object Data { get; set; }
 	void OnInput(POINTER_INFO ptr);
-	void SetInputDelegate(EZInputDelegate del);
 	void AddInputDelegate(EZInputDelegate del);
-	void RemoveInputDelegate(EZInputDelegate del);
 	void SetValueChangedDelegate(EZValueChangedDelegate del);
 	void AddValueChangedDelegate(EZValueChangedDelegate del);
-	void RemoveValueChangedDelegate(EZValueChangedDelegate del);
 }
 
 public interface IUIListObject : IUIObject

@@ -106,19 +106,9 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject
 			changeDelegate(this);
 	}
 
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		inputDelegate += del;
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
 	}
 
 	public void SetValueChangedDelegate(EZValueChangedDelegate del)
@@ -129,11 +119,6 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
 	}
 }
 

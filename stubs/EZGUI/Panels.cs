@@ -242,19 +242,9 @@ public class UIInteractivePanel : UIPanelBase, IUIObject
 		m_panelState = s;
 	}
 
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
-	}
-
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		inputDelegate += del;
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
 	}
 
 	public void SetValueChangedDelegate(EZValueChangedDelegate del)
@@ -265,11 +255,6 @@ public class UIInteractivePanel : UIPanelBase, IUIObject
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
 	}
 
 	// For the host and tests: one pointer event on this panel, as UIManager would deliver it.
