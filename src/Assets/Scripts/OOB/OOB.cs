@@ -25,38 +25,12 @@ public static class OOB
 		Q5_PC
 	}
 
-	public const string CLIENT_ID = "carnage_client";
-	public const string CLIENT_SECRET = "carnage_client_secret";
-
 	private const float GAMMA = 2.2f;
 
 	private static CoroutineRunner coroutineRunner;
 	private static CoroutineRunner coroutineRunnerDontDestroy;
 
 	private static List<Object> preloadGroup = new List<Object>();
-
-	//----------------------------------------------------------------
-	// messaging socket
-	//----------------------------------------------------------------
-	public class MessageSocket
-	{
-		private string userId;
-		private string token;
-
-		public void Setup(string userId, string token)
-		{
-			this.userId = userId;
-			this.token = token;
-		}
-
-		// true once the socket has a user and a token to connect with
-		public bool SetupSocket(string host, string path, int port)
-		{
-			return !string.IsNullOrEmpty(userId) && !string.IsNullOrEmpty(token);
-		}
-	}
-
-	public static MessageSocket messageSocket = new MessageSocket();
 
 	// runs coroutines for objects that are not MonoBehaviours
 	public class CoroutineRunner : MonoBehaviour
