@@ -406,18 +406,25 @@ public class GarageTests : IDisposable
 		Assert.Equal(6, ppd.CurrentPlayer.GetCurrentVehicleId());
 	}
 
-	// J11: the speed tab lists the car's upgrades; the buy button buys the selected one with enough coins (taken, the
-	// upgrade installed on the car), and without them shows the not-enough dialog and buys nothing
-	[Fact]
-	public void J11_UpgradeShopBuysTheSelectedUpgradeWithEnoughCoinsAndRefusesWithout()
+	// the van in the showroom and the upgrade shop open on its speed tab
+	private static oobUIUpgradeShop SpeedUpgrades(PlayerProfileData ppd)
 	{
-		PlayerProfileData ppd = Boot();
 		ppd.GiveInitialCar("oob_Van01_resource");
 		Showroom();
 		oobUIUpgradeShop shop = Shop<oobUIUpgradeShop>("UpgradeSelectList", 8, "UpgradeTextureArray");
 		Frames(2);
 		shop.SpeedClicked();
 		Frames(6);
+		return shop;
+	}
+
+	// J11: the speed tab lists the car's upgrades; the buy button buys the selected one with enough coins (taken, the
+	// upgrade installed on the car), and without them shows the not-enough dialog and buys nothing
+	[Fact]
+	public void J11_UpgradeShopBuysTheSelectedUpgradeWithEnoughCoinsAndRefusesWithout()
+	{
+		PlayerProfileData ppd = Boot();
+		oobUIUpgradeShop shop = SpeedUpgrades(ppd);
 		Upgrade weight = shop.UpgradeSelectList.selectedItem.vehicleUpgrade;
 		Assert.Equal("vweight", weight.assetName);
 		Assert.Equal(3, shop.UpgradeSelectList.scrollList.Count);
@@ -439,12 +446,7 @@ public class GarageTests : IDisposable
 	public void AnUpgradeBeyondTheGoalsIsShownLockedWithTheGoalsToReach()
 	{
 		PlayerProfileData ppd = BootWithoutFullGame();
-		ppd.GiveInitialCar("oob_Van01_resource");
-		Showroom();
-		oobUIUpgradeShop shop = Shop<oobUIUpgradeShop>("UpgradeSelectList", 8, "UpgradeTextureArray");
-		Frames(2);
-		shop.SpeedClicked();
-		Frames(6);
+		oobUIUpgradeShop shop = SpeedUpgrades(ppd);
 		Assert.True(shop.rightArrow.Press());
 		Assert.True(shop.rightArrow.Press());
 		Frames(3);
