@@ -1,7 +1,10 @@
 // Stand-in for Unity's UnityEngine.Resources, TextAsset, AssetBundle, AsyncOperation, AssetBundleRequest and ResourceRequest (engine stand-in): data files from StandInSettings.ResourcesPath, blank placeholders for art.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -109,18 +112,21 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(registered)) return registered;
                 if (registered is GameObject && typeof(Component).IsAssignableFrom(type)) return ((GameObject)registered).GetComponent(type);
             }
-            if (type == typeof(Object) || type == typeof(GameObject))
+            if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 string prefabFile = FindPath(path + ".prefab", false);
-                if (prefabFile != null) return LoadPrefab(path, prefabFile);
+                if (prefabFile != null)
+                {
+                    GameObject prefab = LoadPrefab(path, prefabFile);
+                    return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
+                }
             }
             if (type == typeof(Object) || type == typeof(TextAsset))
             {
                 string file = FindDataFile(path);
                 if (file != null) return new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
-                if (type == typeof(TextAsset)) return null;
             }
-            return Placeholder(path, type);
+            return Art(path, type);
         }
 
         public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest(Load(path, type)); }
@@ -145,57 +151,162 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
         public static void UnloadAsset(Object assetToUnload) { }
 
-        // Missing art is a blank placeholder named after the path; a missing prefab is an empty GameObject asset.
-        static Object Placeholder(string path, Type type)
+        // Art is a blank placeholder file whose extension says its kind; the load gives a blank placeholder of that kind.
+        static readonly string[][] s_ArtExtensions =
         {
-            string assetName = path.Replace('\\', '/');
-            int slash = assetName.LastIndexOf('/');
-            if (slash >= 0) assetName = assetName.Substring(slash + 1);
-            Object made = null;
-            if (type == typeof(Texture2D) || type == typeof(Texture)) made = new Texture2D(2, 2, TextureFormat.ARGB32, false);
-            else if (type == typeof(AudioClip)) made = new AudioClip();
-            else if (type == typeof(Material)) made = new Material(new Shader());
-            else if (type == typeof(GameObject) || type == typeof(Object))
+            new[] { ".png", ".jpg", ".tga", ".psd" }, new[] { ".mat" }, new[] { ".shader" }, new[] { ".wav", ".ogg", ".mp3" },
+        };
+        static readonly Type[] s_ArtTypes = { typeof(Texture2D), typeof(Material), typeof(Shader), typeof(AudioClip) };
+
+        static Object Art(string path, Type type)
+        {
+            for (int kind = 0; kind < s_ArtTypes.Length; kind++)
             {
-                GameObject prefab = new GameObject(assetName);
-                StandInEngine.MakeAsset(prefab);
-                made = prefab;
+                if (!type.IsAssignableFrom(s_ArtTypes[kind])) continue;
+                foreach (string ext in s_ArtExtensions[kind])
+                {
+                    if (FindPath(path + ext, false) == null) continue;
+                    Object made;
+                    if (kind == 0) made = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                    else if (kind == 1) made = new Material(new Shader());
+                    else if (kind == 2) made = new Shader();
+                    else made = new AudioClip();
+                    string assetName = path.Replace('\\', '/');
+                    made.name = assetName.Substring(assetName.LastIndexOf('/') + 1);
+                    s_Registered[path.Replace('\\', '/').Trim('/')] = made;
+                    return made;
+                }
             }
-            if (made != null) made.name = assetName;
-            return made;
+            return null;
         }
 
-        // A prefab data file: one component type name a line for the root object, or "child/path: Type" for a child.
-        static Object LoadPrefab(string path, string file)
+        // A prefab data file, one line each:
+        //   Type                           a component on the root (once: a repeated line adds nothing)
+        //   child/path: Type               a component on a child (made as needed); "child/path:" makes the child only
+        //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object)
+        //   include file                   the lines of another file under the Resources folder (a shared layout)
+        // A value is a path in the prefab ("." the root) for a GameObject, Transform or component, "@path" for another
+        // resource, numbers separated by spaces for a struct (Vector3, Color), text for a number, bool, enum or string,
+        // and items separated by commas for an array or a List.
+        static GameObject LoadPrefab(string path, string file)
         {
             GameObject root = new GameObject(Path.GetFileNameWithoutExtension(file));
             root.SetActive(false);
-            foreach (string raw in File.ReadAllLines(file))
+            var assignments = new List<KeyValuePair<GameObject, string>>();
+            foreach (string raw in PrefabLines(file, 0))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) continue;
                 GameObject target = root;
+                int eq = line.IndexOf('=');
                 int colon = line.IndexOf(':');
-                if (colon >= 0)
+                if (colon >= 0 && (eq < 0 || colon < eq))
                 {
-                    foreach (string part in line.Substring(0, colon).Trim().Split('/'))
-                    {
-                        Transform child = target.transform.Find(part);
-                        if (child == null)
-                        {
-                            child = new GameObject(part).transform;
-                            child.parent = target.transform;
-                        }
-                        target = child.gameObject;
-                    }
+                    target = PrefabChild(root, line.Substring(0, colon).Trim(), true);
                     line = line.Substring(colon + 1).Trim();
+                    eq = line.IndexOf('=');
                 }
+                if (eq >= 0) { assignments.Add(new KeyValuePair<GameObject, string>(target, line)); continue; }
+                if (line.Length == 0) continue;
                 Type componentType = StandInEngine.FindTypeByName(line, typeof(Component));
                 if (componentType == null) Debug.LogError("Prefab " + path + ": no component type " + line);
-                else target.AddComponent(componentType);
+                else if (Array.FindIndex(target.GetComponents<Component>(), c => c.GetType() == componentType) < 0) target.AddComponent(componentType);
             }
+            foreach (KeyValuePair<GameObject, string> a in assignments) PrefabAssign(path, root, a.Key, a.Value);
             StandInRegister(path, root);
             return root;
+        }
+
+        static IEnumerable<string> PrefabLines(string file, int depth)
+        {
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (depth < 8 && line.StartsWith("include ", StringComparison.Ordinal))
+                {
+                    string included = FindPath(line.Substring(8).Trim(), false);
+                    if (included == null) { Debug.LogError("Prefab " + file + ": no file " + line.Substring(8).Trim()); continue; }
+                    foreach (string inner in PrefabLines(included, depth + 1)) yield return inner;
+                }
+                else yield return line;
+            }
+        }
+
+        static GameObject PrefabChild(GameObject root, string childPath, bool make)
+        {
+            GameObject target = root;
+            if (childPath.Length == 0 || childPath == ".") return root;
+            foreach (string part in childPath.Split('/'))
+            {
+                Transform child = target.transform.Find(part);
+                if (child == null)
+                {
+                    if (!make) return null;
+                    child = new GameObject(part).transform;
+                    child.parent = target.transform;
+                }
+                target = child.gameObject;
+            }
+            return target;
+        }
+
+        static void PrefabAssign(string path, GameObject root, GameObject target, string line)
+        {
+            int eq = line.IndexOf('=');
+            string left = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
+            int dot = left.LastIndexOf('.');
+            string typeName = dot < 0 ? "" : left.Substring(0, dot), member = left.Substring(dot + 1);
+            object owner = typeName == "GameObject" ? (object)target : null;
+            if (owner == null)
+            {
+                Type componentType = StandInEngine.FindTypeByName(typeName, typeof(Component));
+                owner = componentType == null ? null : target.GetComponent(componentType);
+            }
+            if (owner == null) { Debug.LogError("Prefab " + path + ": no component " + typeName + " on " + target.name); return; }
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            FieldInfo field = owner.GetType().GetField(member, flags);
+            PropertyInfo property = field == null ? owner.GetType().GetProperty(member, flags) : null;
+            Type memberType = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
+            if (memberType == null) { Debug.LogError("Prefab " + path + ": no member " + left); return; }
+            try
+            {
+                object v = PrefabValue(root, memberType, value);
+                if (field != null) field.SetValue(owner, v); else property.SetValue(owner, v, null);
+            }
+            catch (Exception e) { Debug.LogError("Prefab " + path + ": " + left + " = " + value + ": " + e.Message); }
+        }
+
+        static object PrefabValue(GameObject root, Type type, string value)
+        {
+            if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+            {
+                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                string[] items = value.Length == 0 ? new string[0] : value.Split(',');
+                Array array = Array.CreateInstance(element, items.Length);
+                for (int i = 0; i < items.Length; i++) array.SetValue(PrefabValue(root, element, items[i].Trim()), i);
+                if (type.IsArray) return array;
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (object item in array) list.Add(item);
+                return list;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (value.StartsWith("@", StringComparison.Ordinal)) return Load(value.Substring(1), type);
+                GameObject go = PrefabChild(root, value, false);
+                if (go == null) throw new ArgumentException("no object " + value);
+                if (type == typeof(GameObject)) return go;
+                if (type == typeof(Transform)) return go.transform;
+                return go.GetComponent(type);
+            }
+            if (type == typeof(string)) return value;
+            if (type.IsEnum) return Enum.Parse(type, value);
+            if (type.IsPrimitive) return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            string[] numbers = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            object made = Activator.CreateInstance(type);
+            FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public);
+            for (int i = 0; i < numbers.Length && i < fields.Length; i++)
+                fields[i].SetValue(made, Convert.ChangeType(numbers[i], fields[i].FieldType, CultureInfo.InvariantCulture));
+            return made;
         }
 
         static string FindDataFile(string path)
