@@ -769,7 +769,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
         // check to see if player bought race experience
         UnlockedUpgrade doubleExperience = FindInUnlockedUpgradesByAssetName("rentxp");
-        if ((doubleExperience != null) && doubleExperience.isPurchased)
+        if ((doubleExperience != null) && doubleExperience.IsPurchased())
         {
             oobUIRaceOverPanel.SetDoubleExperience(true);
             experienceEarnt += experienceEarnt / 2;
@@ -816,7 +816,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
         // check to see if player bought double coins
         UnlockedUpgrade doubleCoins = FindInUnlockedUpgradesByAssetName("rentcoin");
-        if ((doubleCoins != null) && doubleCoins.isPurchased)
+        if ((doubleCoins != null) && doubleCoins.IsPurchased())
         {
             oobUIRaceOverPanel.SetDoubleCoin(true);
             coinsEarnt += coinsEarnt / 2;

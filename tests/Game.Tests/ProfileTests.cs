@@ -186,8 +186,16 @@ public class ProfileTests : IDisposable
 		Upgrade threeRaces = ppd.FindRentalUpgradeByAssetName("rentxp").offers.Find(u => u.lifespan == -3);
 		ppd.PurchaseUpgrade(threeRaces, false);
 		Assert.Equal(3, ppd.GetRacesTilExpiration(305));
+		int xp = ppd.CurrentPlayer.GetXp();
 		ppd.RaceFinishedSendToServer(results);
+		int doubled = ppd.CurrentPlayer.GetXp() - xp;
 		Assert.Equal(2, ppd.GetRacesTilExpiration(305));
+		ppd.RaceFinishedSendToServer(results);
+		ppd.RaceFinishedSendToServer(results);
+		xp = ppd.CurrentPlayer.GetXp();
+		ppd.RaceFinishedSendToServer(results);   // the rental has run out
+		int plain = ppd.CurrentPlayer.GetXp() - xp;
+		Assert.Equal(plain + plain / 2, doubled);
 	}
 
 	[Fact]

@@ -343,7 +343,7 @@ public class PlayerListTabCrew : PlayerListTab
         // setup the info of the PlayerPanelProxy
         var playerProxy = playerPanel.GetComponent<PlayerPanelProxy>();
         playerProxy.friend = friend;
-        playerProxy.playerState = crewInvitesSent.ContainsKey(friend.facebookId) ? PlayerPanelProxy.PlayerState.FACEBOOK_CREW_INVITE_SENT : PlayerPanelProxy.PlayerState.FACEBOOK_FRIEND_UNSELECTED;
+        playerProxy.playerState = crewInvitesSent.ContainsKey(friend.facebookId) ? PlayerPanelProxy.PlayerState.FACEBOOK_CREW_INVITE_SENT : PlayerPanelProxy.PlayerState.FACEBOOK_CREW_INVITABLE;
         playerProxy.isCrewMember = false;
         playerProxy.SetPool(crewInvitePool);
         
