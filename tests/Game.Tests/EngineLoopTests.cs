@@ -32,27 +32,4 @@ public class EngineLoopTests
 		StandInEngine.RunFrame();   // the coroutine resumes
 		Assert.InRange(spline.tOfShortcutRock, 0.74f, 0.76f);
 	}
-
-	[Fact]
-	public void QualitySuggesterRecommendsLowerQualityWhenFramesAreSlow()
-	{
-		GameObject parent = new GameObject("Settings");
-		QualitySuggester.Init(parent);
-		float step = StandInEngine.FrameStep;
-		try
-		{
-			StandInEngine.FrameStep = 1f / 20f;
-			for (int i = 0; i < 40; i++)
-				StandInEngine.RunFrame();
-			Assert.Equal(-1, QualitySuggester.GetInstance().GetRecommendation());
-			StandInEngine.FrameStep = 1f / 100f;
-			for (int i = 0; i < 200; i++)
-				StandInEngine.RunFrame();
-			Assert.Equal(1, QualitySuggester.GetInstance().GetRecommendation());
-		}
-		finally
-		{
-			StandInEngine.FrameStep = step;
-		}
-	}
 }

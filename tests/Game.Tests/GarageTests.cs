@@ -27,6 +27,7 @@ public class GarageTests : IDisposable
 	{
 		StandInEngine.Reset();
 		GameServerStandIn.Stop();
+		StandInSettings.HostMap = null;
 		try { Directory.Delete(dir, true); } catch (IOException) { }
 	}
 

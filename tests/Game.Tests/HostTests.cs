@@ -28,6 +28,8 @@ public class HostTests
 		finally
 		{
 			StandInEngine.FrameStep = step;
+			GameServerStandIn.Stop();
+			StandInSettings.HostMap = null;
 		}
 		Assert.Equal(42, GameHost.Argument("42"));
 		Assert.Equal(true, GameHost.Argument("true"));

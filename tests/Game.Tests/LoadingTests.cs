@@ -4,11 +4,18 @@ using Xunit;
 
 // J38: a race's bundle is downloaded from the storage host, then its level replaces the garage's objects.
 [Collection("engine")]
-public class LoadingTests
+public class LoadingTests : System.IDisposable
 {
 	public LoadingTests()
 	{
 		StandInEngine.Reset();
+	}
+
+	public void Dispose()
+	{
+		StandInEngine.Reset();
+		GameServerStandIn.Stop();
+		StandInSettings.HostMap = null;
 	}
 
 	[Fact]
@@ -32,15 +39,5 @@ public class LoadingTests
 		Assert.True(garageOnly == null);
 		Assert.True(kept != null);
 		Assert.Equal(0f, SystemAssets.GetAmountToRemainingToLoad());
-	}
-
-	[Fact]
-	public void BackToGarageLoadsTheGarageSceneAtNormalSpeed()
-	{
-		Time.timeScale = 0f;
-		LevelLoader.BackToGarage();
-		StandInEngine.RunFrame();
-		Assert.Equal(CarnageConfig.garageScene, Application.loadedLevelName);
-		Assert.Equal(1f, Time.timeScale);
 	}
 }

@@ -24,6 +24,8 @@ public class OnlineTests : IDisposable
 		Network.Disconnect();
 		StandInEngine.Reset();
 		GameServerStandIn.Stop();
+		StandInSettings.HostMap = null;
+		try { System.IO.Directory.Delete(StandInSettings.PersistentDataPath, true); } catch (System.IO.IOException) { }
 	}
 
 	// The scene's "NetManager" object (its prefab is not here), initialised as the garage does.

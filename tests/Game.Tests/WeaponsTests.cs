@@ -178,7 +178,7 @@ public class WeaponsTests
 	[Fact]
 	public void RacePathUploadsAndDownloadsBack()
 	{
-		GameServerStandIn.Start(5080);
+		StandInSettings.HostMap = StandInSettings.ParseHostMap("files.example=127.0.0.1:" + GameServerStandIn.Start(0));
 		try
 		{
 			RaceRecorder recorder = new GameObject("Screenshotter").AddComponent<RaceRecorder>();
@@ -216,6 +216,7 @@ public class WeaponsTests
 		finally
 		{
 			GameServerStandIn.Stop();
+			StandInSettings.HostMap = null;
 		}
 	}
 }
