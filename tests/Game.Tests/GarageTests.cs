@@ -335,7 +335,7 @@ public class GarageTests : IDisposable
 		Assert.Equal("s" + ppd.versionNumberString, Text("Scene/VersionNumber"));
 		Assert.False(garage.homeButton.controlIsEnabled);
 		Assert.True(garage.vehicleUpgradeBarButton.controlIsEnabled);
-		Assert.Equal(Language.Get("FirstTime_Title_Garage"), Text("Popups/oobUIFirstTimePopup/title"));
+		Assert.Equal("Welcome to the Garage", Text("Popups/oobUIFirstTimePopup/title"));
 		Assert.True(ppd.hasGoneToGarage);
 		Assert.False(flowDone);
 
