@@ -63,14 +63,6 @@ public class RaceTests
 
 	private static void Prefabs()
 	{
-		Resources.StandInRegister("Textures/Microflakes", new Texture2D(2, 2));
-		Resources.StandInRegister("Textures/CharredDissolve", new Texture2D(2, 2));
-		Resources.StandInRegister("Audio/windloop", new AudioClip());
-		for (int i = 1; i <= 7; i++)
-		{
-			Resources.StandInRegister("CarAudio/skidtype_0" + i, new AudioClip());
-		}
-
 		GameObject car = Node("TestCar", null, typeof(Rigidbody), typeof(BoxCollider), typeof(CarSimData), typeof(VehicleAnimManager),
 			typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim));
 		CarSim sim = car.GetComponent<CarSim>();
