@@ -72,7 +72,7 @@ public class RaceTests
 		}
 
 		GameObject car = Node("TestCar", null, typeof(Rigidbody), typeof(BoxCollider), typeof(CarSimData), typeof(VehicleAnimManager),
-			typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim));
+			typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim), typeof(VehicleSeparation));
 		CarSim sim = car.GetComponent<CarSim>();
 		sim.centerOfMass = car.transform;
 		sim.frontWheels = new Transform[] { Wheel("FL", car), Wheel("FR", car) };
@@ -305,6 +305,84 @@ public class RaceTests
 			Input.StandInSetAxis("AccelBrake", 0f);
 			Input.StandInSetAxis("Steer", 0f);
 		}
+	}
+
+	// J25: a car sent out of bounds stays out for its duration, then its VehicleSeparation lets it back.
+	[Fact]
+	public void J25_OutOfBoundsEndsAfterItsDuration()
+	{
+		RaceLogic logic = Race("race_islandintro");
+		FramesUntil(logic, RACESTATE.MAINRACELOOP);
+		CarSim sim = logic.racerListData[0].carSim;
+		sim.TurnOnOutOfBoundsSynced();
+		Frames(80);
+		Assert.True(sim.Racer.playerGameData.isOutOfBounds);
+		Frames(20);
+		Assert.False(sim.Racer.playerGameData.isOutOfBounds);
+	}
+
+	// A shortcut rock of the level beside the start, and the dynamic portal prefab that it opens.
+	private static void ShortcutRock(RaceLogic logic)
+	{
+		Resources.StandInRegister("portal/PortalDynamicSteam", Node("PortalDynamicSteam", null, typeof(BoxCollider), typeof(PortalDynamic)));
+		GameObject rock = Node("PortalRock", logic.gameObject, typeof(BoxCollider), typeof(PortalShortcut));
+		rock.GetComponent<PortalShortcut>().exitPortal = Node("PortalExit", logic.gameObject);
+	}
+
+	// The player shifts out of bounds near the rock, which opens the shortcut portal, and drives through it.
+	private static void TakeShortcutPortal(RaceLogic logic)
+	{
+		logic.racerListData[0].carSim.TurnOnOutOfBoundsSynced();
+		Frames(2);
+		PortalDynamic portal = (PortalDynamic)UnityEngine.Object.FindObjectOfType(typeof(PortalDynamic));
+		portal.SendMessage("OnTriggerEnter", logic.racerListData[0].propVehicle.collider);
+		Frames(2);
+	}
+
+	// J23: a shortcut portal taken counts for the player, and the race result meets a "shortcuts=1" goal.
+	[Fact]
+	public void J23_ShortcutPortalTakenMeetsShortcutsGoal()
+	{
+		RaceLogic logic = Race("race_islandintro", 1, ShortcutRock);
+		PlayerProfileData ppd = GameObject.Find("PlayerProfileData").GetComponent<PlayerProfileData>();
+		UnlockedUpgrade goal = OpenGoal(ppd, 3004);
+		ppd.GetUpgrade(3004).assetName = "shortcuts=1"; // the goal data holds no shortcut goal yet
+		FramesUntil(logic, RACESTATE.MAINRACELOOP);
+		SinglePlayer.singlePlayerMode = true; // once started: the pre-race goals panel is not here
+		SinglePlayer.CreateIfRunningSinglePlayer();
+		SinglePlayer.instance.SetUpRaceGoals(201, 3004);
+
+		TakeShortcutPortal(logic);
+		Assert.Equal(1, ((RacerPlayer)logic.racerListData[0].racer).numberOfShortcutPortalsUsed);
+		CrossCheckpoints(logic);
+		Assert.True(goal.isPurchased);
+	}
+
+	// J24: the shortcut-portal tutorial, once the player has used the portal, says to finish, and the race ends on the tutorial panel.
+	[Fact]
+	public void J24_ShortcutPortalTutorialReachesItsEnd()
+	{
+		RaceLogic logic = Race("Tutorial_ShortcutPortal", 1, l =>
+		{
+			l.isTutorialRace = true;
+			ShortcutRock(l);
+			GameObject box = Node("oobUITutorialMessageBox", null, typeof(oobUITutorialMessageBox));
+			box.GetComponent<oobUITutorialMessageBox>().message = Child<SpriteText>("message", box);
+			Resources.StandInRegister("UI/Common/oobUITutorialMessageBox", box);
+			TutorialShortcutPortal tutorial = l.gameObject.AddComponent<TutorialShortcutPortal>();
+			tutorial.shortcutRockGo = l.transform.Find("PortalRock").gameObject;
+			tutorial.m_WarpMeterHudText = Node("WarpMeter", l.gameObject, typeof(UIPanel), typeof(EZScreenPlacement));
+			tutorial.m_WarpReadyHudText = Node("WarpReady", l.gameObject, typeof(UIPanel), typeof(EZScreenPlacement));
+		});
+		Node("RaceStart", GameObject.Find("oobUIHUD"), typeof(UIPanel), typeof(oobUIRaceStartPanel)); // the HUD's race start panel, not in the test HUD
+		FramesUntil(logic, RACESTATE.MAINRACELOOP);
+
+		TakeShortcutPortal(logic);
+		SpriteText message = UnityEngine.Object.FindObjectOfType<oobUITutorialMessageBox>().message;
+		Assert.Equal("tutorial keep going to finish", message.Text);
+		CrossCheckpoints(logic);
+		Assert.True(oobUIRaceOverTutorialPanel.instance.showing);
+		Assert.Equal("dlg_congrats_title_Tutorial_ShortcutPortal", oobUIRaceOverTutorialPanel.instance.textTitle.Text);
 	}
 
 	// J28: the HUD shows the player's place and the running race time.

@@ -139,6 +139,10 @@ public class PowerupPortal : PowerupProjectile
 		}
 
 		hitSomething = true;
+		if (hitCarSim.Racer is RacerPlayer)
+		{
+			((RacerPlayer)hitCarSim.Racer).numberOfPortalPowerupsTaken++;
+		}
 		Vector3 location = hitCarSim.gameObject.transform.position;
 		SlowCarsAround(location, hitCarSim);
 		SyncedExplodeOnObject(hitCarSim.gameObject);

@@ -85,6 +85,10 @@ public class PortalDynamic : MonoBehaviour
 		{
 			RaceLogic.Instance.ClearCheckpointsUpSpline(cs.gameObject, m_transferPointTValue, m_transferSpline, true, 0, 0);
 		}
+		if (cs.Racer is RacerPlayer)
+		{
+			((RacerPlayer)cs.Racer).numberOfShortcutPortalsUsed++;
+		}
 		cs.TurnOnJustPortaled();
 	}
 }

@@ -33,6 +33,10 @@ public class PortalStatic : MonoBehaviour
 		{
 			cs.Racer.raceSpline = transferSpline;
 		}
+		if (cs.Racer is RacerPlayer)
+		{
+			((RacerPlayer)cs.Racer).numberOfSkillShotPortalsTaken++;
+		}
 		cs.TurnOnJustPortaled();
 	}
 }
