@@ -49,11 +49,6 @@ public class RaceTests
 		return go;
 	}
 
-	private static T Child<T>(string name, GameObject parent) where T : Component
-	{
-		return Node(name, parent, typeof(T)).GetComponent<T>();
-	}
-
 	private static Transform Wheel(string name, GameObject car)
 	{
 		GameObject wheel = Node(name, car);
@@ -78,69 +73,6 @@ public class RaceTests
 		sim.frontWheels = new Transform[] { Wheel("FL", car), Wheel("FR", car) };
 		sim.rearWheels = new Transform[] { Wheel("RL", car), Wheel("RR", car) };
 		Resources.StandInRegister("TestCar", car);
-
-		Resources.StandInRegister("UI/Common/oobUICamera", Node("oobUICamera", null, typeof(Camera), typeof(oobUICamera)));
-		Resources.StandInRegister("UI/Common/oobUIManager", Node("oobUIManager", null, typeof(oobUIManager)));
-		GameObject settings = Node("oobUISettingsMenu", null, typeof(EZScreenPlacement), typeof(UIPanel), typeof(oobUISettingsMenu));
-		oobUISettingsMenu menu = settings.GetComponent<oobUISettingsMenu>();
-		menu.QualityDisplayText = Child<SpriteText>("quality", settings);
-		menu.continueButton = Child<UIButton>("continue", settings);
-		menu.continueText = Child<SpriteText>("continueText", settings);
-		menu.titleText = Child<SpriteText>("title", settings);
-		menu.titleIcon = Child<UISpriteButton>("titleIcon", settings);
-		menu.titleImages = Child<RaceTextureArray>("titleImages", settings);
-		menu.titleImages.images = new Texture2D[0];
-		Resources.StandInRegister("UI/Common/oobUISettingsMenu", settings);
-
-		GameObject hud = Node("oobUIHUD", null, typeof(oobUIHUD));
-		UIButton pause = Child<UIButton>("pauseButton", hud);
-		Child<UIButton>("Pause_Icon", pause.gameObject);
-		hud.GetComponent<oobUIHUD>().pauseButton = pause;
-		GameObject panel = Node("oobUIRacePanel", hud, typeof(garsavelUIRacePanel));
-		Child<oobUITimer>("timer", panel);
-		Child<SpriteText>("LapCounter", panel);
-		GameObject position = Node("RacePosition", panel);
-		Child<SpriteText>("numberOfRacers", position);
-		Child<SpriteText>("racerPositionSuperScript", Node("racerPosition", position, typeof(SpriteText), typeof(UIPanel)));
-		position.AddComponent<garsavelUIRacePosition>();
-		GameObject progress = Node("raceProgress", panel);
-		Child<UIButton>("playerArrow", progress);
-		for (int i = 0; i < 7; i++)
-		{
-			Child<UIButton>("enemyArrow" + i, progress);
-		}
-		progress.AddComponent<oobUIRaceProgress>().pBar = Child<UIProgressBar>("bar", progress);
-		oobUIAbilityMeter meter = Node("oobUIAbilityMeter", hud, typeof(EZScreenPlacement), typeof(AudioSource), typeof(oobUIAbilityMeter)).GetComponent<oobUIAbilityMeter>();
-		foreach (System.Reflection.FieldInfo f in typeof(oobUIAbilityMeter).GetFields())
-		{
-			if (f.FieldType == typeof(UIButton) || f.FieldType == typeof(UIProgressBar))
-			{
-				f.SetValue(meter, Node(f.Name, meter.gameObject, f.FieldType, typeof(MeshRenderer)).GetComponent(f.FieldType));
-			}
-		}
-		Resources.StandInRegister("UI/UIRace/oobUIHUD", hud);
-
-		GameObject over = Node("oobUIRaceOverPanel", null, typeof(oobUIRaceOverPanel));
-		oobUIRaceOverPanel overPanel = over.GetComponent<oobUIRaceOverPanel>();
-		overPanel.positionLabel = Child<SpriteText>("position", over);
-		overPanel.coinsLabel = Child<SpriteText>("coins", over);
-		overPanel.restartButton = Child<UIButton>("restart", over);
-		Resources.StandInRegister("UI/UIRace/oobUIRaceOverPanel", over);
-
-		GameObject tutorial = Node("garsavelUIRaceOverTutorialPanelNew", null);
-		GameObject rewards = Node("RewardsPanel", tutorial, typeof(oobUIRaceOverTutorialPanel));
-		oobUIRaceOverTutorialPanel tutorialPanel = rewards.GetComponent<oobUIRaceOverTutorialPanel>();
-		tutorialPanel.homeButton = Child<UIButton>("home", rewards);
-		tutorialPanel.nextRaceButton = Child<UIButton>("next", rewards);
-		tutorialPanel.restartButton = Child<UIButton>("restart", rewards);
-		tutorialPanel.topPanel = Child<UIPanel>("top", rewards);
-		tutorialPanel.bottomPanel = Child<UIPanel>("bottom", rewards);
-		tutorialPanel.finishPanel = Node("finish", rewards, typeof(UIPanel), typeof(UIButton), typeof(MeshRenderer)).GetComponent<UIPanel>();
-		tutorialPanel.coinsLabel = Child<SpriteText>("coins", rewards);
-		tutorialPanel.textTitle = Child<SpriteText>("title", rewards);
-		tutorialPanel.textUpper = Child<SpriteText>("upper", rewards);
-		tutorialPanel.textLower = Child<SpriteText>("lower", rewards);
-		Resources.StandInRegister("UI/UIRace/garsavelUIRaceOverTutorialPanelNew", tutorial);
 	}
 
 	// The boot scene's objects, the player's car as the garage leaves it, then the race scene loaded with "levelName".
@@ -348,6 +280,23 @@ public class RaceTests
 		FramesUntil(logic, RACESTATE.MAINRACELOOP);
 		Assert.False(logic.racerListData[0].finished);
 		Assert.Equal(1, logic.racerListData[0].lapCounter);
+	}
+
+	// J21: the tutorial message box that a tutorial race shows each frame stays up for its time, then hides.
+	[Fact]
+	public void J21_TutorialMessageBoxShowsItsMessageForItsTime()
+	{
+		oobUITutorialMessageBox box = oobUITutorialMessageBox.Load();
+		box.Hide();
+		box.Display("tutorial try again", 1f);
+		Assert.True(box.gameObject.activeSelf);
+		Assert.Equal("tutorial try again", box.message.Text);
+		for (int i = 0; i < 70; i++)
+		{
+			Frames(1);
+			box.Display("tutorial try again", 1f);
+		}
+		Assert.False(box.gameObject.activeSelf);
 	}
 
 	// J30: the camera manager shows the top camera of its stack and lerps to a newly pushed one.
