@@ -234,11 +234,6 @@ public class GarageTests : IDisposable
 		return go;
 	}
 
-	private static void Popup()
-	{
-		Prefab("UI/Common/oobUIPopup", typeof(oobUIPopup), "title", "message", "button1", "button2");
-	}
-
 	private static bool Press(string path)
 	{
 		return GameObject.Find(path).GetComponent<UIButton>().Press();
@@ -323,7 +318,6 @@ public class GarageTests : IDisposable
 	{
 		PlayerProfileData ppd = Boot();
 		ppd.GiveInitialCar("oob_Van01_resource");
-		Prefab("UI/Common/oobUIPopupFemale", typeof(oobUIPopup), "title", "message", "button1", "button2");
 		bool firstFrame = false;
 		bool flowDone = false;
 		oobUIGarage.firstFrameAction = () => firstFrame = true;
@@ -350,9 +344,6 @@ public class GarageTests : IDisposable
 	public void J9_FirstCarIsChosenConfirmedAndGiven()
 	{
 		PlayerProfileData ppd = Boot();
-		Prefab("UI/Common/Intro_Popup", typeof(oobUIPopup), "continueButton", "Button_Speech_Cover_Left", "Button_Speech_Cover", "Button_HotCar",
-			"Label_TextTop_Girl", "Label_TextBottom_Girl", "Label_TextTop", "Label_TextBottom", "Label_Welcome");
-		Prefab("UI/Common/Intro_VehicleSelectConfirm", typeof(oobUIPopup), "title", "message", "button1", "button2", "Vehicle_Jeep_Logo", "Vehicle_Van_Logo");
 		GameObject screen = Node(null, "InitialCarSelect", typeof(oob_UI_InitialCarSelect));
 		Controls(screen, screen.GetComponent<oob_UI_InitialCarSelect>(), "leftPanel", "rightPanel", "header", "VehicleJeep/Button_VH_Right", "VehicleVan/Button_VH_Left");
 		screen.SetActive(true);
@@ -429,7 +420,6 @@ public class GarageTests : IDisposable
 		Assert.Equal("vweight", weight.assetName);
 		Assert.Equal(3, shop.UpgradeSelectList.scrollList.Count);
 
-		Prefab("UI/Common/oobUIPopupFemale", typeof(oobUIPopup), "title", "message", "button1", "button2");
 		Assert.True(shop.buyButton.Press());
 		Assert.Equal(Language.Get("not_enough_moolah_header"), Text("Popups/oobUIPopupNotEnoughMoolah/title"));
 		Assert.Null(ppd.FindInUnlockedUpgrades(weight));
@@ -461,7 +451,6 @@ public class GarageTests : IDisposable
 	public void AFullGameRaceOpensThePaywallInsteadOfLoading()
 	{
 		PlayerProfileData ppd = BootWithoutFullGame();
-		Prefab("UI/Common/oobUIPayWallIphone4", typeof(oobUIPaywall), "mainScreen", "friendsScreen", "facebookButton");
 		SinglePlayer.StartSinglePlayerRaceByRaceInfo(new oobUISinglePlayerRaceInfo(ppd.GetUpgradeByAssetName("race_volcano"), true, null, null));
 		Frames(2);
 		Assert.NotNull(GameObject.Find("paywall"));
@@ -494,7 +483,6 @@ public class GarageTests : IDisposable
 	public void J14_CashToCoinsNeedsTheCashAndASteamPurchaseGivesNothing()
 	{
 		PlayerProfileData ppd = Boot();
-		Popup();
 		GameObject currency = Node(null, "CurrencyPanel", typeof(oobUICurrency));
 		Controls(currency, currency.GetComponent<oobUICurrency>(), "PlayerTitle", "PlayerName", "Coins", "Cash");
 		Controls(Node(currency, "CashToCoinsPopup", typeof(UIPanel), typeof(oobUICashToCoinsPopup)), null, "selection1", "selection2", "cancel", "background");
@@ -516,12 +504,8 @@ public class GarageTests : IDisposable
 		Assert.Equal(10000, ppd.CurrentPlayer.GetCoins());
 		Assert.Equal("0", GameObject.Find("CurrencyPanel/Cash").GetComponent<UIButton>().Text);
 
-		garsavelUIPurchaseMoolah moolah = Prefab("UI/UIFrontEnd/garsavelUIPurchaseMoolah", typeof(garsavelUIPurchaseMoolah), "blocker", "Buy1=PurchaseOption1",
-			"Label1", "Label2", "Label3", "Label4", "Label5", "Label6")
-			.GetComponent<garsavelUIPurchaseMoolah>();
-		moolah.itemTitle = moolah.itemAmountGivenText = moolah.itemPriceText = moolah.itemCurrencyCodeText = moolah.GetComponentsInChildren<SpriteText>(true);
 		garsavelUIPurchaseMoolah.GetInstance().Show();
-		Assert.True(Press("garsavelUIPurchaseMoolah/Buy1"));
+		Assert.True(Press("garsavelUIPurchaseMoolah/option1/buy"));
 		Frames(2);
 		Assert.Equal(0, ppd.CurrentPlayer.GetCash());
 		Assert.Null(GameObject.Find("garsavelUIPurchaseComplete"));
@@ -540,14 +524,12 @@ public class GarageTests : IDisposable
 	public void J15_PaywallBuyGameLeavesTheGameUnpaid()
 	{
 		PlayerProfileData ppd = BootWithoutFullGame();
-		GameObject prefab = Prefab("UI/Common/oobUIPayWallIphone4", typeof(oobUIPaywall), "mainScreen", "friendsScreen", "facebookButton",
-			"BuyGame=BuyGameClicked", "Quit=QuitClicked", "Debug_Purchase=Debug_PurchaseClicked");
 		oobUIPaywall.CreatePaywallPopup();
 		Frames(1);
 
 		Assert.Equal(1, ((PlayerData)ppd.CurrentPlayer).GetNumPaywallViews());
 		Assert.Null(GameObject.Find("paywall/Debug_Purchase"));
-		Assert.True(Press("paywall/BuyGame"));
+		Assert.True(Press("paywall/mainScreen/BuyGame"));
 		Frames(2);
 		Assert.False(ppd.CurrentPlayer.GetHasFullGame());
 		Assert.True(Press("paywall/Quit"));
@@ -589,7 +571,6 @@ public class GarageTests : IDisposable
 	public void J21_PopupClosesOnItsButtonAndAMessageBoxShowsAndHides()
 	{
 		Boot();
-		Popup();
 		oobUIGarage.ShowWifiOrCableRequiredDialog();
 		Assert.True(oobUIPopup.AnyPopupsOpen());
 		Assert.Equal("Wi-Fi required", Text("Popups/oobUIPopup/title"));

@@ -291,5 +291,10 @@ public class OnlineTests : IDisposable
 		mgr.currentGameName = mgr.BaseGameNameFriendsMatch + friend.facebookId;
 		incoming.Invoke(messaging, new object[] { new Dictionary<string, object> { { "joinme", friend.facebookId }, { "session", mgr.currentGameName }, { "ticketCost", "3" } } });
 		Assert.Null(GameObject.Find("oobUIInviteOverlay"));
+
+		// an invite to another friends match is shown on the invite overlay
+		mgr.currentGameName = null;
+		incoming.Invoke(messaging, new object[] { new Dictionary<string, object> { { "joinme", friend.facebookId }, { "session", mgr.BaseGameNameFriendsMatch + friend.facebookId }, { "ticketCost", "3" } } });
+		Assert.Equal("Ann", GameObject.Find("oobUIInviteOverlay").GetComponent<oobUIInviteOverlay>().playerName.Text);
 	}
 }

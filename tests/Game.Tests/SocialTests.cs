@@ -64,12 +64,8 @@ public class SocialTests : IDisposable
 		ppd.SetFacebookAllFriends("f1,Alpha,;f2,Bravo,;");
 		ppd.SetFacebookAppFriends("f1,Alpha,;f2,Bravo,;");
 
-		PlayerListTabFriends tab = new GameObject("FriendsTab").AddComponent<PlayerListTabFriends>();
-		tab.messageTxt = new GameObject("Message").AddComponent<SpriteText>();
-		tab.messagePanel = new GameObject("MessagePanel").AddComponent<UIPanel>();
-		bool done = false;
-		tab.StartCoroutine(Then(tab.PopulateAndBringIn(PlayerListTab.RequestPresenceUpdate.YES), () => done = true));
-		RunUntil(() => done);
+		PlayerListTabbed.Instance.ShowUI();
+		RunUntil(() => GameObject.Find("PlayerListTabbed/friends/list") != null && PlayerListTabbed.Instance.tabs[0].scrollList.Count == 2);
 
 		PlayerFacebookFriend alpha = ppd.GetFacebookFriendData("f1");
 		PlayerFacebookFriend bravo = ppd.GetFacebookFriendData("f2");
@@ -110,6 +106,7 @@ public class SocialTests : IDisposable
 		}
 		foreach (string image in new[] { "Image", "ImageSteam", "ImageGameCenter" })
 		{
+			Child(template, image).AddComponent<UIButton>();
 			Child(template, image).AddComponent<UISpriteButton>();
 		}
 		template.AddComponent<EZScreenPlacement>();
