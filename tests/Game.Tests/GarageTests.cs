@@ -199,8 +199,6 @@ public class GarageTests : IDisposable
 	private static oobUIGarage Garage()
 	{
 		Showroom();
-		Prefab("UI/UIRace/oobUIEndRaceLobby", typeof(oobUIEndRaceLobby));
-		Resources.StandInRegister("Textures/Microflakes", new Texture2D(2, 2));   // loaded untyped and cast to a texture
 		GameObject scene = Node(null, "Scene");
 		Node(scene, "RaceSelectPanel", typeof(oobUISinglePlayerPanel));
 		Node(scene, "TutorialSelectPanel", typeof(oobUISinglePlayerPanel));
@@ -580,7 +578,6 @@ public class GarageTests : IDisposable
 		Frames(2);
 		Assert.False(oobUIPopup.AnyPopupsOpen());
 
-		Prefab("UI/Common/oobUIMessageBox", typeof(oobUIMessageBox), "message");
 		oobUIMessageBox box = oobUIMessageBox.Load();
 		box.Hide();
 		box.Display("Get ready", 5f);

@@ -290,15 +290,11 @@ public class RaceTests
 		{
 			l.isTutorialRace = true;
 			ShortcutRock(l);
-			GameObject box = Node("oobUITutorialMessageBox", null, typeof(oobUITutorialMessageBox));
-			box.GetComponent<oobUITutorialMessageBox>().message = Child<SpriteText>("message", box);
-			Resources.StandInRegister("UI/Common/oobUITutorialMessageBox", box);
 			TutorialShortcutPortal tutorial = l.gameObject.AddComponent<TutorialShortcutPortal>();
 			tutorial.shortcutRockGo = l.transform.Find("PortalRock").gameObject;
 			tutorial.m_WarpMeterHudText = Node("WarpMeter", l.gameObject, typeof(UIPanel), typeof(EZScreenPlacement));
 			tutorial.m_WarpReadyHudText = Node("WarpReady", l.gameObject, typeof(UIPanel), typeof(EZScreenPlacement));
 		});
-		Node("RaceStart", GameObject.Find("oobUIHUD"), typeof(UIPanel), typeof(oobUIRaceStartPanel)); // the HUD's race start panel, not in the test HUD
 		FramesUntil(logic, RACESTATE.MAINRACELOOP);
 
 		TakeShortcutPortal(logic);
