@@ -54,13 +54,6 @@ public class RaceTests
 		return Node(name, parent, typeof(T)).GetComponent<T>();
 	}
 
-	private static Transform Wheel(string name, GameObject car)
-	{
-		GameObject wheel = Node(name, car);
-		Node("tire", wheel);
-		return wheel.transform;
-	}
-
 	private static void Prefabs()
 	{
 		Resources.StandInRegister("Textures/Microflakes", new Texture2D(2, 2));
@@ -70,14 +63,6 @@ public class RaceTests
 		{
 			Resources.StandInRegister("CarAudio/skidtype_0" + i, new AudioClip());
 		}
-
-		GameObject car = Node("TestCar", null, typeof(Rigidbody), typeof(BoxCollider), typeof(CarSimData), typeof(VehicleAnimManager),
-			typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim));
-		CarSim sim = car.GetComponent<CarSim>();
-		sim.centerOfMass = car.transform;
-		sim.frontWheels = new Transform[] { Wheel("FL", car), Wheel("FR", car) };
-		sim.rearWheels = new Transform[] { Wheel("RL", car), Wheel("RR", car) };
-		Resources.StandInRegister("TestCar", car);
 
 		Resources.StandInRegister("UI/Common/oobUICamera", Node("oobUICamera", null, typeof(Camera), typeof(oobUICamera)));
 		Resources.StandInRegister("UI/Common/oobUIManager", Node("oobUIManager", null, typeof(oobUIManager)));
@@ -151,14 +136,17 @@ public class RaceTests
 		Frames(2);
 		Prefabs();
 		CarConfig config = new CarConfig();
-		config.VehicleType = "TestCar";
+		config.VehicleType = "oob_Coupe01_resource";
 		RacerManager.GetInstance().CreateRacerPlayer(config);
 
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.tag = "MainCamera";
 		mainCamera.AddComponent<CameraManager>();
 		new GameObject("VehicleCamera").AddComponent<VehicleCameraBase>();
-		new GameObject("startPosition_0");
+		for (int i = 0; i < 4; i++)
+		{
+			new GameObject("startPosition_" + i).transform.position = new Vector3(4 * i, 0, 0);
+		}
 		GameObject race = Node("Race", null);
 		Spline spline = Node("RaceSpline", race, typeof(Spline)).GetComponent<Spline>();
 		GameObject checkpoints = new GameObject("Checkpoints");
@@ -211,12 +199,12 @@ public class RaceTests
 		}
 	}
 
-	// J22: RaceLogic on "Race" goes from PRE_INIT through the flyby and countdown to the race; crossing the checkpoints
-	// finishes the lap and the race, and the race-over panel shows the result.
+	// J22: RaceLogic on "Race" goes from PRE_INIT through the flyby and countdown to the race, with the AI racers it makes
+	// itself in shipped cars (the race has no AI config); crossing the checkpoints finishes the race with the result shown.
 	[Fact]
 	public void J22_RaceRunsFromPreInitThroughCountdownToFinishAndResults()
 	{
-		RaceLogic logic = Race("race_islandintro");
+		RaceLogic logic = Race("race_islandintro", 1, l => l.numRacers = 4);
 		Assert.Equal(RACESTATE.PRE_INIT, logic.currentState);
 
 		FramesUntil(logic, RACESTATE.WAITFORLOADCOMPLETE);
@@ -229,6 +217,14 @@ public class RaceTests
 		Assert.False(logic.racerListData[0].racer.inputNotAllowed);
 
 		Frames(30);
+		Assert.Equal(4, logic.racerListData.Length);
+		for (int i = 1; i < 4; i++)
+		{
+			RacerAI ai = (RacerAI)logic.racerListData[i].racer;
+			Assert.True(ai.VehicleInstance.Vehicle.GetComponent<CarSim>().initialized);
+			Assert.Same(logic.startSpline, ai.raceSpline);
+			Assert.True(ai.raceStarted);
+		}
 		CrossCheckpoints(logic);
 		Assert.Equal(RACESTATE.RACEOVERSCREEN, logic.currentState);
 		Assert.True(logic.racerListData[0].finished);
@@ -458,7 +454,7 @@ public class RaceTests
 			racers[i] = racerObj.AddComponent<Racer>();
 			racers[i].playerGameData = racerObj.GetComponent<RacerPlayerGameData>();
 			CarConfig config = new CarConfig();
-			config.VehicleType = "TestCar";
+			config.VehicleType = "oob_Coupe01_resource";
 			VehicleInstance vehicle = RacerManager.CreateVehInstance(racerObj, config, false);
 			vehicle.setRacer(racers[i]);
 			vehicle.Vehicle.transform.position = new Vector3(0, 0, z[i]);

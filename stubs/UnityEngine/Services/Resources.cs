@@ -186,7 +186,7 @@ namespace UnityEngine
         //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object)
         //   include file                   the lines of another file under the Resources folder (a shared layout)
         // A value is a path in the prefab ("." the root) for a GameObject, Transform or component, "@path" for another
-        // resource, numbers separated by spaces for a struct (Vector3, Color), text for a number, bool, enum or string,
+        // resource, values separated by spaces for the fields of a struct (Vector3, Color) or of a serializable class, text for a number, bool, enum or string,
         // and items separated by commas for an array or a List.
         static GameObject LoadPrefab(string path, string file)
         {
@@ -305,7 +305,7 @@ namespace UnityEngine
             object made = Activator.CreateInstance(type);
             FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public);
             for (int i = 0; i < numbers.Length && i < fields.Length; i++)
-                fields[i].SetValue(made, Convert.ChangeType(numbers[i], fields[i].FieldType, CultureInfo.InvariantCulture));
+                fields[i].SetValue(made, PrefabValue(root, fields[i].FieldType, numbers[i]));
             return made;
         }
 
