@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +8,10 @@ public class AITests
 	public AITests()
 	{
 		StandInEngine.Reset();
+		GameObject cameraObj = new GameObject("Main Camera"); // the scene's camera, that the car's effects and audio measure from
+		cameraObj.tag = "MainCamera";
+		cameraObj.AddComponent<Camera>();
+		new GameObject("FxManager").AddComponent<FxManager>();
 	}
 
 	private static void Frames(int n)
@@ -33,24 +36,17 @@ public class AITests
 		return splineObj.AddComponent<Spline>();
 	}
 
-	// An AI racer as RacerManager.CreateRacerAI makes it, driving a car at position facing along direction.
+	// An AI racer as RacerManager.CreateRacerAI makes it, driving a shipped car at position facing along direction.
 	private static RacerAI MakeAIRacer(Vector3 position, Vector3 direction)
 	{
-		new GameObject("NetManager").AddComponent<NetworkManager>();   // the race scene's (its prefab is not here)
-		GameObject carObj = new GameObject("car");
-		carObj.transform.position = position;
-		carObj.transform.rotation = Quaternion.LookRotation(direction);
-		carObj.AddComponent<Rigidbody>();
-		carObj.AddComponent<CarSim>().enabled = false;   // the AI reads only its wheel base and track; no wheels or physics here
-
 		GameObject racerObj = new GameObject("RacerAI");
+		racerObj.transform.position = position;
+		racerObj.transform.rotation = Quaternion.LookRotation(direction);
 		RacerAI racer = racerObj.AddComponent("RacerAI") as RacerAI;
 		racer.playerGameData = racerObj.AddComponent<RacerPlayerGameData>();
-		VehicleInstance vehicle = racerObj.AddComponent<VehicleInstance>();
-		// setConfig would instantiate the vehicle prefab; the stand-in has no prefabs, so the car is handed over here
-		typeof(VehicleInstance).GetField("m_vehicle", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vehicle, carObj);
-		vehicle.setRacer(racer);
-		racer.VehicleInstance = vehicle;
+		CarConfig config = new CarConfig();
+		config.VehicleType = "oob_Coupe01_resource";
+		RacerManager.CreateVehInstance(racerObj, config, false).setRacer(racer);
 		return racer;
 	}
 

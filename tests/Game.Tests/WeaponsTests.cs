@@ -21,27 +21,31 @@ public class WeaponsTests
 		}
 	}
 
-	// A car as a race holds it: the vehicle (CarSim, its tuning, animations) driven by a racer with its game data.
+	// A car as a race holds it: a racer with its game data driving a shipped car that its VehicleInstance loads.
 	private static CarSim MakeCar(string name, Vector3 position)
 	{
-		GameObject carObj = new GameObject(name);
-		carObj.transform.position = position;
-		carObj.AddComponent<Rigidbody>();
-		carObj.AddComponent<BoxCollider>();
-		carObj.AddComponent<CarSimData>();
-		carObj.AddComponent<VehicleAnimManager>();
-		CarSim sim = carObj.AddComponent<CarSim>();
-		sim.centerOfMass = carObj.transform;
-
-		GameObject racerObj = new GameObject(name + "Racer");
+		if (Camera.main == null)
+		{
+			GameObject cameraObj = new GameObject("Main Camera"); // the scene's camera, that the car's effects and audio measure from
+			cameraObj.tag = "MainCamera";
+			cameraObj.AddComponent<Camera>();
+		}
+		GameObject racerObj = new GameObject(name);
+		racerObj.transform.position = position;
 		Racer racer = racerObj.AddComponent<Racer>();
 		racer.playerGameData = racerObj.AddComponent<RacerPlayerGameData>();
 		racer.playerGameData.weaponUpgrades = new WeaponUpgradeFlags();
-		VehicleInstance vehicle = racerObj.AddComponent<VehicleInstance>();
-		vehicle.setConfig(new CarConfig());
-		racer.VehicleInstance = vehicle;
-		sim.Racer = racer;
-		return sim;
+		CarConfig config = new CarConfig();
+		config.VehicleType = "oob_Coupe01_resource";
+		RacerManager.CreateVehInstance(racerObj, config, false).setRacer(racer);
+		return racer.VehicleInstance.Vehicle.GetComponent<CarSim>();
+	}
+
+	// The race's preloads of the weapons and their launchers, run to their end.
+	private static void PreloadWeapons()
+	{
+		for (IEnumerator e = CarSim.PreloadPowerups(); e.MoveNext(); ) { }
+		for (IEnumerator e = RacePickup.PreloadAssets(); e.MoveNext(); ) { }
 	}
 
 	// J27: a pickup box gives the car a weapon by its roll table; the car's rocket hits another car and blows it up.
@@ -50,6 +54,7 @@ public class WeaponsTests
 	{
 		new GameObject("FxManager").AddComponent<FxManager>();
 		new GameObject("Race");
+		PreloadWeapons();
 		CarSim car = MakeCar("car", Vector3.zero);
 		RacePickup pickup = new GameObject("pickup").AddComponent<RacePickup>();
 		pickup.loadedRoll = 70; // 61..80 is a rocket
@@ -57,12 +62,10 @@ public class WeaponsTests
 
 		pickup.SendMessage("OnTriggerEnter", car.collider);
 		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_ROCKET, car.Racer.VehicleInstance.currentPowerUp);
+		Assert.Equal("Wpn_RLauncher01L(Clone)", car.GetComponent<VehicleAnimManager>().m_leftWeaponPrefab.name);
 
 		CarSim victim = MakeCar("victim", new Vector3(0, 0, 30));
-		GameObject rocketObj = new GameObject("rocket");
-		rocketObj.AddComponent<Rigidbody>();
-		rocketObj.AddComponent<CapsuleCollider>();
-		PowerupRocket rocket = rocketObj.AddComponent<PowerupRocket>();
+		PowerupRocket rocket = ((GameObject)Object.Instantiate(Resources.Load("powerup/PowerupRocket/PowerupRocket_lvl1"))).GetComponent<PowerupRocket>();
 		rocket.Launch(car.gameObject, 0, true, false);
 		Assert.Same(car.gameObject, rocket.owner);
 
@@ -91,6 +94,33 @@ public class WeaponsTests
 		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_RAILGUN, car.Racer.VehicleInstance.currentPowerUp);
 	}
 
+	// J27: a railgun and a warp gun picked up from boxes are mounted on the car and coloured by the race's PowerupColors.
+	[Fact]
+	public void PickedUpRailgunAndWarpGunAreMountedAndColoured()
+	{
+		new GameObject("FxManager").AddComponent<FxManager>();
+		Object.Instantiate(Resources.Load("powerup/PowerupColors")); // as RaceLogic puts it in the race
+		PreloadWeapons();
+		CarSim car = MakeCar("car", Vector3.zero);
+		VehicleAnimManager anim = car.GetComponent<VehicleAnimManager>();
+		RacePickup railgunBox = new GameObject("pickup1").AddComponent<RacePickup>();
+		railgunBox.loadedRoll = 10; // 1..20 is a railgun
+		RacePickup warpBox = new GameObject("pickup2").AddComponent<RacePickup>();
+		warpBox.loadedRoll = 90; // 81..100 is a warp gun
+		Frames(2);
+
+		railgunBox.SendMessage("OnTriggerEnter", car.collider);
+		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_RAILGUN, car.Racer.VehicleInstance.currentPowerUp);
+		Assert.Same(car.transform.Find("Root/L_Weapon01"), anim.m_leftWeaponPrefab.transform.parent);
+		Assert.NotNull(anim.m_leftWeaponPrefab.GetComponent<WeaponColorizer>());
+
+		car.Racer.VehicleInstance.currentPowerUp = PowerUpType.OOB_POWERUPTYPE_NONE;
+		warpBox.SendMessage("OnTriggerEnter", car.collider);
+		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_PORTAL, car.Racer.VehicleInstance.currentPowerUp);
+		Assert.Same(car.transform.Find("Root/Top_Weapon01"), anim.m_leftWeaponPrefab.transform.parent);
+		Assert.NotNull(anim.m_leftWeaponPrefab.GetComponent<WeaponColorizer>());
+	}
+
 	// Rules: a stuck time bomb's fuse is shortened by the short fuse upgrades; a bomb attached to a car blows it up.
 	[Fact]
 	public void TimeBombStuckOnCarExplodesWhenFuseRunsOut()
@@ -101,14 +131,12 @@ public class WeaponsTests
 		CarSim victim = MakeCar("victim", new Vector3(0, 0, 20));
 		owner.Racer.playerGameData.weaponUpgrades.bombfuseDecreaseLvl2 = true; // 2 second bomb
 
-		GameObject bombObj = new GameObject("bomb");
-		bombObj.AddComponent<Rigidbody>();
-		bombObj.AddComponent<SphereCollider>();
-		PowerupTimeBomb bomb = bombObj.AddComponent<PowerupTimeBomb>();
+		GameObject bombObj = (GameObject)Object.Instantiate(Resources.Load("powerup/PowerupTimeBomb/PowerupTimeBomb_lvl1"));
+		PowerupTimeBomb bomb = bombObj.GetComponent<PowerupTimeBomb>();
 		bomb.owner = owner.gameObject;
 		bomb.SyncedAttachToTarget(victim.gameObject);
 		Assert.True(bomb.stuckOnTarget);
-		Assert.Same(victim.transform, bombObj.transform.parent);
+		Assert.Same(victim.transform.Find("Root/Attach_TimeBomb"), bombObj.transform.parent);
 
 		float frameStep = StandInEngine.FrameStep;
 		StandInEngine.FrameStep = 0.1f;
