@@ -2994,7 +2994,7 @@ public class NetworkManager : MonoBehaviour
       UnpauseTime();
     }
 
-    private string[] vehicleNames = new string[] { "garsavel_Jeep01_resource", "garsavel_Muscle01_resource", "garsavel_Prototype03_resource", "garsavel_Prototype04_resource", "garsavel_Van01_resource" };
+    private string[] vehicleNames = new string[] { "oob_Jeep01_resource", "oob_Muscle01_resource", "oob_Prototype03_resource", "oob_Prototype04_resource", "oob_Van01_resource" };
 
     private string GetRandomVehicleName() {
       int randomIndex = UnityEngine.Random.Range(0,vehicleNames.Length);

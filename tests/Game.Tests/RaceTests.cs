@@ -204,7 +204,12 @@ public class RaceTests
 	[Fact]
 	public void J22_RaceRunsFromPreInitThroughCountdownToFinishAndResults()
 	{
-		RaceLogic logic = Race("race_islandintro", 1, l => l.numRacers = 4);
+		RaceLogic logic = Race("race_islandintro", 1, l =>
+		{
+			l.numRacers = 4;
+			new GameObject("SinglePlayer").AddComponent<SinglePlayer>().CreateAIForRace("race_islandintro");
+		});
+		Assert.Null(GameObject.Find("RaceConfig"));
 		Assert.Equal(RACESTATE.PRE_INIT, logic.currentState);
 
 		FramesUntil(logic, RACESTATE.WAITFORLOADCOMPLETE);
