@@ -200,7 +200,7 @@ public class RaceTests
 	}
 
 	// J22: RaceLogic on "Race" goes from PRE_INIT through the flyby and countdown to the race, with the AI racers it makes
-	// itself in shipped cars (the race has no AI config); crossing the checkpoints finishes the race with the result shown.
+	// itself (the race has no AI config) in shipped cars with their engine sound; crossing the checkpoints finishes the race.
 	[Fact]
 	public void J22_RaceRunsFromPreInitThroughCountdownToFinishAndResults()
 	{
@@ -223,6 +223,7 @@ public class RaceTests
 
 		Frames(30);
 		Assert.Equal(4, logic.racerListData.Length);
+		Assert.Contains(logic.racerListData[0].carSim.GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "engine");
 		for (int i = 1; i < 4; i++)
 		{
 			RacerAI ai = (RacerAI)logic.racerListData[i].racer;
