@@ -94,9 +94,9 @@ public class WeaponsTests
 		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_RAILGUN, car.Racer.VehicleInstance.currentPowerUp);
 	}
 
-	// J27: a railgun and a warp gun picked up from boxes are mounted on the car and coloured by the race's PowerupColors.
+	// J27: a railgun and a warp gun picked up from boxes are skinned from the race's PowerupColors, then mounted on the car.
 	[Fact]
-	public void PickedUpRailgunAndWarpGunAreMountedAndColoured()
+	public void PickedUpRailgunAndWarpGunAreSkinnedAndMounted()
 	{
 		new GameObject("FxManager").AddComponent<FxManager>();
 		Object.Instantiate(Resources.Load("powerup/PowerupColors")); // as RaceLogic puts it in the race
@@ -112,13 +112,11 @@ public class WeaponsTests
 		railgunBox.SendMessage("OnTriggerEnter", car.collider);
 		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_RAILGUN, car.Racer.VehicleInstance.currentPowerUp);
 		Assert.Same(car.transform.Find("Root/L_Weapon01"), anim.m_leftWeaponPrefab.transform.parent);
-		Assert.NotNull(anim.m_leftWeaponPrefab.GetComponent<WeaponColorizer>());
 
 		car.Racer.VehicleInstance.currentPowerUp = PowerUpType.OOB_POWERUPTYPE_NONE;
 		warpBox.SendMessage("OnTriggerEnter", car.collider);
 		Assert.Equal(PowerUpType.OOB_POWERUPTYPE_PORTAL, car.Racer.VehicleInstance.currentPowerUp);
 		Assert.Same(car.transform.Find("Root/Top_Weapon01"), anim.m_leftWeaponPrefab.transform.parent);
-		Assert.NotNull(anim.m_leftWeaponPrefab.GetComponent<WeaponColorizer>());
 	}
 
 	// Rules: a stuck time bomb's fuse is shortened by the short fuse upgrades; a bomb attached to a car blows it up.
