@@ -186,8 +186,8 @@ namespace UnityEngine
         //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object)
         //   include file                   the lines of another file under the Resources folder (a shared layout)
         // A value is a path in the prefab ("." the root) for a GameObject, Transform or component, "@path" for another
-        // resource, values separated by spaces for the fields of a struct (Vector3, Color) or of a serializable class, text for a number, bool, enum or string,
-        // and items separated by commas for an array or a List.
+        // resource, values separated by spaces for the fields of a struct (Vector3, Color) or a serializable class, text
+        // for a number, bool, enum or string, and items separated by commas for an array or a List.
         static GameObject LoadPrefab(string path, string file)
         {
             GameObject root = new GameObject(Path.GetFileNameWithoutExtension(file));
