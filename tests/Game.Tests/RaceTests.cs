@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // The race as a race scene holds it: "Race" with RaceLogic, checkpoints on the race spline, cameras, the player's car
-// made by RacerManager from a vehicle prefab, and the HUD and race-over prefabs the game loads, all driven by frames.
+// made by RacerManager from a shipped car, and the HUD and race-over screens the game loads, all driven by frames.
 [Collection("engine")]
 public class RaceTests
 {
@@ -30,7 +30,7 @@ public class RaceTests
 		Assert.Equal(state, logic.currentState);
 	}
 
-	// A prefab as the project holds it: built inactive from the game's components, then handed to Resources.
+	// A scene object built from the game's components; a root starts inactive, as a scene is before it loads.
 	private static GameObject Node(string name, GameObject parent, params Type[] components)
 	{
 		GameObject go = new GameObject(name);
@@ -49,40 +49,24 @@ public class RaceTests
 		return go;
 	}
 
-	private static Transform Wheel(string name, GameObject car)
-	{
-		GameObject wheel = Node(name, car);
-		Node("tire", wheel);
-		return wheel.transform;
-	}
-
-	private static void Prefabs()
-	{
-		GameObject car = Node("TestCar", null, typeof(Rigidbody), typeof(BoxCollider), typeof(CarSimData), typeof(VehicleAnimManager),
-			typeof(DratanoCarAudio), typeof(VehicleWeapon), typeof(CarSim), typeof(VehicleSeparation));
-		CarSim sim = car.GetComponent<CarSim>();
-		sim.centerOfMass = car.transform;
-		sim.frontWheels = new Transform[] { Wheel("FL", car), Wheel("FR", car) };
-		sim.rearWheels = new Transform[] { Wheel("RL", car), Wheel("RR", car) };
-		Resources.StandInRegister("TestCar", car);
-	}
-
 	// The boot scene's objects, the player's car as the garage leaves it, then the race scene loaded with "levelName".
 	private static RaceLogic Race(string levelName, int maxLaps = 1, Action<RaceLogic> setUp = null)
 	{
 		new GameObject("NetManager").AddComponent<NetworkManager>();
 		new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
 		Frames(2);
-		Prefabs();
 		CarConfig config = new CarConfig();
-		config.VehicleType = "TestCar";
+		config.VehicleType = "oob_Coupe01_resource";
 		RacerManager.GetInstance().CreateRacerPlayer(config);
 
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.tag = "MainCamera";
 		mainCamera.AddComponent<CameraManager>();
 		new GameObject("VehicleCamera").AddComponent<VehicleCameraBase>();
-		new GameObject("startPosition_0");
+		for (int i = 0; i < 4; i++)
+		{
+			new GameObject("startPosition_" + i).transform.position = new Vector3(4 * i, 0, 0);
+		}
 		GameObject race = Node("Race", null);
 		Spline spline = Node("RaceSpline", race, typeof(Spline)).GetComponent<Spline>();
 		GameObject checkpoints = new GameObject("Checkpoints");
@@ -135,12 +119,17 @@ public class RaceTests
 		}
 	}
 
-	// J22: RaceLogic on "Race" goes from PRE_INIT through the flyby and countdown to the race; crossing the checkpoints
-	// finishes the lap and the race, and the race-over panel shows the result.
+	// J22: RaceLogic on "Race" goes from PRE_INIT through the flyby and countdown to the race, with the AI racers it makes
+	// itself (the race has no AI config) in shipped cars with their engine sound; crossing the checkpoints finishes the race.
 	[Fact]
 	public void J22_RaceRunsFromPreInitThroughCountdownToFinishAndResults()
 	{
-		RaceLogic logic = Race("race_islandintro");
+		RaceLogic logic = Race("race_islandintro", 1, l =>
+		{
+			l.numRacers = 4;
+			new GameObject("SinglePlayer").AddComponent<SinglePlayer>().CreateAIForRace("race_islandintro");
+		});
+		Assert.Null(GameObject.Find("RaceConfig"));
 		Assert.Equal(RACESTATE.PRE_INIT, logic.currentState);
 
 		FramesUntil(logic, RACESTATE.WAITFORLOADCOMPLETE);
@@ -153,6 +142,15 @@ public class RaceTests
 		Assert.False(logic.racerListData[0].racer.inputNotAllowed);
 
 		Frames(30);
+		Assert.Equal(4, logic.racerListData.Length);
+		Assert.Contains(logic.racerListData[0].carSim.GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "engine");
+		for (int i = 1; i < 4; i++)
+		{
+			RacerAI ai = (RacerAI)logic.racerListData[i].racer;
+			Assert.True(ai.VehicleInstance.Vehicle.GetComponent<CarSim>().initialized);
+			Assert.Same(logic.startSpline, ai.raceSpline);
+			Assert.True(ai.raceStarted);
+		}
 		CrossCheckpoints(logic);
 		Assert.Equal(RACESTATE.RACEOVERSCREEN, logic.currentState);
 		Assert.True(logic.racerListData[0].finished);
@@ -167,7 +165,6 @@ public class RaceTests
 	{
 		PlayerProfileData ppd = new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
 		Frames(2);
-		Prefabs();
 		UnlockedUpgrade top3 = OpenGoal(ppd, 3000);
 		UnlockedUpgrade time90 = OpenGoal(ppd, 3002);
 		SinglePlayer.singlePlayerMode = true;
@@ -245,10 +242,9 @@ public class RaceTests
 		Assert.False(sim.Racer.playerGameData.isOutOfBounds);
 	}
 
-	// A shortcut rock of the level beside the start, and the dynamic portal prefab that it opens.
+	// A shortcut rock of the level beside the start, which opens the dynamic portal.
 	private static void ShortcutRock(RaceLogic logic)
 	{
-		Resources.StandInRegister("portal/PortalDynamicSteam", Node("PortalDynamicSteam", null, typeof(BoxCollider), typeof(PortalDynamic)));
 		GameObject rock = Node("PortalRock", logic.gameObject, typeof(BoxCollider), typeof(PortalShortcut));
 		rock.GetComponent<PortalShortcut>().exitPortal = Node("PortalExit", logic.gameObject);
 	}
@@ -462,7 +458,6 @@ public class RaceTests
 	public void Rule_ClosestRacersAreOrderedByDistance()
 	{
 		new GameObject("NetManager").AddComponent<NetworkManager>();
-		Prefabs();
 		RacerManager manager = RacerManager.GetInstance();
 		Racer[] racers = new Racer[3];
 		float[] z = { 0f, 40f, 10f };
@@ -473,7 +468,7 @@ public class RaceTests
 			racers[i] = racerObj.AddComponent<Racer>();
 			racers[i].playerGameData = racerObj.GetComponent<RacerPlayerGameData>();
 			CarConfig config = new CarConfig();
-			config.VehicleType = "TestCar";
+			config.VehicleType = "oob_Coupe01_resource";
 			VehicleInstance vehicle = RacerManager.CreateVehInstance(racerObj, config, false);
 			vehicle.setRacer(racers[i]);
 			vehicle.Vehicle.transform.position = new Vector3(0, 0, z[i]);
