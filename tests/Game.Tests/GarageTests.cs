@@ -127,6 +127,9 @@ public class GarageTests : IDisposable
 	// The garage's showroom: the car loader and the vehicle select with its cameras, panels, texts, dots and bars.
 	private static oobUIMenuVehicleSelect Showroom()
 	{
+		GameObject cameraObj = new GameObject("Main Camera"); // the scene's camera, that the cars' audio measures from
+		cameraObj.tag = "MainCamera";
+		cameraObj.AddComponent<Camera>();
 		GameObject cars = Node(null, "oobUIVehicles", typeof(garsavelUICarSelect));
 		GameObject root = Node(null, "VehicleSelect", typeof(oobUIMenuVehicleSelect));
 		oobUIMenuVehicleSelect select = root.GetComponent<oobUIMenuVehicleSelect>();

@@ -81,7 +81,7 @@ public class OnlineTests : IDisposable
 		oobUIOnlineQuickMatch quickMatch = new GameObject("QuickMatch").AddComponent<oobUIOnlineQuickMatch>();
 
 		Assert.True(mgr.StartQuickMatch());
-		// StartQuickMatch's waiting popup is a prefab that is not here: the panel is put where it leaves it
+		// the panel's own StartQuickMatch needs the garage menu of the garage scene: the panel is put where it leaves it
 		FieldInfo status = typeof(oobUIOnlineQuickMatch).GetField("status", BindingFlags.NonPublic | BindingFlags.Instance);
 		status.SetValue(quickMatch, Enum.Parse(status.FieldType, "Matchmaking"));   // with the lobby time over
 		Frames(8);

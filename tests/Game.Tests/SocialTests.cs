@@ -165,6 +165,7 @@ public class SocialTests : IDisposable
 		{
 			foreach (string image in new[] { "FbImage", "SteamImage", "GameCenterImage" })
 			{
+				Child(list, "DetailsViewItems/challengeObjects/" + who + "/" + image).AddComponent<UIButton>();
 				Child(list, "DetailsViewItems/challengeObjects/" + who + "/" + image).AddComponent<UISpriteButton>();
 			}
 		}
