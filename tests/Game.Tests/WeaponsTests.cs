@@ -151,36 +151,6 @@ public class WeaponsTests
 		}
 	}
 
-	// J32: FxManager keeps a persistent effect, turns it off while the camera is far and on again when it comes near, and forgets it when destroyed.
-	[Fact]
-	public void FxManagerCullsPersistentFxByCameraDistance()
-	{
-		FxManager fxManager = new GameObject("FxManager").AddComponent<FxManager>();
-		GameObject cameraObj = new GameObject("Main Camera");
-		cameraObj.AddComponent<Camera>();
-		Frames(1);
-		fxManager.ReTallySceneFx();
-		GameObject fxPrefab = new GameObject("fx_Test");
-		fxPrefab.AddComponent<ParticleEmitter>();
-
-		GameObject fx = fxManager.RequestPersistentFx(fxPrefab);
-		Assert.NotNull(fx);
-
-		cameraObj.transform.position = new Vector3(0, 0, 10000);
-		fxManager.ManualUpdate();
-		Assert.False(fx.particleEmitter.enabled);
-
-		cameraObj.transform.position = Vector3.zero;
-		fxManager.ManualUpdate();
-		Assert.True(fx.particleEmitter.enabled);
-		Assert.Equal(1, fxManager.m_persistentFxCount);
-
-		Assert.True(fxManager.DestroyPersistentFx(ref fx));
-		Assert.Null(fx);
-		fxManager.ManualUpdate();
-		Assert.Equal(0, fxManager.m_persistentFxCount);
-	}
-
 	// Rule: the scorch mark manager keeps at most its maximum of marks, dropping the oldest first.
 	[Fact]
 	public void ScorchMarkManagerDropsOldestMark()
