@@ -28,6 +28,7 @@ public class GarageTests : IDisposable
 		StandInEngine.Reset();
 		GameServerStandIn.Stop();
 		StandInSettings.HostMap = null;
+		StandInSettings.PersistentDataPath = null;
 		try { Directory.Delete(dir, true); } catch (IOException) { }
 	}
 

@@ -13,7 +13,6 @@ public class OnlineTests : IDisposable
 	{
 		StandInEngine.Reset();
 		Network.Disconnect();
-		StandInSettings.DataPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets");
 		StandInSettings.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "online-tests-" + Guid.NewGuid().ToString("N"));
 		int port = GameServerStandIn.Start(0);
 		StandInSettings.HostMap = StandInSettings.ParseHostMap("game-server.example=127.0.0.1:" + port + ",files.example=127.0.0.1:" + port);
@@ -26,6 +25,7 @@ public class OnlineTests : IDisposable
 		GameServerStandIn.Stop();
 		StandInSettings.HostMap = null;
 		try { System.IO.Directory.Delete(StandInSettings.PersistentDataPath, true); } catch (System.IO.IOException) { }
+		StandInSettings.PersistentDataPath = null;
 	}
 
 	// The scene's "NetManager" object (its prefab is not here), initialised as the garage does.
