@@ -97,8 +97,10 @@ namespace UnityEngine
         {
             GameObject go = asset as GameObject;
             if ((object)go != null) StandInEngine.MakeAsset(go);
-            s_Registered[path.Replace('\\', '/').Trim('/')] = asset;
+            s_Registered[Key(path)] = asset;
         }
+
+        static string Key(string path) { return path.Replace('\\', '/').Trim('/'); }
 
         internal static void StandInClearRegistered() { s_Registered.Clear(); }
 
@@ -107,7 +109,7 @@ namespace UnityEngine
             if (path == null) return null;
             Type type = systemTypeInstance ?? typeof(Object);
             Object registered;
-            if (s_Registered.TryGetValue(path.Replace('\\', '/').Trim('/'), out registered))
+            if (s_Registered.TryGetValue(Key(path), out registered))
             {
                 if (type.IsInstanceOfType(registered)) return registered;
                 if (registered is GameObject && typeof(Component).IsAssignableFrom(type)) return ((GameObject)registered).GetComponent(type);
@@ -152,28 +154,26 @@ namespace UnityEngine
         public static void UnloadAsset(Object assetToUnload) { }
 
         // Art is a blank placeholder file whose extension says its kind; the load gives a blank placeholder of that kind.
-        static readonly string[][] s_ArtExtensions =
+        static readonly Tuple<Type, string[], Func<Object>>[] s_Art =
         {
-            new[] { ".png", ".jpg", ".tga", ".psd" }, new[] { ".mat" }, new[] { ".shader" }, new[] { ".wav", ".ogg", ".mp3" },
+            Tuple.Create(typeof(Texture2D), new[] { ".png", ".jpg", ".tga", ".psd" }, (Func<Object>)(() => new Texture2D(2, 2, TextureFormat.ARGB32, false))),
+            Tuple.Create(typeof(Material), new[] { ".mat" }, (Func<Object>)(() => new Material(new Shader()))),
+            Tuple.Create(typeof(Shader), new[] { ".shader" }, (Func<Object>)(() => new Shader())),
+            Tuple.Create(typeof(AudioClip), new[] { ".wav", ".ogg", ".mp3" }, (Func<Object>)(() => new AudioClip())),
         };
-        static readonly Type[] s_ArtTypes = { typeof(Texture2D), typeof(Material), typeof(Shader), typeof(AudioClip) };
 
         static Object Art(string path, Type type)
         {
-            for (int kind = 0; kind < s_ArtTypes.Length; kind++)
+            foreach (Tuple<Type, string[], Func<Object>> kind in s_Art)
             {
-                if (!type.IsAssignableFrom(s_ArtTypes[kind])) continue;
-                foreach (string ext in s_ArtExtensions[kind])
+                if (!type.IsAssignableFrom(kind.Item1)) continue;
+                foreach (string ext in kind.Item2)
                 {
                     if (FindPath(path + ext, false) == null) continue;
-                    Object made;
-                    if (kind == 0) made = new Texture2D(2, 2, TextureFormat.ARGB32, false);
-                    else if (kind == 1) made = new Material(new Shader());
-                    else if (kind == 2) made = new Shader();
-                    else made = new AudioClip();
-                    string assetName = path.Replace('\\', '/');
-                    made.name = assetName.Substring(assetName.LastIndexOf('/') + 1);
-                    s_Registered[path.Replace('\\', '/').Trim('/')] = made;
+                    Object made = kind.Item3();
+                    string key = Key(path);
+                    made.name = key.Substring(key.LastIndexOf('/') + 1);
+                    s_Registered[key] = made;
                     return made;
                 }
             }
@@ -195,7 +195,7 @@ namespace UnityEngine
             var assignments = new List<KeyValuePair<GameObject, string>>();
             foreach (string raw in PrefabLines(file, 0))
             {
-                string line = raw.Trim();
+                string line = raw;
                 if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) continue;
                 GameObject target = root;
                 int eq = line.IndexOf('=');
