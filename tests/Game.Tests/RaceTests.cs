@@ -301,7 +301,7 @@ public class RaceTests
 		Assert.Equal("dlg_congrats_title_Tutorial_ShortcutPortal", oobUIRaceOverTutorialPanel.instance.textTitle.Text);
 	}
 
-	// J28: the HUD shows the player's place and the running race time.
+	// J28: the HUD shows the player's place and the running race time, and has its weapon hit sounds.
 	[Fact]
 	public void J28_HudShowsPositionAndRaceTime()
 	{
@@ -312,6 +312,9 @@ public class RaceTests
 		Assert.Equal("1", panel.transform.FindChild("RacePosition/racerPosition").GetComponent<SpriteText>().Text);
 		Assert.Equal(Language.Get("st"), panel.transform.FindChild("RacePosition/racerPosition/racerPositionSuperScript").GetComponent<SpriteText>().Text);
 		Assert.Equal("/1", panel.transform.FindChild("RacePosition/numberOfRacers").GetComponent<SpriteText>().Text);
+		oobUIScoreBonusManager bonus = panel.GetComponentInChildren<oobUIScoreBonusManager>();
+		Assert.NotNull(bonus.positiveHit);
+		Assert.NotNull(bonus.negativeHit);
 
 		FramesUntil(logic, RACESTATE.MAINRACELOOP);
 		Frames(60);
