@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -74,6 +75,28 @@ public class SocialTests : IDisposable
 		Assert.Equal(3, alpha.numPlayers);
 		Assert.False(bravo.IsOnline() || bravo.IsJoinable());
 		Assert.Equal(1, ppd.CountInGameFriends());
+		Assert.Equal(new[] { "Alpha", "Bravo" }, RowNames(PlayerListTabbed.Instance.tabs[0]));
+
+		// the crew tab, once the crew is set up from the savegame: no crew yet, so both friends are rows to invite
+		ppd.SetupFacebookCrewMembers("p1");
+		PlayerListTabbed.Instance.ShowTab(PlayerListTabbed.Instance.tabs[1]);
+		RunUntil(() => RowNames(PlayerListTabbed.Instance.tabs[1]).Length == 2);
+		Assert.Equal(new[] { "Alpha", "Bravo" }, RowNames(PlayerListTabbed.Instance.tabs[1]));
+	}
+
+	// the names on the rows of a tab's list that hold a player panel
+	private static string[] RowNames(PlayerListTab tab)
+	{
+		List<string> names = new List<string>();
+		for (int i = 0; i < tab.scrollList.Count; i++)
+		{
+			PlayerPanel panel = tab.scrollList.GetItem(i).gameObject.GetComponentInChildren<PlayerPanel>();
+			if (panel != null)
+			{
+				names.Add(panel.transform.FindChild("PlayerName").GetComponent<SpriteText>().Text);
+			}
+		}
+		return names.ToArray();
 	}
 
 	[Fact]

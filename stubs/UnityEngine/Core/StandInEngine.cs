@@ -441,7 +441,7 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- Instantiate
 
-        internal static Object Instantiate(Object original, bool placed, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, bool placed, Vector3 position, Quaternion rotation, Transform parent = null)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject;
@@ -460,7 +460,7 @@ namespace UnityEngine
                 return copy;
             }
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            GameObject clone = CloneTree(srcGo, null, map);
+            GameObject clone = CloneTree(srcGo, parent, map);
             foreach (KeyValuePair<Object, Object> pair in new List<KeyValuePair<Object, Object>>(map))
             {
                 Component from = pair.Key as Component;

@@ -183,6 +183,7 @@ namespace UnityEngine
         // A prefab data file, one line each:
         //   Type                           a component on the root (once: a repeated line adds nothing)
         //   child/path: Type               a component on a child (made as needed); "child/path:" makes the child only
+        //   child/path: @path              the child as a copy of another prefab file (a pooled panel)
         //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object)
         //   include file                   the lines of another file under the Resources folder (a shared layout)
         // A value is a path in the prefab ("." the root) for a GameObject, Transform or component, "@path" for another
@@ -202,8 +203,10 @@ namespace UnityEngine
                 int colon = line.IndexOf(':');
                 if (colon >= 0 && (eq < 0 || colon < eq))
                 {
-                    target = PrefabChild(root, line.Substring(0, colon).Trim(), true);
+                    string childPath = line.Substring(0, colon).Trim();
                     line = line.Substring(colon + 1).Trim();
+                    if (line.StartsWith("@", StringComparison.Ordinal)) { PrefabCopy(root, childPath, line.Substring(1)); continue; }
+                    target = PrefabChild(root, childPath, true);
                     eq = line.IndexOf('=');
                 }
                 if (eq >= 0) { assignments.Add(new KeyValuePair<GameObject, string>(target, line)); continue; }
@@ -230,6 +233,14 @@ namespace UnityEngine
                 }
                 else yield return line;
             }
+        }
+
+        // "child/path: @path": the child is a copy of another prefab, made inside this one (so not awoken).
+        static void PrefabCopy(GameObject root, string childPath, string path)
+        {
+            int slash = childPath.LastIndexOf('/');
+            Transform parent = PrefabChild(root, slash < 0 ? "" : childPath.Substring(0, slash), true).transform;
+            StandInEngine.Instantiate(Load(path, typeof(GameObject)), false, Vector3.zero, Quaternion.identity, parent).name = childPath.Substring(slash + 1);
         }
 
         static GameObject PrefabChild(GameObject root, string childPath, bool make)
