@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-// J13: the paint shop's colour sets fill the colour table, and a car's lighting paints itself from its config.
+// J13: the paint shop's colour sets fill the colour table, and a shipped car loaded with a config is painted
+// in its colours.
 [Collection("engine")]
 public class PaintTests
 {
@@ -22,20 +23,25 @@ public class PaintTests
 		set.colors[1] = new oobUIVehicleCustomizeData.ColorSet.ColorEntry();
 		set.colors[1].color = Color.blue;
 		data.colorSets = new oobUIVehicleCustomizeData.ColorSet[] { set };
+		new GameObject("FxManager").AddComponent<FxManager>(); // as oobUIGarage makes it
+		new GameObject("EnvironmentLighting").AddComponent<EnvironmentLighting>(); // the garage scene's lighting
 		StandInEngine.RunFrame();
 
-		CarLighting car = new GameObject("Car").AddComponent<CarLighting>();
 		CarConfig config = new CarConfig();
+		config.VehicleType = "oob_Van01_resource";
 		config.PaintColorPrimary = (411 << 8) | 1;
 		config.PaintColorSecondary = 411 << 8;
-		config.PaintFinishIndex = 2;
-		car.SetCarColorsFromConfig(config, false);
+		config.PaintFinishIndex = 1;
+		GameObject car = RacerManager.CreateVehInstance(new GameObject("GarageVehicle"), config, false).Vehicle;
+		StandInEngine.RunFrame();
 
-		Assert.Equal((Vector4)Color.blue, car.m_paintColorPrimary);
-		Assert.Equal((Vector4)Color.red, car.m_paintColorSecondary);
+		Material paint = car.transform.Find("Body").renderer.material;
+		Assert.Equal((Vector4)Color.blue, paint.GetVector("_PrimaryColor"));
+		Assert.Equal((Vector4)Color.red, paint.GetVector("_SecondColor"));
+		CarLighting lighting = car.GetComponent<CarLighting>();
 		CarConfig copy = new CarConfig();
-		car.PopulateConfig(ref copy);
+		lighting.PopulateConfig(ref copy);
 		Assert.Equal(config.PaintColorPrimary, copy.PaintColorPrimary);
-		Assert.Equal(2, copy.PaintFinishIndex);
+		Assert.Equal(1, copy.PaintFinishIndex);
 	}
 }

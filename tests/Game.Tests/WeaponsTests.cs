@@ -29,6 +29,7 @@ public class WeaponsTests
 			GameObject cameraObj = new GameObject("Main Camera"); // the scene's camera, that the car's effects and audio measure from
 			cameraObj.tag = "MainCamera";
 			cameraObj.AddComponent<Camera>();
+			new GameObject("WeatherMan").AddComponent<WeatherMan>(); // as RaceLogic puts it in the race: the lighting the car's paint reflects
 		}
 		GameObject racerObj = new GameObject(name);
 		racerObj.transform.position = position;
@@ -48,7 +49,8 @@ public class WeaponsTests
 		for (IEnumerator e = RacePickup.PreloadAssets(); e.MoveNext(); ) { }
 	}
 
-	// J27: a pickup box gives the car a weapon by its roll table; the car's rocket hits another car and blows it up.
+	// J27: a pickup box gives the car a weapon by its roll table; the car's rocket hits another car and blows it up; that car's
+	// molotov sets the first on fire and is gone, and the fire ends.
 	[Fact]
 	public void PickupGivesWeaponAndRocketHitsCar()
 	{
@@ -72,6 +74,19 @@ public class WeaponsTests
 		rocket.SendMessage("OnTriggerEnter", victim.collider);
 		Assert.True(rocket.dead);
 		Assert.True(victim.justBeenHit);
+
+		victim.SpawnFireBottle(car.transform.position, Vector3.zero, 0, NetworkViewID.unassigned);
+		PowerupMolotov bottle = Object.FindObjectOfType<PowerupMolotov>();
+		Collision hit = new Collision();
+		hit.collider = car.collider;
+		bottle.SendMessage("OnCollisionEnter", hit);
+		Frames(1);
+		Assert.True(car.isOnFire);
+		Assert.Equal(HullFx.FxType.CHARRED, car.GetComponent<HullFx>().m_fxType);
+		Assert.True(bottle == null);
+		Frames(200); // past the car's 3 seconds on fire
+		Assert.False(car.isOnFire);
+		Assert.Equal(HullFx.FxType.MAX_FX_TYPES, car.GetComponent<HullFx>().m_fxType);
 	}
 
 	// Rule: a box hit while carrying a weapon levels it up only as far as the racer's upgrades allow.

@@ -183,7 +183,8 @@ namespace UnityEngine
         // A prefab data file, one line each:
         //   Type                           a component on the root (once: a repeated line adds nothing)
         //   child/path: Type               a component on a child (made as needed); "child/path:" makes the child only
-        //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object)
+        //   [child/path:] Type.member = v  a field or property of that object's component (Type "GameObject": the object);
+        //                                  Type.member.inner = v sets one of the object that member holds (a material's shader)
         //   include file                   the lines of another file under the Resources folder (a shared layout)
         // A value is a path in the prefab ("." the root) for a GameObject, Transform or component, "@path" for another
         // resource, values separated by spaces for the fields of a struct (Vector3, Color) or a serializable class, text
@@ -254,7 +255,7 @@ namespace UnityEngine
         {
             int eq = line.IndexOf('=');
             string left = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
-            int dot = left.LastIndexOf('.');
+            int dot = left.IndexOf('.');
             string typeName = dot < 0 ? "" : left.Substring(0, dot), member = left.Substring(dot + 1);
             object owner = typeName == "GameObject" ? (object)target : null;
             if (owner == null)
@@ -264,6 +265,12 @@ namespace UnityEngine
             }
             if (owner == null) { Debug.LogError("Prefab " + path + ": no component " + typeName + " on " + target.name); return; }
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            for (int inner; owner != null && (inner = member.IndexOf('.')) > 0; member = member.Substring(inner + 1))
+            {
+                FieldInfo holder = owner.GetType().GetField(member.Substring(0, inner), flags);
+                owner = holder != null ? holder.GetValue(owner) : owner.GetType().GetProperty(member.Substring(0, inner), flags)?.GetValue(owner, null);
+            }
+            if (owner == null) { Debug.LogError("Prefab " + path + ": no member " + left); return; }
             FieldInfo field = owner.GetType().GetField(member, flags);
             PropertyInfo property = field == null ? owner.GetType().GetProperty(member, flags) : null;
             Type memberType = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
