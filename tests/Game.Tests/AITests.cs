@@ -12,6 +12,7 @@ public class AITests
 		cameraObj.tag = "MainCamera";
 		cameraObj.AddComponent<Camera>();
 		new GameObject("FxManager").AddComponent<FxManager>();
+		new GameObject("WeatherMan").AddComponent<WeatherMan>(); // as RaceLogic puts it in the race: the lighting the car's paint reflects
 	}
 
 	private static void Frames(int n)

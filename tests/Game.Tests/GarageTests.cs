@@ -131,6 +131,7 @@ public class GarageTests : IDisposable
 		GameObject cameraObj = new GameObject("Main Camera"); // the scene's camera, that the cars' audio measures from
 		cameraObj.tag = "MainCamera";
 		cameraObj.AddComponent<Camera>();
+		new GameObject("EnvironmentLighting").AddComponent<EnvironmentLighting>(); // the garage scene's lighting
 		GameObject cars = Node(null, "oobUIVehicles", typeof(garsavelUICarSelect));
 		GameObject root = Node(null, "VehicleSelect", typeof(oobUIMenuVehicleSelect));
 		oobUIMenuVehicleSelect select = root.GetComponent<oobUIMenuVehicleSelect>();
@@ -367,7 +368,7 @@ public class GarageTests : IDisposable
 	}
 
 	// J10: the showroom shows the current car as installed, a car beyond the goals or the full game with its lock, a
-	// buyable one with its price; a bought car and an owned car shown become the current car
+	// buyable one with its price; a bought car and an owned car shown become the current car. The cars show no damage hull.
 	[Fact]
 	public void J10_ShowroomShowsLocksSellsACarAndMakesItCurrent()
 	{
@@ -378,6 +379,7 @@ public class GarageTests : IDisposable
 		Assert.Equal(6, showroom.shownVehicleIndex);
 		Assert.True(showroom.shownVehicleIsOwned);
 		Assert.Equal("Pizzatron", showroom.descriptionBoxTitleText.Text);
+		Assert.Empty(GameObject.Find("oobUIVehicles").GetComponentsInChildren<HullFx>()); // garage cars have no damage hull
 
 		Assert.True(showroom.vehicleNextButton.Press());
 		Assert.True(GameObject.Find("VehicleSelect/BuyInfoBox/BuyInfoLockIcon/BuyGame").activeSelf);

@@ -78,6 +78,8 @@ public class OnlineTests : IDisposable
 	{
 		NetworkManager mgr = NetManager();
 		LocalRacer(0);
+		new GameObject("FxManager").AddComponent<FxManager>(); // as the garage makes it, in the garage scene's lighting
+		new GameObject("EnvironmentLighting").AddComponent<EnvironmentLighting>();
 		oobUIOnlineQuickMatch quickMatch = new GameObject("QuickMatch").AddComponent<oobUIOnlineQuickMatch>();
 
 		Assert.True(mgr.StartQuickMatch());

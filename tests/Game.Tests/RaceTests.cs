@@ -54,6 +54,7 @@ public class RaceTests
 	{
 		new GameObject("NetManager").AddComponent<NetworkManager>();
 		new GameObject("PlayerProfileData").AddComponent<PlayerProfileData>();
+		new GameObject("FxManager").AddComponent<FxManager>(); // as the garage leaves it
 		Frames(2);
 		CarConfig config = new CarConfig();
 		config.VehicleType = "oob_Coupe01_resource";
@@ -461,6 +462,8 @@ public class RaceTests
 	public void Rule_ClosestRacersAreOrderedByDistance()
 	{
 		new GameObject("NetManager").AddComponent<NetworkManager>();
+		new GameObject("FxManager").AddComponent<FxManager>(); // as the race makes it, with its lighting
+		new GameObject("WeatherMan").AddComponent<WeatherMan>();
 		RacerManager manager = RacerManager.GetInstance();
 		Racer[] racers = new Racer[3];
 		float[] z = { 0f, 40f, 10f };

@@ -112,6 +112,22 @@ public class VehicleInstance : MonoBehaviour
 		{
 			setVehicleNetworkViewID(m_vehicleViewID);
 		}
+		SetLightingGarageCar();
+	}
+
+	// The garage marks its cars after loading them, before the car's lighting starts and reads the mark.
+	private void Start()
+	{
+		SetLightingGarageCar();
+	}
+
+	private void SetLightingGarageCar()
+	{
+		CarLighting lighting = m_vehicle ? m_vehicle.GetComponentInChildren<CarLighting>() : null;
+		if (lighting)
+		{
+			lighting.m_garageCar = garageCar;
+		}
 	}
 
 	public void setRacer(Racer racer)
