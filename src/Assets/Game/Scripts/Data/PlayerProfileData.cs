@@ -711,7 +711,7 @@ public partial class PlayerProfileData : MonoBehaviour {
 	}
 
 	public UnlockedUpgrade FindInUnlockedUpgrades(int upgradeId) {
-		return unlockedUpgrades.Find (unlockedUpgrade => unlockedUpgrade.upgrade.id == upgradeId);
+		return unlockedUpgrades.Find (unlockedUpgrade => unlockedUpgrade.upgrade != null && unlockedUpgrade.upgrade.id == upgradeId);
 	}
 
 	public UnlockedUpgrade FindInUnlockedUpgradesByAssetName(string assetName) {
@@ -722,7 +722,7 @@ public partial class PlayerProfileData : MonoBehaviour {
 
         foreach (Upgrade upgrade in versionsOfUpgrade) {
             var u = upgrade;
-            var unlockedUpgrade = unlockedUpgrades.Find(unlockedU => unlockedU.upgrade.id == u.id);
+            var unlockedUpgrade = unlockedUpgrades.Find(unlockedU => unlockedU.upgrade != null && unlockedU.upgrade.id == u.id);
             if (unlockedUpgrade != null) {
                 return unlockedUpgrade;
             }
