@@ -166,7 +166,7 @@ public class oobUIUpgradeShop : UIPanel
 		
 		for(int i=0; i<upgradeDots.Length; i++)
 		{
-			if(i > upgradeList.Count-1)
+			if(upgradeList == null || i > upgradeList.Count-1)
 			{
 				upgradeDots[i].gameObject.SetActiveRecursively(false);
 			}
