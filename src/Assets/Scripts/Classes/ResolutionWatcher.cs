@@ -23,6 +23,8 @@ public class ResolutionWatcher : MonoBehaviour
         m_screenWidth = Screen.width;
         m_screenHeight = Screen.height;
         m_fullscreen = Screen.fullScreen;
+        m_nativeScreenWidth = Screen.width;
+        m_nativeScreenHeight = Screen.height;
     }
 
     protected void Start()
@@ -46,13 +48,13 @@ public class ResolutionWatcher : MonoBehaviour
             // resolutions.Length-1 is the highest resolution
             Screen.SetResolution(res.width, res.height, true);
 
+            m_fullscreen = true;
             StartCoroutine(FullscreenTimeoutTest(4));
         }
         else
         {
             ExitFullScreen();
         }
-        m_fullscreen = !m_fullscreen;
     }
 
     IEnumerator FullscreenTimeoutTest(float seconds)
@@ -67,7 +69,7 @@ public class ResolutionWatcher : MonoBehaviour
 
     public void ExitFullScreen()
     {
-        Screen.SetResolution(m_screenWidth, m_screenHeight, false);
+        Screen.SetResolution(m_nativeScreenWidth, m_nativeScreenHeight, false);
         m_fullscreen = false;
     }
 
@@ -86,6 +88,11 @@ public class ResolutionWatcher : MonoBehaviour
         }
         m_screenWidth = Screen.width;
         m_screenHeight = Screen.height;
+        if (!Screen.fullScreen)
+        {
+            m_nativeScreenWidth = Screen.width;
+            m_nativeScreenHeight = Screen.height;
+        }
     }
 	
     private void Update()
