@@ -59,9 +59,11 @@ public class ParticleTimeout : MonoBehaviour {
 			
 			if (dieTime >= 0) {
 				if (Time.time > (m_startTime + dieTime)) {
-					gameObject.particleEmitter.emit = false;
-					gameObject.particleEmitter.enabled = false;
-					gameObject.particleEmitter.ClearParticles();
+					if (gameObject.particleEmitter != null) {
+						gameObject.particleEmitter.emit = false;
+						gameObject.particleEmitter.enabled = false;
+						gameObject.particleEmitter.ClearParticles();
+					}
 					dieTime = -1;
 					
 					if (stopEmitTime < 0) {
