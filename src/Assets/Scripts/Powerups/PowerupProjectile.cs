@@ -230,7 +230,7 @@ public abstract class PowerupProjectile : PowerupBase
 		splineIterator.SnapToClosestPosition(
 			splineToFollow.GetPositionOnSpline(lenghtDownSpline));
         justPortaled = true;
-        justPortaledTimer = Time.time;
+        justPortaledTimer = 0f;
 	}
     protected void FixedUpdate()
     {
@@ -278,7 +278,7 @@ public abstract class PowerupProjectile : PowerupBase
         if (justPortaled)
         {
             justPortaledTimer += Time.deltaTime;
-            if (justPortaledTimer > Time.time + .1f)
+            if (justPortaledTimer > .1f)
             {
                 justPortaled = false;
                 justPortaledTimer = 0f;
