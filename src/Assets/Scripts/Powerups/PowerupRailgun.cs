@@ -150,7 +150,7 @@ public class PowerupRailgun : PowerupBase
 					Debug.Log("we did not have a target");
 				}
 
-				break;
+				if (closestTarget) break;
 			}
 		}
 		
