@@ -16,7 +16,7 @@ public class RacePrefabProp : MonoBehaviour {
 	void DeleteChildren() {
 		int i;
 
-		for (i = transform.childCount - 1; i > 0; --i) {
+		for (i = transform.childCount - 1; i >= 0; --i) {
 			Destroy(transform.GetChild(i).gameObject);
 		}
 	}
