@@ -249,6 +249,7 @@ public class RaceLogic : MonoBehaviour
 			if (racerListData[i].racer == ourRacer)
 			{
 				// Find the checkpoint on the racer's current spline.
+				Spline mainPathSpline = null;
 				foreach (RaceCheckpoint checkpoint in CheckpointList)
 				{
 					if (checkpoint.index == racerListData[i].currentCheckpoint)
@@ -260,11 +261,16 @@ public class RaceLogic : MonoBehaviour
 						
 						// If we couldn't find the racer's spline in the checkpoints, 
 						// let's use the main race checkpoint path spline as a backup.
-						if (checkpoint.isMainRacePath)
+						if (checkpoint.isMainRacePath && mainPathSpline == null)
 						{
-							return checkpoint.checkpointSpline;
+							mainPathSpline = checkpoint.checkpointSpline;
 						}
 					}
+				}
+				
+				if (mainPathSpline != null)
+				{
+					return mainPathSpline;
 				}
 				
 				NetworkManager.Instance.LogSyncedFailmark ("could not find checkpoint spline for death reset", false);
@@ -1437,7 +1443,7 @@ public class RaceLogic : MonoBehaviour
 		
 		
 		// Keep the flyby camera paused until the flyby begins.
-		SplineAnimatorCamera splineCam = preRaceFlybyCamera.gameObject.GetComponent<SplineAnimatorCamera>();
+		SplineAnimatorCamera splineCam = (preRaceFlybyCamera != null) ? preRaceFlybyCamera.gameObject.GetComponent<SplineAnimatorCamera>() : null;
 		if( splineCam != null ) splineCam.cameraPaused = true;
 
 		// Render into a small offscreen target so race-specific shaders get warmed up before the race.
@@ -1846,7 +1852,8 @@ public class RaceLogic : MonoBehaviour
 
 			OOB.BroadcastAll("OnStartFlyby", null);
 						
-			preRaceFlybyCamera.gameObject.active = true;
+			if( preRaceFlybyCamera )
+				preRaceFlybyCamera.gameObject.active = true;
 			
 			currentState = RACESTATE.WAITFORLOADCOMPLETE;
 		}
