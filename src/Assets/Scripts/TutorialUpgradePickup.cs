@@ -780,6 +780,9 @@ public class TutorialUpgradePickup : MonoBehaviour
 
     void LateUpdate()
     {
+        if (!myRacer)
+            return;
+
         VehicleInstance vehicleInstance = myRacer.VehicleInstance;
 
         if (!vehicleInstance)
