@@ -1067,7 +1067,7 @@ public class oobUIEndRaceLobby : UIPanel
 
     public void AddRacer(string name, Racer.NetworkId racerNetworkId)
     {
-        AddRacer(name, racerNetworkId, 0);
+        AddRacer(name, racerNetworkId, 0f);
     }
     public void AddRacer(string name, Racer.NetworkId racerNetworkId, int currentPosition)
     {
