@@ -212,7 +212,7 @@ public class RacerPlayerInput_mobile : RacerPlayerInput_mobileBasic
 				break;
 			case TouchPhase.Moved:
 			case TouchPhase.Stationary:
-				fireButtonDown = CheckIfShouldFire(vector);
+				fireButtonDown |= CheckIfShouldFire(vector);
 				break;
 			case TouchPhase.Ended:
 				fireButtonUp = CheckIfShouldFire(vector);
