@@ -335,7 +335,7 @@ public class garsavelUICarSelect : MonoBehaviour {
 			foreach (VehicleStruct vs in vehicles) {
 				
 				VehicleInstance vehicle = vs.vehicle ;
-				GameObject go = vehicle.Vehicle ;
+				GameObject go = vehicle != null ? vehicle.Vehicle : null ;
 				if (go) {
 					
 					Ray ray = Camera.main.ScreenPointToRay( Input.mousePosition ) ;
