@@ -278,9 +278,13 @@ public class oobUIHUD : oobUIComponent
                     mobileBrake.enabled = !hide;
                     
                     airTricksUp.Hide(hide);
+                    airTricksUp.enabled = !hide;
                     airTricksDown.Hide(hide);
+                    airTricksDown.enabled = !hide;
                     airTricksLeft.Hide(hide);
+                    airTricksLeft.enabled = !hide;
                     airTricksRight.Hide(hide);
+                    airTricksRight.enabled = !hide;
                     break;
                 }
             }
