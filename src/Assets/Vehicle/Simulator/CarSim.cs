@@ -1465,8 +1465,11 @@ public class CarSim : MonoBehaviour
         {
             if (VehicleInstance.damage.fatallyDamaged)
             {
-                damageOutState = DamageOutState.DAMAGEDOUT;
-                StartCoroutine(ProcessDamagedOut());
+                if (damageOutState != DamageOutState.DAMAGEDOUT)
+                {
+                    damageOutState = DamageOutState.DAMAGEDOUT;
+                    StartCoroutine(ProcessDamagedOut());
+                }
             }
             else
             {
@@ -1502,10 +1505,10 @@ public class CarSim : MonoBehaviour
     {
         transform.rotation = Quaternion.LookRotation(transform.forward);
 
-		Vector3 positionOnSpline = racer.raceSpline.GetPositionOnSpline(racer.raceSplineT);
+		Vector3 positionOnSpline = racer.raceSpline != null ? racer.raceSpline.GetPositionOnSpline(racer.raceSplineT) : transform.position;
 		bool isGrounded = false;
 		RaycastHit hit;
-		if (Physics.Raycast(positionOnSpline, -Vector3.up, out hit, 10.0f) == true)
+		if (racer.raceSpline != null && Physics.Raycast(positionOnSpline, -Vector3.up, out hit, 10.0f) == true)
 		{
 			isGrounded = true;
 		}
@@ -3774,7 +3777,10 @@ public class CarSim : MonoBehaviour
                 break;
             case PowerUpType.OOB_POWERUPTYPE_FLAMETHROWER:
                 int localPowerUpLevel = VehicleInstance.nPowerUpLevel;
-                FireFlameThrower(localPowerUpLevel);
+                if (powerupViewID == NetworkViewID.unassigned || powerupViewID.isMine)
+                {
+                    FireFlameThrower(localPowerUpLevel);
+                }
                 break;
             case PowerUpType.OOB_POWERUPTYPE_RAILGUN:
                 pwrUp = GameObject.Instantiate(SystemAssets.Load(powerupDropRailGunPrefabName), position, rotation) as GameObject;
