@@ -33,11 +33,15 @@ public class VehicleSeparation : MonoBehaviour
 
 	void OnTriggerStay(Collider other)
 	{
-		if (!m_active || other.attachedRigidbody == null || other.GetComponent<CarSim>() == null)
+		if (other.attachedRigidbody == null || other.GetComponent<CarSim>() == null)
 		{
 			return;
 		}
 		m_overlapping = true;
+		if (!m_active)
+		{
+			return;
+		}
 
 		Vector3 away = other.transform.position - transform.position;
 		away.y = 0.0f;
