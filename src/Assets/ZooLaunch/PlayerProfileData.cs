@@ -29,7 +29,7 @@ public partial class PlayerProfileData : MonoBehaviour
 
 			GameCenterSingleton.Instance.ReportAchievementProgress("winconsec_5", (double)currentPlayer.numConsecutiveWins, 5, true);
 			GameCenterSingleton.Instance.ReportAchievementProgress("winconsec_25", (double)currentPlayer.numConsecutiveWins, 25, currentPlayer.numConsecutiveWins > 5);
-			GameCenterSingleton.Instance.ReportAchievementProgress("winconsec_50", (double)currentPlayer.numConsecutiveWins, PlayerProfileData.kLevelUpCashReward, currentPlayer.numConsecutiveWins > 25);
+			GameCenterSingleton.Instance.ReportAchievementProgress("winconsec_50", (double)currentPlayer.numConsecutiveWins, 50, currentPlayer.numConsecutiveWins > 25);
 			GameCenterSingleton.Instance.ReportLeaderboardScore("race_wins_consec",currentPlayer.numConsecutiveWins);
 
         }
@@ -88,7 +88,7 @@ public partial class PlayerProfileData : MonoBehaviour
                 else if(distBetweenDate.Days > currentPlayer.numConsecutiveDaysPlayed)
                 {
                     Debug.Log("RESET DAYS PLAYED");
-                    currentPlayer.numConsecutiveDaysPlayed = 0;
+                    currentPlayer.numConsecutiveDaysPlayed = 1;
                     currentPlayer.playedStreakDateStart = System.DateTime.Today;
 
 					GameCenterSingleton.Instance.ReportAchievementProgress("consecdays_3", 0, 0, false);
