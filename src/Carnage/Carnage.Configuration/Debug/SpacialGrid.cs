@@ -70,8 +70,8 @@ public class SpacialGrid<cellType>
     {
         Vector3 distToTravel = position - minExtent;
         Vector3 cell = distToTravel / cellSize;
-        cell.x = Mathf.Floor(cell.x);
-        cell.z = Mathf.Floor(cell.z);
+        cell.x = cell.x - Mathf.Floor(cell.x);
+        cell.z = cell.z - Mathf.Floor(cell.z);
 
         Vector3 scaledExtents = extentSize / cellSize;
 
