@@ -5,6 +5,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using System.Globalization;
 using JsonFx.Json;
 
 public class RaceRecorder : MonoBehaviour {
@@ -34,7 +35,7 @@ public class RaceRecorder : MonoBehaviour {
 		}
 
 		public override void WriteString(StringBuilder output) {
-			output.Append("{\"position\":[" + position[0].ToString("F1") + "," + position[1].ToString("F1") + "," + position[2].ToString("F1") + "],\"timer\":" + raceTimer.ToString("F2") + "}");
+			output.Append("{\"position\":[" + position[0].ToString("F1", CultureInfo.InvariantCulture) + "," + position[1].ToString("F1", CultureInfo.InvariantCulture) + "," + position[2].ToString("F1", CultureInfo.InvariantCulture) + "],\"timer\":" + raceTimer.ToString("F2", CultureInfo.InvariantCulture) + "}");
 		}
 	}
 	
@@ -51,7 +52,7 @@ public class RaceRecorder : MonoBehaviour {
 		public List<RecordData> points;
 
 		public void WriteString(StringBuilder output) {
-			output.Append("{\"Version\":" + Version + ",\"time\":" + time.ToString() + ",\"rank\":" + rank.ToString() + 
+			output.Append("{\"Version\":" + Version + ",\"time\":" + time.ToString(CultureInfo.InvariantCulture) + ",\"rank\":" + rank.ToString() + 
 				",\"badDeltaTime\":" + badDeltaTime.ToString() + 
 				",\"badTimeScale\":" + badTimeScale.ToString() + 
 				",\"points\":[");
