@@ -199,6 +199,7 @@ public class oobUIChallengeListItem : oobUIRacelistItem
 	    {
 	        profileData = GameObject.Find("PlayerProfileData").GetComponent<PlayerProfileData>();
 	    }		
+		time = null;
 		for(int i=0; i < leaderboardTimeList.times.Length; i++)
 		{
 			if(profileData.leaderboardData.BelongsToPlayer(leaderboardTimeList.times[i]))
