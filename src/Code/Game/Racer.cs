@@ -916,7 +916,7 @@ public class Racer : MonoBehaviour
             // ok we are close to the bounding volume for player one with a portal whose destination is stored in the text file found by its current name
             Quaternion rot; // we are gonna spawn the portal pointing our way
             rot = new Quaternion();
-            rot.SetLookRotation(sim.Racer.Position);
+            rot.SetLookRotation(sim.Racer.Position - portalToOpen.portal.transform.position);
 
             String path = "portal/PortalDynamicSteam";
             GameObject portalPrefab = Instantiate(SystemAssets.Load(path), portalToOpen.portal.transform.position, rot) as GameObject;
