@@ -84,6 +84,7 @@ public class oobUIVehicleCustomizeSwatchPanel : UIPanel
                 SimpleSprite spriteInsert = swatchButtonInserts[i];
                 spriteInsert.SetTexture(pack.uiTextures[i]);
                 spriteInsert.SetUVs(new Rect(0, 0, 1, 1));
+                spriteInsert.Hide(false);
                 swatchButtons[i].Hide(false);
                 swatchButtons[i].Value = selectedItemIndex == i;
             }
