@@ -815,7 +815,13 @@ public class HostMigration : MonoBehaviour
 			request.Dispose();
 			request = null;
 			
-			ResponseArray arrResponse = (ResponseArray) reader.Deserialize(typeof(ResponseArray));
+			ResponseArray arrResponse = null;
+			try {
+				arrResponse = (ResponseArray) reader.Deserialize(typeof(ResponseArray));
+			} catch (System.Exception e) {
+				PrintError("LookupMigratingHost parse error: " + e.Message);
+			}
+			if (arrResponse != null && arrResponse.responses != null)
 			foreach (Response response in arrResponse.responses)
 			{		
 				if (response.LookupMigratingHost != null) {
