@@ -76,12 +76,14 @@ public class oobUIScoreBonusManager : MonoBehaviour
 	// Powerup hit!
 	public void PowerupHit(string attackerName, string victimName, PowerUpType weaponUsed, bool isDrop, bool amIAttacker = true)
 	{
-		currentPowerupHits++;
+		if( amIAttacker )
+			currentPowerupHits++;
 	
 		bonusTimer = Time.time + BONUS_DURATION;
 		
-		FormatWeaponString(attackerName, victimName, weaponUsed, isDrop, true);	// always show the string, the panel will get activated if necessary 
-		IncreaseBonusCounter();
+		FormatWeaponString(attackerName, victimName, weaponUsed, isDrop, amIAttacker);	// always show the string, the panel will get activated if necessary 
+		if( amIAttacker )
+			IncreaseBonusCounter();
 	}
 	
 	public void PortalHit()
