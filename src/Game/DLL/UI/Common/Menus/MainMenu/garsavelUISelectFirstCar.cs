@@ -306,6 +306,7 @@ public class oobUISelectFirstCar : MonoBehaviour
 	
 	public void ChangeShownVehicleIndex(int newIndex)
 	{
+		shownVehicleIndex = newIndex;
 		VehicleIndexChangedUpdateGui();
 	}
 	
