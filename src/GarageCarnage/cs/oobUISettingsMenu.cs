@@ -602,7 +602,7 @@ public class oobUISettingsMenu : MonoBehaviour {
 		if(raceLogic.isNetworkRace) {
 			Debug.LogError( "Ignoring request to restart race since we are networked" );
 		} else if( ppd && ppd.CheckTicketsForNextEvent(5, true) ) {
-            if (SinglePlayer.instance == null || raceLogic.isTutorial || raceLogic.isTutorialRace ? !SinglePlayer.instance.StartNextTutorialRace() : !SinglePlayer.instance.StartNextRaceSeries()) {
+            if (SinglePlayer.instance == null || ((raceLogic.isTutorial || raceLogic.isTutorialRace) ? !SinglePlayer.instance.StartNextTutorialRace() : !SinglePlayer.instance.StartNextRaceSeries())) {
 				LevelLoader.BackToGarage();
             }
 		}
