@@ -411,16 +411,19 @@ public class DratanoCarAudio : MonoBehaviour {
 			RaceMusic nri = (RaceMusic) GameObject.FindObjectOfType(typeof(RaceMusic));
 			if(nri != null && nri.IsPlaying()) {
 				mv = nri.musicSource.volume;
+				mvSaved = true;
 				nri.musicSource.volume *= 0.75f;
 				WindLoop.ignoreListenerVolume = true;
 			}
 			else {
 				WindLoop.ignoreListenerVolume = false;
+				mvSaved = false;
 			}
 		}
 	}
 	
 	float mv;
+	bool mvSaved;
 	
 	public void StopWind() {
 		if(WindLoop && WindLoop.isPlaying) {
@@ -428,7 +431,7 @@ public class DratanoCarAudio : MonoBehaviour {
 			
 			// set the track back to it's orig rolloff volume
 			RaceMusic nri = (RaceMusic) GameObject.FindObjectOfType(typeof(RaceMusic));
-			if(nri) {
+			if(nri && mvSaved) {
 				nri.musicSource.volume = mv;
 			}
 		}
