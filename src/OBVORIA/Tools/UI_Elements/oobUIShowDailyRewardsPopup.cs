@@ -66,7 +66,7 @@ public oobUIShowDailyRewardspopup() {
 			doorsLocked[3] = GameObject.Find("Popups/oobUIDailyRewardPopup/Center/Door4/Locked");
 			doorsLocked[4] = GameObject.Find("Popups/oobUIDailyRewardPopup/Center/Door5/Locked");
 			
-			componentsCached = true;
+			componentsCached = (Reward[0] != null);
 		}
     }
     
