@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 public class EngineAudio : MonoBehaviour
 {
@@ -197,8 +198,8 @@ public class EngineAudio : MonoBehaviour
 
             LowChance = int.Parse(up[0]);
             HighChance = int.Parse(up[1]);
-            LowVol = float.Parse(up[2]);
-            HighVol = float.Parse(up[3]);
+            LowVol = float.Parse(up[2], CultureInfo.InvariantCulture);
+            HighVol = float.Parse(up[3], CultureInfo.InvariantCulture);
 
             int num = int.Parse(up[4]);
 
@@ -448,7 +449,7 @@ public class EngineAudio : MonoBehaviour
         public int Import(string[] t, int i)
         {
             i++;
-            BaseFreq = float.Parse(t[i++]);
+            BaseFreq = float.Parse(t[i++], CultureInfo.InvariantCulture);
 
             Type = 0;
 
@@ -468,7 +469,7 @@ public class EngineAudio : MonoBehaviour
                 engineaudio.Categories[category] = new PointF(0, 0);
             }
 
-            TrackScale = float.Parse(t[i++]);
+            TrackScale = float.Parse(t[i++], CultureInfo.InvariantCulture);
 
             int num = int.Parse(t[i++]);
 
@@ -480,7 +481,7 @@ public class EngineAudio : MonoBehaviour
             for (int j = 0; j < num; j++)
             {
                 string[] u = t[i++].Split('|');
-                float xx = Mathf.Min(float.Parse(u[0]), 1.0f);
+                float xx = Mathf.Min(float.Parse(u[0], CultureInfo.InvariantCulture), 1.0f);
 
                 if (last == xx) 
 				{
@@ -490,7 +491,7 @@ public class EngineAudio : MonoBehaviour
 
                 last = xx;
 
-                envelope.Add(new PointF(xx, float.Parse(u[1])));
+                envelope.Add(new PointF(xx, float.Parse(u[1], CultureInfo.InvariantCulture)));
 
 
 				}
@@ -715,7 +716,7 @@ public class EngineAudio : MonoBehaviour
 			{
 				string z = lines[lin++];
 				string []wadd = z.Split('|');
-				ExtraSounds[wadd[0]] = new SoundExtra(path, wadd[1], float.Parse(wadd[2]), this);
+				ExtraSounds[wadd[0]] = new SoundExtra(path, wadd[1], float.Parse(wadd[2], CultureInfo.InvariantCulture), this);
 			}
 
 
@@ -732,13 +733,13 @@ public class EngineAudio : MonoBehaviour
 			}
 
 			GearTable.Clear();
-			if(lines[lin] == "G")
+			if(lin < lines.Length && lines[lin] == "G")
 			{
 				lin++;
 				numWad = int.Parse(lines[lin++]);
 				for(int i = 0; i < numWad; i++){
 					string []gg = lines[lin++].Split('|');					
-					GearTable.Add(new PointF(float.Parse(gg[0]),float.Parse(gg[1])));
+					GearTable.Add(new PointF(float.Parse(gg[0], CultureInfo.InvariantCulture),float.Parse(gg[1], CultureInfo.InvariantCulture)));
 				}
 			}
 			else 
