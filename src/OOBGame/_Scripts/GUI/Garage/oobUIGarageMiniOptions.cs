@@ -12,7 +12,7 @@ public class oobUIGarageMiniOptions : MonoBehaviour
   private void Awake()
   {
     Object[] sceneObjectsOfType = Object.FindSceneObjectsOfType(typeof (FrontendMusicBody));
-    if (sceneObjectsOfType != null)
+    if (sceneObjectsOfType != null && sceneObjectsOfType.Length > 0)
       this.musicComponent = (object) sceneObjectsOfType[0] as FrontendMusicBody;
     Transform audioTransform = this.transform.Find("MiniOptions/MiniOptionsAudio");
     if ((Object) audioTransform != (Object) null)
@@ -53,7 +53,8 @@ public class oobUIGarageMiniOptions : MonoBehaviour
     if ((Object) this.musicToggle != (Object) null)
       this.musicToggle.SetToggleState(musicDisabled ? 0 : 1);
     UnityEngine.AudioListener.volume = sfxDisabled ? 0.0f : 1f;
-    this.musicComponent.SetDisabled(musicDisabled);
+    if ((Object) this.musicComponent != (Object) null)
+      this.musicComponent.SetDisabled(musicDisabled);
   }
 
   private void ToggleFullscreenButtonClicked()
