@@ -425,7 +425,8 @@ public class RacerPlayer : Racer {
             {
                 scoreBonusManager = obj.GetComponent<oobUIScoreBonusManager>();
             }
-            scoreBonusManager.PowerupHit(attackerName, victimName, weaponUsed, isDrop, amIAttacker);
+            if (scoreBonusManager != null)
+                scoreBonusManager.PowerupHit(attackerName, victimName, weaponUsed, isDrop, amIAttacker);
         }
 
         if (sim.carSimTuneValues.isDestroyer)
@@ -449,7 +450,8 @@ public class RacerPlayer : Racer {
             {
                 scoreBonusManager = obj.GetComponent<oobUIScoreBonusManager>();
             }
-            scoreBonusManager.PortalDidNotHit();
+            if (scoreBonusManager != null)
+                scoreBonusManager.PortalDidNotHit();
         }
     }
 
