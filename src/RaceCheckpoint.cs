@@ -180,7 +180,7 @@ public class RaceCheckpoint : MonoBehaviour {
 				if (pp.splineToFollow == checkpointSpline) {
 					pp.tOfLastCheckpoint = splineTLocation;
 				} else {
-					pp.tOfLastCheckpoint = checkpointSpline.GetClosestPoint(gameObject.transform.position, 5);
+					pp.tOfLastCheckpoint = pp.splineToFollow.GetClosestPoint(gameObject.transform.position, 5);
 				}
 				pp.distSinceLastCheckpointOnPrevSpline = 0.0f;
 			}
