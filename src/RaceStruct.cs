@@ -42,6 +42,7 @@ public struct RaceStruct
 	
 	public RaceStruct(Racer r)
 	{
+		this = new RaceStruct();
 		_racer = r;
 		propVehicle = null;
 		vehicleInstance = null;
