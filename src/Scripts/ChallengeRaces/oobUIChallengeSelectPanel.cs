@@ -379,7 +379,7 @@ public class oobUIChallengeSelectPanel : UIPanel
                 (selectedItem as oobUIChallengeListItem).SetFacebookUserId(challengeRaceInfo.ownerId);
 
                 GameObject vehicleTexturesObj = GameObject.Find("VehicleIconTextureArray");
-                if(vehicleTexturesObj)
+                if(vehicleTexturesObj && challengeRaceInfo.vehicle != null)
                 {
                     RaceTextureArray vehicleTextureArr = vehicleTexturesObj.GetComponent<RaceTextureArray>();
                     Upgrade vehicle = challengeRaceInfo.vehicle;
@@ -634,7 +634,11 @@ public class oobUIChallengeSelectPanel : UIPanel
 
             bool done = false;
             
-            foreach (Response response in responseData.responses)
+            if (responseData == null || responseData.responses == null)
+            {
+                NetworkManager.Instance.ShowDialog_WWWRequestFailed("Challenge");
+            }
+            else foreach (Response response in responseData.responses)
             {
                 if (response.Challenges != null && response.Challenges.randomChallengeId != null)
                 {
@@ -643,6 +647,10 @@ public class oobUIChallengeSelectPanel : UIPanel
                         if (challenge.challengeId.Equals(response.Challenges.randomChallengeId))
                         {
                             oobUIChallengeRaceInfo raceInfo = this.CreateChallengeRaceInfo(playerProfileData, challenge);
+                            if (raceInfo == null)
+                            {
+                                break;
+                            }
                             
                             oobUIPreraceChallengePanel.SetChallengeRaceInfo(raceInfo);                    
 
