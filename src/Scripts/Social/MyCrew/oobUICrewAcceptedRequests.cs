@@ -39,7 +39,8 @@ public class oobUICrewAcceptedRequests : MonoBehaviour
     {
         Dismiss();
 
-        ppd.crewAcceptedRequestFriends.Clear();
+        if (ppd != null)
+            ppd.crewAcceptedRequestFriends.Clear();
 
         if (doneDelegate != null)
             doneDelegate();
