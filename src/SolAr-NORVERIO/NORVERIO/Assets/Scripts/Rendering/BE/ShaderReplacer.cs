@@ -103,6 +103,7 @@ public class ShaderReplacer : MonoBehaviour
 
     public void ReplaceShadersEditorPrepare(ShaderReplacementList forcedReplaceList = null, Dictionary<Material, Shader> shadersReplaceUndoList = null)
     {
+        if (shadersReplaceUndoList == null) shadersReplaceUndoList = new Dictionary<Material, Shader>();
         // Get the list that we need to swap from/into.
         ShaderReplacementList replaceList = forcedReplaceList;
         if (replaceList == null)
