@@ -15,6 +15,8 @@ public class PlatformProfileImage : MonoBehaviour {
 	
 	protected FacebookProfileImage imageLoader = null;
 
+	protected string requestedUserId = null;
+
 	bool initialized = false;
 	
 	protected void Awake()
@@ -73,6 +75,8 @@ public class PlatformProfileImage : MonoBehaviour {
 	public void Load(string userId, string userImageUrl, FacebookProfileImage.CachePolicy cachePolicy = FacebookProfileImage.CachePolicy.CacheTemporary) {
 		Hide();
 
+		requestedUserId = userId;
+
 		if (string.IsNullOrEmpty(userId))
 			return;
 
@@ -114,7 +118,7 @@ public class PlatformProfileImage : MonoBehaviour {
 	}
 	
 	protected void ApplyDownloadedTexture(Texture2D texture, string userId) {
-		if (this != null)
+		if (this != null && userId == requestedUserId)
 			spriteButton.SetTexture(texture);
 	}
 	
