@@ -192,8 +192,8 @@ public class TireTracksFx
 		    if (prev.lastIndex == -1)
 		    {
 		    	prev.tangent = g.tangent;
-		    	prev.posL = g.pos + orthodir * m_tiretrackWidth * 0.50f;
-		        prev.posR = g.pos - orthodir * m_tiretrackWidth * 0.50f;
+		    	prev.posL = prev.pos + orthodir * m_tiretrackWidth * 0.50f;
+		        prev.posR = prev.pos - orthodir * m_tiretrackWidth * 0.50f;
 		    }
 		}
 
