@@ -259,7 +259,7 @@ public class ButtonScalingHelper : UIButton
 			bkgFramePadding.y = -(desiredHeightPixels - totalElementHeightPixels) * 0.5f;
 		}
 		
-		if(adjustedBkgScale.x > 0.0001f || adjustedBkgScale.y > 0.0001f)
+		if(adjustedBkgScale.x > 0.0001f && adjustedBkgScale.y > 0.0001f)
 		{
 			this.transform.localScale = adjustedBkgScale;
 		}
