@@ -32,7 +32,7 @@ public class AITaskStrategyGetPickup : AITaskStrategy
 		}
 
 		bool taskCompleted = true;
-		if(Vector3.Distance(strategyOutput.VehiclePosition, pickupData.pickup.transform.position) < 2.0f)
+		if(Vector3.Distance(strategyInput.VehiclePosition, pickupData.pickup.transform.position) < 2.0f)
 		{
 			taskCompleted = false;
 		}
