@@ -26,7 +26,7 @@ public class AITaskStrategyHitRaceBooster : AITaskStrategy
 
 
 		bool taskCompleted = true;
-		if(Vector3.Distance(strategyOutput.VehiclePosition, boostData.booster.transform.position) < 1.0f)
+		if(Vector3.Distance(strategyInput.VehiclePosition, boostData.booster.transform.position) < 1.0f)
 		{
 			taskCompleted = false;
 		}
