@@ -227,21 +227,21 @@ public class oobUICrewResponsePanel : MonoBehaviour
         textEntities = unlockPopup.transform.FindChild("Label_Congrats");
         if (textEntities != null)
         {
-            textEntities.GetComponent<SpriteText>().Text = "crew_reward_title";
+            textEntities.GetComponent<SpriteText>().Text = Language.Get("crew_reward_title");
         }
 
         // new race. hide this for cars
         textEntities = unlockPopup.transform.FindChild("Label_NewRaceUnlocked");
         if (textEntities != null && newlyUnlockedItem.type != eUpgradeType.RACE_V2)
         {
-            textEntities.GetComponent<SpriteText>().Text = "crew_reward_content_available";
+            textEntities.GetComponent<SpriteText>().Text = Language.Get("crew_reward_content_available");
         }
 
         // hint
         textEntities = unlockPopup.transform.FindChild("Label_Hint");
         if (textEntities != null)
         {
-            textEntities.GetComponent<SpriteText>().Text = "crew_reward_hint";
+            textEntities.GetComponent<SpriteText>().Text = Language.Get("crew_reward_hint");
             textEntities.GetComponent<SpriteText>().Hide(false);
         }
 
