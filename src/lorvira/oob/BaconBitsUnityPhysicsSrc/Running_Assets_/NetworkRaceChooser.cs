@@ -378,7 +378,10 @@ public class NetworkRaceChooser : MonoBehaviour
             SendRaceChoices();
         }
 
-        SendWinningRace();
+        if (null != finalVoteCounts)
+        {
+            SendWinningRace();
+        }
     }
     #endregion
 
