@@ -1244,6 +1244,7 @@ public class RacerFx:MonoBehaviour
                 }
             } else {
                 DestroyWarpLaunchFx();
+                return;
             }
         }
 
