@@ -106,6 +106,11 @@ public class PowerupFlameThrowerDrop : PowerupDropBase
                 animMgr.PlayRetractAnimation();
             }
 
+            if(m_flameController)
+            {
+                m_flameController.StopSprayingFire();
+            }
+
             Destroy(gameObject);
         }
 
