@@ -53,7 +53,7 @@ public partial class PlayerProfileData: MonoBehaviour
 		if (playerVehicles!=null){
         foreach (CarConfig c in playerVehicles)
         {
-            if (c.id == vehicles[0].id)
+            if (c.id == vehicleId)
             {
                 customization = c.GetCustomizationAsString();
             }
@@ -854,7 +854,7 @@ public partial class PlayerProfileData: MonoBehaviour
     public WWW WWWPostSignedJson(string postJsonCommands, bool ignoreErrors = true, string actionDescription = "")
     {
         string instanceJson = "{\"signed_request\":" + PrimaryAccessTokenJsonEncoded
-                + ", \"id\":\"" + PrimaryUserId + (SecondaryUserId!=null ? ("\",\"signed_request2\":\""+SecondaryAccessToken+"\",\"id2\":\""+SecondaryUserId +"\"") : String.Empty)+"\",\"commands\":"+postJsonCommands+"}";
+                + ", \"id\":\"" + PrimaryUserId + (SecondaryUserId!=null ? ("\",\"signed_request2\":\""+SecondaryAccessToken+"\",\"id2\":\""+SecondaryUserId) : String.Empty)+"\",\"commands\":"+postJsonCommands+"}";
 
         if (OOB.environment != OOB.Environment.PROD)
         {
@@ -882,7 +882,7 @@ public partial class PlayerProfileData: MonoBehaviour
             authErrorRetry = false;
 
             string instanceJson = "{\"signed_request\":" + PrimaryAccessTokenJsonEncoded
-                + ", \"id\":\"" + PrimaryUserId + (SecondaryUserId!=null ? ("\",\"signed_request2\":\""+SecondaryAccessToken+"\",\"id2\":\""+SecondaryUserId +"\"") : String.Empty)+ "\",\"commands\":"+postJsonCommands+"}";
+                + ", \"id\":\"" + PrimaryUserId + (SecondaryUserId!=null ? ("\",\"signed_request2\":\""+SecondaryAccessToken+"\",\"id2\":\""+SecondaryUserId) : String.Empty)+ "\",\"commands\":"+postJsonCommands+"}";
 
             if (OOB.environment != OOB.Environment.PROD)
             {
