@@ -917,7 +917,7 @@ public partial class PlayerProfileData : MonoBehaviour
             json += ",\"hasFullGame\":true";
         }
 
-        json += ",\"time\":" + results.time + "}" +
+        json += ",\"time\":" + results.time.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}" +
                 GenerateAdditionalServerUpdateCommands() +
                 "]";
 

@@ -100,7 +100,7 @@ public partial class PlayerProfileData: MonoBehaviour
                 ",\"vehicleCustomize\":["+customization+"]"+
                 ",\"vehicleConfig\":["+configs+"]"+
                 ",\"vehicleUseCount\":" + GetVehicleUseCount(results.vehicle) + "," +
-                "\"time\":" + results.time + "}" + 
+                "\"time\":" + results.time.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}" + 
                 GenerateAdditionalServerUpdateCommands() +
                 "]";
 
