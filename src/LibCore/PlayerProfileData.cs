@@ -471,7 +471,7 @@ public partial class PlayerProfileData : MonoBehaviour
         if (fbDataRates.Length >= 3)
         {
             facebookCurrencyName = fbDataRates[0];
-            facebookCurrencyExchangeInv = float.Parse(fbDataRates[1]);
+            facebookCurrencyExchangeInv = float.Parse(fbDataRates[1], System.Globalization.CultureInfo.InvariantCulture);
             facebookCurrencyOffset = int.Parse(fbDataRates[2]);
         }
         else

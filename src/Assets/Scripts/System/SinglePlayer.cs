@@ -151,7 +151,7 @@ public class SinglePlayer : MonoBehaviour
             }
             else if (code.StartsWith("time="))
             {
-                float maxTime = System.Convert.ToSingle(code.Substring(5));
+                float maxTime = System.Convert.ToSingle(code.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
                 if (results.time <= maxTime && results.time > 0)
                 {
                     CompleteGoal(goal);
