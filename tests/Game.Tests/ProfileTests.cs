@@ -156,6 +156,17 @@ public class ProfileTests : IDisposable
 		Assert.Equal(10, ppd.CurrentPlayer.GetTickets());
 	}
 
+	// J3 with a second (Facebook) account linked: the signed commands carry both ids and still reach the server.
+	[Fact]
+	public void J3_WithASecondAccountLinkedSignedCommandsStillReachTheServer()
+	{
+		PlayerProfileData ppd = Boot();
+		ppd.SetSecondaryUserAndAccessToken("fb7", "Second Account", "token7");
+		RaceStartData started = null;
+		ppd.RaceStartedSendToServer("race_islandintro", null, -1, null, data => started = data);
+		FramesUntil(() => started != null);
+	}
+
 	[Fact]
 	public void J4_RaceRewardsXpAndCoinsThenAPurchaseTakesItsCostAndARentalCountsDownItsRaces()
 	{

@@ -160,6 +160,16 @@ public class RaceTests
 		Assert.True(oobUIRaceOverPanel.instance.showing);
 	}
 
+	// J22: a race scene without a pre-race flyby camera still builds its racers and checkpoints and starts.
+	[Fact]
+	public void J22_ARaceWithoutAFlybyCameraStarts()
+	{
+		RaceLogic logic = Race("race_islandintro", 1, l => l.preRaceFlybyCamera = null);
+		FramesUntil(logic, RACESTATE.MAINRACELOOP);
+		Assert.Equal(2, logic.checkpointCount);
+		Assert.True(logic.racerListData[0].racer.raceStarted);
+	}
+
 	// J23: a career race's result completes the goals it meets, and the race-over panel shows the coins it earns.
 	[Fact]
 	public void J23_CareerResultCompletesGoalsAndShowsRewards()
@@ -346,6 +356,20 @@ public class RaceTests
 		FramesUntil(logic, RACESTATE.MAINRACELOOP);
 		Assert.False(logic.racerListData[0].finished);
 		Assert.Equal(1, logic.racerListData[0].lapCounter);
+	}
+
+	// J29: in a race outside the career (no SinglePlayer), the pause menu's Next goes back to the garage.
+	[Fact]
+	public void J29_PauseMenuNextOutsideTheCareerGoesBackToTheGarage()
+	{
+		RaceLogic logic = Race("race_islandintro");
+		FramesUntil(logic, RACESTATE.MAINRACELOOP);
+
+		oobUIHUD.Instance.ShowRaceUI();
+		Assert.True(oobUIHUD.Instance.pauseButton.Press());
+		Assert.True(oobUISettingsMenu.GetInstance().transform.Find("pauseButtons/button_NextRace").GetComponent<UIButton>().Press());
+		StandInEngine.RunFrame();
+		Assert.Equal(CarnageConfig.garageScene, Application.loadedLevelName);
 	}
 
 	// J21: the tutorial message box that a tutorial race shows each frame stays up for its time, then hides.

@@ -4,8 +4,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// J5: the garage's mini options switch the music and the sound off and keep the choice in the player's data; the
-// settings menu from its prefab applies quality and screen changes, lists the credits and deletes the savegame.
+// J5: the garage's mini options switch the music and the sound off and keep the choice in the player's data, and take
+// the window to full screen and back to its size; the settings menu from its prefab applies quality and screen changes,
+// lists the credits and deletes the savegame.
 [Collection("engine")]
 public class SettingsTests : IDisposable
 {
@@ -69,6 +70,31 @@ public class SettingsTests : IDisposable
 		Assert.True(ppd.GetMusicDisabled());
 		Assert.True(ppd.GetSfxDisabled());
 		Assert.Equal(0f, AudioListener.volume);
+	}
+
+	[Fact]
+	public void MiniOptionsFullscreenButtonEntersFullscreenAndLeavesItForTheWindowSize()
+	{
+		Screen.SetResolution(1280, 720, false);
+		oobUIManager.Load(oobUICamera.Instance.camera); // as the garage's Awake does
+		GameObject panel = new GameObject("GarageMiniOptions");
+		panel.AddComponent<UIPanelManager>();
+		oobUIGarageMiniOptions options = panel.AddComponent<oobUIGarageMiniOptions>();
+		UIButton fullscreen = new GameObject("FullscreenButton").AddComponent<UIButton>();
+		fullscreen.scriptWithMethodToInvoke = options;
+		fullscreen.methodToInvoke = "ToggleFullscreenButtonClicked";
+		StandInEngine.RunFrame();
+
+		fullscreen.Press();
+		StandInEngine.RunFrame();
+		Assert.True(Screen.fullScreen);
+		Assert.Equal(1920, Screen.width);
+		fullscreen.Press();
+		StandInEngine.RunFrame();
+		Assert.False(Screen.fullScreen);
+		Assert.Equal(1280, Screen.width);
+		fullscreen.Press();
+		Assert.True(Screen.fullScreen);
 	}
 
 	private static void Press(oobUISettingsMenu menu, string path)

@@ -118,6 +118,35 @@ public class SocialTests : IDisposable
 		Assert.NotEqual(Color.yellow, entries[0].transform.FindChild("Name").GetComponent<SpriteText>().Color);
 	}
 
+	// J18: a time the player's own game reports from a locale that writes decimals with a comma reaches the leaderboard.
+	[Fact]
+	public void J18_ARaceTimeReportedUnderACommaLocaleIsOnTheLeaderboard()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		RaceResults results = new RaceResults();
+		results.raceName = "race_docks";
+		results.vehicle = "oob_Jeep01_resource";
+		results.position = 2;
+		results.time = 52.5f;
+		bool reported = false;
+		System.Globalization.CultureInfo.CurrentCulture = comma;
+		try
+		{
+			ppd.RaceFinishedSendToServer(results, raceOverDelegate: () => reported = true);
+			RunUntil(() => reported);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+
+		oobUILeaderboardList list = FriendsLeaderboard();
+		list.GetFriendTimes("race_docks");
+		Assert.Equal("Player One", Names(list)[0]);
+	}
+
 	// the leaderboard list with its entry template (name, time, rank and the three avatar images)
 	private static oobUILeaderboardList FriendsLeaderboard()
 	{
