@@ -13,20 +13,20 @@ public class oobUIGarageBackgroundAnimate : MonoBehaviour, IUseCamera
   private void Awake()
   {
     this.sprite = this.GetComponent<SimpleSprite>();
-    this.spriteCamera = ((SpriteRoot) this.sprite).RenderCamera;
-    ((SpriteRoot) this.sprite).pixelPerfect = false;
-    ((SpriteRoot) this.sprite).autoResize = false;
-    this.tiledOverlay = ((Component) this.transform.FindChild("Woodgrain")).GetComponent<SimpleSprite>();
-    ((SpriteRoot) this.tiledOverlay).pixelPerfect = false;
-    ((SpriteRoot) this.tiledOverlay).autoResize = false;
-    this.tiledBorderLeft = ((Component) this.transform.FindChild("borderLeft")).GetComponent<SimpleSprite>();
-    ((SpriteRoot) this.tiledBorderLeft).width = (float) ((SpriteRoot) this.tiledBorderLeft).pixelsPerUV.x;
-    ((SpriteRoot) this.tiledBorderLeft).pixelPerfect = false;
-    ((SpriteRoot) this.tiledBorderLeft).autoResize = false;
-    this.tiledBorderRight = ((Component) this.transform.FindChild("borderRight")).GetComponent<SimpleSprite>();
-    ((SpriteRoot) this.tiledBorderRight).width = (float) ((SpriteRoot) this.tiledBorderRight).pixelsPerUV.x;
-    ((SpriteRoot) this.tiledBorderRight).pixelPerfect = false;
-    ((SpriteRoot) this.tiledBorderRight).autoResize = false;
+    this.spriteCamera = this.sprite.RenderCamera;
+    this.sprite.pixelPerfect = false;
+    this.sprite.autoResize = false;
+    this.tiledOverlay = this.transform.FindChild("Woodgrain").GetComponent<SimpleSprite>();
+    this.tiledOverlay.pixelPerfect = false;
+    this.tiledOverlay.autoResize = false;
+    this.tiledBorderLeft = this.transform.FindChild("borderLeft").GetComponent<SimpleSprite>();
+    this.tiledBorderLeft.width = this.tiledBorderLeft.pixelsPerUV.x;
+    this.tiledBorderLeft.pixelPerfect = false;
+    this.tiledBorderLeft.autoResize = false;
+    this.tiledBorderRight = this.transform.FindChild("borderRight").GetComponent<SimpleSprite>();
+    this.tiledBorderRight.width = this.tiledBorderRight.pixelsPerUV.x;
+    this.tiledBorderRight.pixelPerfect = false;
+    this.tiledBorderRight.autoResize = false;
   }
 
   private void Start()
@@ -36,36 +36,36 @@ public class oobUIGarageBackgroundAnimate : MonoBehaviour, IUseCamera
 
   public void SetCamera()
   {
-    ((SpriteRoot) this.sprite).RenderCamera = this.spriteCamera;
-    ((SpriteRoot) this.tiledOverlay).RenderCamera = this.spriteCamera;
+    this.sprite.RenderCamera = this.spriteCamera;
+    this.tiledOverlay.RenderCamera = this.spriteCamera;
     int screenWidth = (int) ((double) UnityEngine.Screen.width / (double) UIManager.UIScaleFactor);
     int screenHeight = (int) ((double) UnityEngine.Screen.height / (double) UIManager.UIScaleFactor);
-    ((SpriteRoot) this.sprite).pixelPerfect = true;
-    ((SpriteRoot) this.sprite).CalcSize();
-    ((SpriteRoot) this.sprite).height = (float) screenHeight;
-    ((SpriteRoot) this.sprite).pixelPerfect = false;
-    ((SpriteRoot) this.sprite).CalcSize();
-    ((SpriteRoot) this.tiledOverlay).width = (float) screenWidth;
-    ((SpriteRoot) this.tiledOverlay).height = (float) screenHeight;
-    ((SpriteRoot) this.tiledOverlay).SetUnscaledDimensions((float) screenWidth, (float) screenHeight);
+    this.sprite.pixelPerfect = true;
+    this.sprite.CalcSize();
+    this.sprite.height = screenHeight;
+    this.sprite.pixelPerfect = false;
+    this.sprite.CalcSize();
+    this.tiledOverlay.width = screenWidth;
+    this.tiledOverlay.height = screenHeight;
+    this.tiledOverlay.SetUnscaledDimensions(screenWidth, screenHeight);
     this.tiledOverlay.SetPixelDimensions(screenWidth, screenHeight);
-    ((SpriteRoot) this.tiledOverlay).CalcSize();
-    ((SpriteRoot) this.tiledOverlay).UpdateUVs();
-    if ((bool) (Object) this.tiledBorderLeft)
+    this.tiledOverlay.CalcSize();
+    this.tiledOverlay.UpdateUVs();
+    if (this.tiledBorderLeft)
     {
-      ((SpriteRoot) this.tiledBorderLeft).height = (float) screenHeight;
-      ((SpriteRoot) this.tiledBorderLeft).SetUnscaledDimensions(((SpriteRoot) this.tiledBorderLeft).width, (float) screenHeight);
-      this.tiledBorderLeft.SetPixelDimensions((int) ((SpriteRoot) this.tiledBorderLeft).width, screenHeight);
-      ((SpriteRoot) this.tiledBorderLeft).CalcSize();
-      ((SpriteRoot) this.tiledBorderLeft).UpdateUVs();
+      this.tiledBorderLeft.height = screenHeight;
+      this.tiledBorderLeft.SetUnscaledDimensions(this.tiledBorderLeft.width, screenHeight);
+      this.tiledBorderLeft.SetPixelDimensions((int) this.tiledBorderLeft.width, screenHeight);
+      this.tiledBorderLeft.CalcSize();
+      this.tiledBorderLeft.UpdateUVs();
     }
-    if (!(bool) (Object) this.tiledBorderRight)
+    if (!this.tiledBorderRight)
       return;
-    ((SpriteRoot) this.tiledBorderRight).height = (float) screenHeight;
-    ((SpriteRoot) this.tiledBorderRight).SetUnscaledDimensions(((SpriteRoot) this.tiledBorderRight).width, (float) screenHeight);
-    this.tiledBorderRight.SetPixelDimensions((int) ((SpriteRoot) this.tiledBorderRight).width, screenHeight);
-    ((SpriteRoot) this.tiledBorderRight).CalcSize();
-    ((SpriteRoot) this.tiledBorderRight).UpdateUVs();
+    this.tiledBorderRight.height = screenHeight;
+    this.tiledBorderRight.SetUnscaledDimensions(this.tiledBorderRight.width, screenHeight);
+    this.tiledBorderRight.SetPixelDimensions((int) this.tiledBorderRight.width, screenHeight);
+    this.tiledBorderRight.CalcSize();
+    this.tiledBorderRight.UpdateUVs();
   }
 
   public void SetCamera(Camera c)
@@ -77,7 +77,7 @@ public class oobUIGarageBackgroundAnimate : MonoBehaviour, IUseCamera
   {
     get
     {
-      return (Camera) null;
+      return null;
     }
     set
     {

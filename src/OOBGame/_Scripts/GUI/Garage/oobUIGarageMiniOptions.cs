@@ -13,17 +13,17 @@ public class oobUIGarageMiniOptions : MonoBehaviour
   {
     Object[] sceneObjectsOfType = Object.FindSceneObjectsOfType(typeof (FrontendMusicBody));
     if (sceneObjectsOfType != null && sceneObjectsOfType.Length > 0)
-      this.musicComponent = (object) sceneObjectsOfType[0] as FrontendMusicBody;
+      this.musicComponent = sceneObjectsOfType[0] as FrontendMusicBody;
     Transform audioTransform = this.transform.Find("MiniOptions/MiniOptionsAudio");
-    if ((Object) audioTransform != (Object) null)
-      this.audioToggle = ((Component) audioTransform).GetComponent<UIStateToggleBtn>();
+    if (audioTransform != null)
+      this.audioToggle = audioTransform.GetComponent<UIStateToggleBtn>();
     Transform musicTransform = this.transform.Find("MiniOptions/MiniOptionsMusic");
-    if ((Object) musicTransform != (Object) null)
-      this.musicToggle = ((Component) musicTransform).GetComponent<UIStateToggleBtn>();
+    if (musicTransform != null)
+      this.musicToggle = musicTransform.GetComponent<UIStateToggleBtn>();
     Transform facebookTransform = this.transform.Find("FacebookLogin");
-    if ((Object) facebookTransform == (Object) null)
+    if (facebookTransform == null)
       return;
-    this.facebookLoginButton = ((Component) facebookTransform).GetComponent<UIButton>();
+    this.facebookLoginButton = facebookTransform.GetComponent<UIButton>();
   }
 
   private void Start()
@@ -42,18 +42,18 @@ public class oobUIGarageMiniOptions : MonoBehaviour
   {
     this.fullScreen = UnityEngine.Screen.fullScreen;
     GameObject gameObject = GameObject.Find("PlayerProfileData");
-    if ((Object) gameObject != (Object) null)
+    if (gameObject != null)
       this.playerProfileData = gameObject.GetComponent<PlayerProfileData>();
-    if ((Object) this.playerProfileData == (Object) null || !this.playerProfileData.isDataReady)
+    if (this.playerProfileData == null || !this.playerProfileData.isDataReady)
       return;
     bool musicDisabled = this.playerProfileData.GetMusicDisabled();
     bool sfxDisabled = this.playerProfileData.GetSfxDisabled();
-    if ((Object) this.audioToggle != (Object) null)
+    if (this.audioToggle != null)
       this.audioToggle.SetToggleState(sfxDisabled ? 0 : 1);
-    if ((Object) this.musicToggle != (Object) null)
+    if (this.musicToggle != null)
       this.musicToggle.SetToggleState(musicDisabled ? 0 : 1);
     UnityEngine.AudioListener.volume = sfxDisabled ? 0.0f : 1f;
-    if ((Object) this.musicComponent != (Object) null)
+    if (this.musicComponent != null)
       this.musicComponent.SetDisabled(musicDisabled);
   }
 
@@ -67,10 +67,10 @@ public class oobUIGarageMiniOptions : MonoBehaviour
   private void ToggleMusicButtonClicked()
   {
     bool musicDisabled = this.musicToggle.StateNum == 0;
-    if (!(bool) (Object) this.musicComponent)
+    if (!this.musicComponent)
       return;
     this.musicComponent.SetDisabled(musicDisabled);
-    if (!(bool) (Object) this.playerProfileData)
+    if (!this.playerProfileData)
       return;
     this.playerProfileData.SetMusicDisabled(musicDisabled);
   }
@@ -79,7 +79,7 @@ public class oobUIGarageMiniOptions : MonoBehaviour
   {
     bool sfxDisabled = this.audioToggle.StateNum == 0;
     UnityEngine.AudioListener.volume = sfxDisabled ? 0.0f : 1f;
-    if (!(bool) (Object) this.playerProfileData)
+    if (!this.playerProfileData)
       return;
     this.playerProfileData.SetSfxDisabled(sfxDisabled);
   }

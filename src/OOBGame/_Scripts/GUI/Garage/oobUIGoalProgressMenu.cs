@@ -19,48 +19,48 @@ public class oobUIGoalProgressMenu : MonoBehaviour
 
   private void Start()
   {
-    OOB.SetCameraToAllChildren(this.gameObject, ((Component) oobUICamera.Instance).camera);
+    OOB.SetCameraToAllChildren(this.gameObject, oobUICamera.Instance.camera);
     this.GetComponent<EZScreenPlacement>().PositionOnScreenRecursively();
     Transform child = this.transform.Find("blocker");
-    if (!(bool) (Object) child)
+    if (!child)
       return;
-    this.blocker = ((Component) child).GetComponent<UIButton>();
-    if ((Object) this.blocker == (Object) null)
+    this.blocker = child.GetComponent<UIButton>();
+    if (this.blocker == null)
       return;
-    ((Component) this.blocker).transform.localScale = new Vector3((float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height, 1f);
+    this.blocker.transform.localScale = new Vector3(UnityEngine.Screen.width, UnityEngine.Screen.height, 1f);
   }
 
   public void Show()
   {
     oobUIGoalProgressMenu.shown = true;
     GameObject profileObject = GameObject.Find("PlayerProfileData");
-    if ((bool) (Object) profileObject)
+    if (profileObject)
       this.ppd = profileObject.GetComponent<PlayerProfileData>();
     GameObject raceObject = GameObject.Find("Race");
-    if ((bool) (Object) raceObject)
+    if (raceObject)
       this.raceLogic = raceObject.GetComponent<RaceLogic>();
     GameObject racerObject = GameObject.Find("RacerPlayer");
-    if ((bool) (Object) racerObject)
+    if (racerObject)
       this.localRacerPlayer = racerObject.GetComponent<RacerPlayer>();
-    ((UIPanelBase) this.GetComponent<UIPanel>()).BringIn();
+    this.GetComponent<UIPanel>().BringIn();
     this.FillInGoalsInformation();
-    if (!(bool) (Object) this.raceLogic || this.raceLogic.isNetworkRace)
+    if (!this.raceLogic || this.raceLogic.isNetworkRace)
       return;
-    ((Component) this.raceLogic).GetComponent<PauseGame>().Pause();
+    this.raceLogic.GetComponent<PauseGame>().Pause();
   }
 
   public void Close()
   {
-    ((UIPanelBase) this.GetComponent<UIPanel>()).Dismiss();
-    ((UIPanelBase) this.GetComponent<UIPanel>()).AddTempTransitionDelegate(new UIPanelBase.TransitionCompleteDelegate(this.DestroyAfterTransition));
-    if (!(bool) (Object) this.raceLogic || this.raceLogic.isNetworkRace)
+    this.GetComponent<UIPanel>().Dismiss();
+    this.GetComponent<UIPanel>().AddTempTransitionDelegate(this.DestroyAfterTransition);
+    if (!this.raceLogic || this.raceLogic.isNetworkRace)
       return;
-    ((Component) this.raceLogic).GetComponent<PauseGame>().Unpause(true);
+    this.raceLogic.GetComponent<PauseGame>().Unpause(true);
   }
 
   private void DestroyAfterTransition(UIPanelBase panel, EZTransition trans)
   {
-    Object.Destroy((Object) this.gameObject);
+    Object.Destroy(this.gameObject);
   }
 
   private void OnDestroy()
@@ -71,7 +71,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
   private void FillInGoalsInformation()
   {
     List<Upgrade> upgradesByAssetName = this.ppd.GetUpgradesByAssetName(this.raceLogic.raceSceneName);
-    Upgrade raceUpgrade = (Upgrade) null;
+    Upgrade raceUpgrade = null;
     foreach (Upgrade upgrade in upgradesByAssetName)
     {
       if (upgrade.type == eUpgradeType.RACE_V2)
@@ -119,11 +119,11 @@ public class oobUIGoalProgressMenu : MonoBehaviour
 
   private void SetRaceGoalIcon(UISpriteButton icon, Upgrade goal)
   {
-    Transform child = ((Component) this).gameObject.transform.Find("IconTextureArray");
-    if ((Object) child == (Object) null)
+    Transform child = this.gameObject.transform.Find("IconTextureArray");
+    if (child == null)
       return;
-    RaceTextureArray component = ((Component) child).GetComponent<RaceTextureArray>();
-    string str = (string) null;
+    RaceTextureArray component = child.GetComponent<RaceTextureArray>();
+    string str = null;
     if (goal == null)
       return;
     string assetName = goal.assetName;
@@ -151,10 +151,10 @@ public class oobUIGoalProgressMenu : MonoBehaviour
       str = "Skill_Shot";
     else if (Regex.IsMatch(assetName, "^bridge="))
       str = "Roll_Off_Bridge";
-    if ((Object) component == (Object) null)
+    if (component == null)
       return;
     Texture2D texture = component.GetTexture("NUI_Goal_" + str);
-    if ((Object) texture == (Object) null)
+    if (texture == null)
       return;
     icon.SetTexture(texture);
   }
@@ -166,7 +166,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
     {
       int required = Convert.ToInt32(assetName.Substring(6));
       completed = false;
-      return this.localRacerPlayer.racePosition.ToString() + "/" + (object) required;
+      return this.localRacerPlayer.racePosition.ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^time="))
     {
@@ -179,29 +179,29 @@ public class oobUIGoalProgressMenu : MonoBehaviour
     if (Regex.IsMatch(assetName, "^flip="))
     {
       int required = Convert.ToInt32(assetName.Substring(5));
-      if ((double) this.localRacerPlayer.playerGameData.abilityPoints.raceFlipPoints >= (double) required)
+      if (this.localRacerPlayer.playerGameData.abilityPoints.raceFlipPoints >= required)
         completed = true;
       else
         completed = false;
-      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceFlipPoints).ToString() + "/" + (object) required;
+      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceFlipPoints).ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^spin="))
     {
       int required = Convert.ToInt32(assetName.Substring(5));
-      if ((double) this.localRacerPlayer.playerGameData.abilityPoints.raceSpinPoints >= (double) required)
+      if (this.localRacerPlayer.playerGameData.abilityPoints.raceSpinPoints >= required)
         completed = true;
       else
         completed = false;
-      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceSpinPoints).ToString() + "/" + (object) required;
+      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceSpinPoints).ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^roll="))
     {
       int required = Convert.ToInt32(assetName.Substring(5));
-      if ((double) this.localRacerPlayer.playerGameData.abilityPoints.raceRollPoints >= (double) required)
+      if (this.localRacerPlayer.playerGameData.abilityPoints.raceRollPoints >= required)
         completed = true;
       else
         completed = false;
-      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceRollPoints).ToString() + "/" + (object) required;
+      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.raceRollPoints).ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^air="))
     {
@@ -211,7 +211,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
         completed = true;
       else
         completed = false;
-      return trickPoints.ToString() + "/" + (object) required;
+      return trickPoints.ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^shortcuts="))
     {
@@ -220,7 +220,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
         completed = true;
       else
         completed = false;
-      return this.localRacerPlayer.numberOfShortcutPortalsUsed.ToString() + "/" + (object) required;
+      return this.localRacerPlayer.numberOfShortcutPortalsUsed.ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^hits="))
     {
@@ -229,7 +229,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
         completed = true;
       else
         completed = false;
-      return this.localRacerPlayer.numberOfPowerupHits.ToString() + "/" + (object) required;
+      return this.localRacerPlayer.numberOfPowerupHits.ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^skill="))
     {
@@ -238,16 +238,16 @@ public class oobUIGoalProgressMenu : MonoBehaviour
         completed = true;
       else
         completed = false;
-      return this.localRacerPlayer.numberOfSkillShotPortalsTaken.ToString() + "/" + (object) required;
+      return this.localRacerPlayer.numberOfSkillShotPortalsTaken.ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^bridge="))
     {
       int required = Convert.ToInt32(assetName.Substring(7));
-      if ((double) this.localRacerPlayer.playerGameData.abilityPoints.bridgeRollPoints >= (double) required)
+      if (this.localRacerPlayer.playerGameData.abilityPoints.bridgeRollPoints >= required)
         completed = true;
       else
         completed = false;
-      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.bridgeRollPoints).ToString() + "/" + (object) required;
+      return ((int) this.localRacerPlayer.playerGameData.abilityPoints.bridgeRollPoints).ToString() + "/" + required;
     }
     if (Regex.IsMatch(assetName, "^lvl2="))
     {
@@ -256,7 +256,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
         completed = true;
       else
         completed = false;
-      return this.localRacerPlayer.numberOfPowerupHitsLvl2.ToString() + "/" + (object) required;
+      return this.localRacerPlayer.numberOfPowerupHitsLvl2.ToString() + "/" + required;
     }
     if (!Regex.IsMatch(assetName, "^lvl3="))
     {
@@ -268,7 +268,7 @@ public class oobUIGoalProgressMenu : MonoBehaviour
       completed = true;
     else
       completed = false;
-    return this.localRacerPlayer.numberOfPowerupHitsLvl3.ToString() + "/" + (object) requiredLvl3;
+    return this.localRacerPlayer.numberOfPowerupHitsLvl3.ToString() + "/" + requiredLvl3;
   }
 
   private void LateUpdate()
