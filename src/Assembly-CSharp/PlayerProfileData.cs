@@ -753,23 +753,23 @@ public partial class PlayerProfileData : MonoBehaviour
     // kind of a copy paste from the ones above, has to be different since the pre req are set up differently for car lists
     public List<Upgrade> GenerateUpgradeListBasedOnCar(eUpgradeType type, int carId = -1)
     {
-        List<Upgrade> raceList = GetUpgradesByType(type);
+        List<Upgrade> upgradesOfType = GetUpgradesByType(type);
         List<Upgrade> finalList = new List<Upgrade>();
 
-        if (raceList.Count > 0)
+        if (upgradesOfType.Count > 0)
         {
-            foreach (Upgrade race in raceList)
+            foreach (Upgrade upgrade in upgradesOfType)
             {
                 if (carId != -1)
                 {
-                    if (race.vehicleId == carId)
+                    if (upgrade.vehicleId == carId)
                     {
-                        finalList.Add(race);
+                        finalList.Add(upgrade);
                     }
                 }
-                else if (race.vehicleId == currentPlayer.GetCurrentVehicleId())
+                else if (upgrade.vehicleId == currentPlayer.GetCurrentVehicleId())
                 {
-                    finalList.Add(race);
+                    finalList.Add(upgrade);
                 }
             }
 
@@ -779,31 +779,31 @@ public partial class PlayerProfileData : MonoBehaviour
     }
     
     // sort them so the upgrades are next to each other in order of what needs to be bought 
-    private List<Upgrade> SortByPrereqId(List<Upgrade> sortedUpgrades)
+    private List<Upgrade> SortByPrereqId(List<Upgrade> unsorted)
     {
-        List<Upgrade> test = new List<Upgrade>();
+        List<Upgrade> sorted = new List<Upgrade>();
         
         Upgrade theNewUpgrade = null;
-        foreach (Upgrade uu in sortedUpgrades)
+        foreach (Upgrade uu in unsorted)
         {
             if (uu.prerequisiteId == -1)
             {
                 theNewUpgrade = uu;
-                test.Add(theNewUpgrade);
+                sorted.Add(theNewUpgrade);
                 break;
             }
         }
         
         int breaker = 0;
         int iterator = 1;
-        while (iterator < sortedUpgrades.Count)
+        while (iterator < unsorted.Count)
         {
-            foreach (Upgrade nu in sortedUpgrades)
+            foreach (Upgrade nu in unsorted)
             {
                 if (nu.prerequisiteId == theNewUpgrade.id)
                 {
                     theNewUpgrade = nu;
-                    test.Add(theNewUpgrade);
+                    sorted.Add(theNewUpgrade);
                     iterator++;
                     break;
                 }
@@ -815,7 +815,7 @@ public partial class PlayerProfileData : MonoBehaviour
                 break;
             }
         }
-        return test;
+        return sorted;
     }
 
 	protected void IncrementNumRacesLocal()
