@@ -1889,7 +1889,7 @@ public class NetworkManager : MonoBehaviour
           "{\"command\" : \"LogConnectedToMatch\"," +
           "\"gameName\":\"" + currentGameName + "\"," +
           "\"matchType\":\"" + matchType + "\"," +
-          "\"host\":\"" + JsonEscape(hostProfileId) + "\"," +
+          "\"host\":" + MiniJSON.Json.Serialize(hostProfileId ?? string.Empty) + "," +
           "\"hostNAT\":\"" + hostNAT + "\"," +
           "\"client\":\"" + myPlayerProfileId + "\"," +
           "\"clientNAT\":\"" + myPlayerNAT + "\"," +
@@ -1898,23 +1898,6 @@ public class NetworkManager : MonoBehaviour
           playerProfileData.GetSetPresenceCommand() + "]}";
 
       StartCoroutine(DoJsonMessageRequest(jsonMessage));
-    }
-
-    private static string JsonEscape(string s) {
-      if (s == null) {
-        return string.Empty;
-      }
-      StringBuilder sb = new StringBuilder(s.Length);
-      foreach (char c in s) {
-        if (c == '"' || c == '\\') {
-          sb.Append('\\').Append(c);
-        } else if (c < ' ') {
-          sb.Append("\\u").Append(((int)c).ToString("x4"));
-        } else {
-          sb.Append(c);
-        }
-      }
-      return sb.ToString();
     }
 
     private IEnumerator DoJsonMessageRequest(string jsonMessage) {
