@@ -213,7 +213,7 @@ public class WeaponsTests
 			}
 
 			RaceRecorder.RecordDataRace downloaded = new RaceRecorder.RecordDataRace();
-			IEnumerator download = recorder.Download("production", "test_race1", downloaded).GetEnumerator();
+			IEnumerator download = recorder.Download(null, "race1", downloaded).GetEnumerator();
 			while (download.MoveNext())
 			{
 				WWW request = download.Current as WWW;
@@ -223,6 +223,9 @@ public class WeaponsTests
 				}
 			}
 			Assert.Equal(3, downloaded.points.Count);
+			RaceRecorder.RecordDataPoint last = (RaceRecorder.RecordDataPoint)downloaded.points[2];
+			Assert.Equal(new float[] { 20, 0, 10 }, last.position);
+			Assert.Equal(1f, last.raceTimer);
 		}
 		finally
 		{

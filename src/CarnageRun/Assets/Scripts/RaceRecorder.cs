@@ -35,7 +35,7 @@ public class RaceRecorder : MonoBehaviour {
 		}
 
 		public override void WriteString(StringBuilder output) {
-			output.Append("{\"position\":[" + position[0].ToString("F1", CultureInfo.InvariantCulture) + "," + position[1].ToString("F1", CultureInfo.InvariantCulture) + "," + position[2].ToString("F1", CultureInfo.InvariantCulture) + "],\"timer\":" + raceTimer.ToString("F2", CultureInfo.InvariantCulture) + "}");
+			output.Append("{\"__type\":\"" + GetType().FullName + ", " + GetType().Assembly.GetName().Name + "\",\"position\":[" + position[0].ToString("F1", CultureInfo.InvariantCulture) + "," + position[1].ToString("F1", CultureInfo.InvariantCulture) + "," + position[2].ToString("F1", CultureInfo.InvariantCulture) + "],\"raceTimer\":" + raceTimer.ToString("F2", CultureInfo.InvariantCulture) + "}");
 		}
 	}
 	
@@ -152,11 +152,11 @@ public class RaceRecorder : MonoBehaviour {
 		JsonReader reader = null;
 		
 		// Create our Amazon S3 download URL 
-		string screenshotURL = "https://files.example/";
+		string screenshotURL = "https://files.example/production/";
 		if(userId != null)
 			screenshotURL += userId + "/" + racedataId + ".json";
 		else
-			screenshotURL += "test.json";
+			screenshotURL += "test_" + racedataId + ".json";
 		WWW request = new WWW(screenshotURL);
 		yield return request;
 		
