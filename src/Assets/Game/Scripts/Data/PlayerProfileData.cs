@@ -562,7 +562,7 @@ public partial class PlayerProfileData : MonoBehaviour {
         }
 
 
-        oobmsgUrl = "http://" + oobmsg_host + "/?user=" +
+        oobmsgUrl = "https://" + oobmsg_host + "/?user=" +
             PrimaryUserId + "&token=";
 
         WWWForm msgform = new WWWForm();
@@ -571,7 +571,7 @@ public partial class PlayerProfileData : MonoBehaviour {
         msgform.AddField("client_secret", OOB.CLIENT_SECRET);
         msgform.AddField("scope", "problemdetailsvisible;");
         msgform.AddField("oobname", fullname);
-        string authpath = "http://" + oobmsg_host + "/connect/token";
+        string authpath = "https://" + oobmsg_host + "/connect/token";
 
         WWW www_msg = new WWW(authpath, msgform.data, msgform.headers);
         if (!string.IsNullOrEmpty(www_msg.error)) {
